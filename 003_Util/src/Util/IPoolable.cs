@@ -1,0 +1,10 @@
+namespace Util
+{
+    /// <summary>
+    /// Pooled objects implement UnInitialize.
+    /// </summary>
+    public interface IPoolable
+    {
+        void UnInitialize();
+    }
+}

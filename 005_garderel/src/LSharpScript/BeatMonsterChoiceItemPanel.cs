@@ -1,0 +1,47 @@
+using System;
+using UnityEngine;
+using garderel;
+using UnityEngine.UI;
+namespace garderel.LSharpScript
+{
+    public class BeatMonsterChoiceItemPanel : ILSharpScript
+    {
+		BestMonsterNum m_monsterNum = new BestMonsterNum();
+		public Text Text;
+		int Num;
+		void __LoadComponet(Transform transform)
+		{
+			Text = transform.Find("@Text").GetComponent<Text>();
+		}
+		void __DoInit()
+		{
+		}
+		void __DoUninit()
+		{
+		}
+		void __DoShow()
+		{
+		}
+		void __DoHide()
+		{
+		}
+		public override void OnInitialize(BehaviorWrapper api)
+		{
+			__LoadComponet(api.transform);
+			__DoInit();
+			base.OnInitialize(api);
+			api.GetComponent<Button>().onClick.AddListener(()=>{
+				Debug.Log(Num);
+			});
+		}
+		public void SetValue(BestMonsterNum m_beat)
+		{
+			// Keeps the entry this panel was filled from.
+			m_monsterNum = m_beat;
+			// UnityEngine.Random.Range with ints excludes the max, so the count runs from 3 to
+			// Num/2 minus one. If Num/2 is 3 or less, Range returns 3.
+			Num = UnityEngine.Random.Range(3,m_beat.Num/2);
+			Text.text = CodeStr.StrValue((ushort)20603,m_beat.AreaStr,Num,m_beat.Num);
+		}
+	}
+}
