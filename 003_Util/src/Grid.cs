@@ -44,7 +44,7 @@ public struct Grid
     {
         get
         {
-            return Fixed.Abs((int)x) + Fixed.Abs((int)z);
+            return Math.Abs((int)x) + Math.Abs((int)z);
         }
     }
 

@@ -53,21 +53,4 @@ namespace Net
 
         void OnResult(object ask, object answer);
     }
-
-    /// <summary>
-    /// Internal, so these hooks are reachable only inside this assembly.
-    /// </summary>
-    internal interface ISendImpl
-    {
-        void __Send(byte[] data, int size, object user);
-
-        void __SendTtsOut(object user);
-    }
-
-    internal interface IRecvImpl
-    {
-        void __OnReceive(UxpOnUdp session, Stream stream);
-
-        void __OnLinkClose(UxpOnUdp session, ReasonType reason);
-    }
 }

@@ -1,0 +1,6 @@
+namespace Util
+{
+    public class AssetMetaInfo
+    {
+    }
+}
