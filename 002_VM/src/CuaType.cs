@@ -275,7 +275,7 @@ namespace VM
             return FindMethod(name, string.Empty, new MethodTypes() { returnType = null, args = args, gargs = Helper.NullTypes },false);
         }
 
-        public IMethod GetMethod(Mono.Cecil.MethodReference methodRef, CuaMethod caller)
+        public IMethod GetMethod(Mono.Cecil.MethodReference methodRef, CuaMethod caller = null)
         {
             MetadataToken token = methodRef.MetadataToken;
             // A RID of 0 means there is no usable token, so the token cache is skipped and the

@@ -417,7 +417,7 @@ namespace VM
             }
         }
         //字符串变成类型
-        internal IType GetType(TypeReference typeRef, IList<IType> targs, IList<IType> margs)
+        internal IType GetType(TypeReference typeRef, IList<IType> targs = null, IList<IType> margs = null)
         {
             // The cache is consulted first. Otherwise the scope decides: a name that is a loaded
             // patch module is parsed as interpreted, anything else as a system type.
@@ -429,7 +429,7 @@ namespace VM
         private ITypeParser m_cuaparser = new CuaTypeParser();
         private ITypeParser m_sysparser = new SysTypeParser();
         //解析方法参数及返回值类型
-        internal MethodTypes GetMethodTypes(MethodReference mRef, IType declareType, CuaMethod caller)
+        internal MethodTypes GetMethodTypes(MethodReference mRef, IType declareType, CuaMethod caller = null)
         {
             MethodTypes ret;
             ret = default(MethodTypes);
@@ -520,11 +520,11 @@ namespace VM
         /// <summary>
         /// Main logs failures and returns a default value, while Call rethrows the error.
         /// </summary>
-        public object Main(IMethod method, object pThis, object[] args)
+        public object Main(IMethod method, object pThis, params object[] args)
         {
             return context.CallR(method, pThis, args, true);
         }
-        public object Call(IMethod method, object pThis, object[] args)
+        public object Call(IMethod method, object pThis, params object[] args)
         {
             return context.CallR(method, pThis, args, false);
         }

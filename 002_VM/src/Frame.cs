@@ -1983,7 +1983,7 @@ namespace VM
                 var type = env.GetType(obj.GetType()) as ISysType;
                 if (method.declareType != type)
                 {
-                    var v = type.FindMethod(method.name, method.declareType.fullName + "." + method.name, method.mtypes);
+                    var v = type.FindMethod(method.name, method.declareType.fullName + "." + method.name, method.mtypes, true, MetadataToken.Zero);
                     if (v != null)
                         method = v;
                 }

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using ValvoLix.Common;
 
 namespace VM
 {

@@ -18,6 +18,18 @@ namespace VM
         public const uint Double = 67108864u;
         public const uint Object = 83886080u;
 
+        /// <summary>
+        /// The same kinds under the names Frame uses.
+        /// </summary>
+        public static class ValueType
+        {
+            public const uint Integer = StackObject.Integer;
+            public const uint Long = StackObject.Long;
+            public const uint Single = StackObject.Float;
+            public const uint Double = StackObject.Double;
+            public const uint Object = StackObject.Object;
+        }
+
         internal int I;
         internal long L;
         internal float F;
