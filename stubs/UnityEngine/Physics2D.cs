@@ -1,0 +1,111 @@
+// Stand-in for UnityEngine.Rigidbody2D, UnityEngine.Collider2D, UnityEngine.BoxCollider2D and UnityEngine.ForceMode2D.
+// Bodies integrate velocity, gravity (-9.81 y, times gravityScale), forces and torque at each fixed step of
+// EngineLoop. A kinematic body still moves by its velocity but gravity and forces do not act on it.
+// Contacts are not computed: they come from EngineLoop.Trigger.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ForceMode2D
+    {
+        Force = 0,
+        Impulse = 1,
+    }
+
+    public partial class Rigidbody2D : Component
+    {
+        static readonly List<Rigidbody2D> s_bodies = new List<Rigidbody2D>();
+        const float Gravity = -9.81f;
+
+        Vector2 m_velocity;
+        float m_angularVelocity;
+        bool m_isKinematic;
+        float m_gravityScale = 1;
+        float m_mass = 1;
+        Vector2 m_force;
+        float m_torque;
+
+        internal Rigidbody2D() { }
+
+        internal override void OnAttach() { s_bodies.Add(this); }
+        internal override void OnDetach() { s_bodies.Remove(this); }
+
+        public Vector2 velocity { get { return m_velocity; } set { m_velocity = value; } }
+        // Degrees per second.
+        public float angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; } }
+        public bool isKinematic { get { return m_isKinematic; } set { m_isKinematic = value; } }
+        public float gravityScale { get { return m_gravityScale; } set { m_gravityScale = value; } }
+        public float mass { get { return m_mass; } set { m_mass = value; } }
+        // The body's rotational inertia, taken as its mass at unit radius.
+        float inertia { get { return m_mass; } }
+
+        public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
+
+        public void AddForce(Vector2 force, ForceMode2D mode)
+        {
+            if (m_isKinematic) return;
+            if (mode == ForceMode2D.Impulse) m_velocity += force / m_mass;
+            else m_force += force;
+        }
+
+        // The force is given in the body's own axes.
+        public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode)
+        {
+            AddForce(transform.rotation * (Vector3)relativeForce, mode);
+        }
+
+        public void AddTorque(float torque) { AddTorque(torque, ForceMode2D.Force); }
+
+        public void AddTorque(float torque, ForceMode2D mode)
+        {
+            if (m_isKinematic) return;
+            if (mode == ForceMode2D.Impulse) m_angularVelocity += torque / inertia * Mathf.Rad2Deg;
+            else m_torque += torque;
+        }
+
+        internal static void StepAll(float dt)
+        {
+            foreach (var body in s_bodies.ToArray())
+                if (!body.m_destroyed && body.gameObject.activeInHierarchy && body.gameObject.InScene) body.Step(dt);
+        }
+
+        void Step(float dt)
+        {
+            if (!m_isKinematic)
+            {
+                m_velocity += (new Vector2(0, Gravity * m_gravityScale) + m_force / m_mass) * dt;
+                m_angularVelocity += m_torque / inertia * Mathf.Rad2Deg * dt;
+            }
+            m_force = Vector2.zero;
+            m_torque = 0;
+            var t = transform;
+            var p = t.position;
+            t.position = new Vector3(p.x + m_velocity.x * dt, p.y + m_velocity.y * dt, p.z);
+            if (m_angularVelocity != 0) t.rotation = Quaternion.Euler(0, 0, m_angularVelocity * dt) * t.rotation;
+        }
+    }
+
+    public partial class Collider2D : Behaviour
+    {
+        public bool isTrigger { get; set; }
+
+        // The Rigidbody2D on this object or its nearest parent that has one.
+        public Rigidbody2D attachedRigidbody
+        {
+            get
+            {
+                for (var t = transform; t != null; t = t.m_parent)
+                    foreach (var c in t.gameObject.m_components)
+                        if (c is Rigidbody2D) return (Rigidbody2D)c;
+                return null;
+            }
+        }
+    }
+
+    public partial class BoxCollider2D : Collider2D
+    {
+        Vector2 m_size = Vector2.one;
+
+        public Vector2 size { get { return m_size; } set { m_size = value; } }
+    }
+}
