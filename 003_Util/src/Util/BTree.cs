@@ -454,6 +454,7 @@ namespace Util
                     {
                         // The new key exceeds the maximum, so the max key along the rightmost path
                         // is raised on the way down.
+                        this.kvp = kvp;
                         if (!children[children.Count - 1].IsLeaf())
                         {
                             children[children.Count - 1].kvp = kvp;
@@ -461,7 +462,6 @@ namespace Util
                         }
                         else
                         {
-                            this.kvp = kvp;
                             var leaf = new Node(tree, kvp, this);
                             this.ActualInsert(leaf);
                         }

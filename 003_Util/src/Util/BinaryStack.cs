@@ -132,9 +132,10 @@ namespace Util
             }
 
             T result = m_nodes[index];
-            // Moves the last element into the gap and only sifts down.
+            // Moves the last element into the gap and sifts it down or up, whichever restores order.
             m_nodes[index] = m_nodes[--m_count];
             FilterDown(index);
+            FilterUp(index);
             return result;
         }
 
