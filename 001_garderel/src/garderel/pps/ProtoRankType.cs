@@ -8,5 +8,6 @@ namespace garderel.pps
     {
         Challenge = 0,
         Season = 1,
+        Pve = Challenge, Target = Challenge, Pvp = Season, LD_PVP = Season,
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Util;
 
 namespace garderel.pps
@@ -106,13 +107,13 @@ namespace garderel.pps
 	
 	public class UploadScoreResponse : Util.ISerializable
 	{
-		public int ReturnCode;				//上传结果
+		public int ret;				//上传结果
 		public string playerId = null;		//handle id
 
 		public void Write(IStream os)
 		{
 			os.WriteInt32(1);
-			os.WriteInt32(ReturnCode);
+			os.WriteInt32(ret);
 			os.WriteInt32(2);
 			os.WriteString(playerId);
 			os.WriteInt32(0);
@@ -127,7 +128,7 @@ namespace garderel.pps
 				switch (tag)
 				{
 					case 1:
-						ReturnCode = os.ReadInt32();
+						ret = os.ReadInt32();
 						break;
 					case 2:
 						playerId = os.ReadString();
@@ -144,7 +145,7 @@ namespace garderel.pps
 	public class GetRankRequest : Util.ISerializable
 	{
 		public ProtoRankType type;		//排序类型
-		public int MapId;		//挑战的关卡
+		public int mId;		//挑战的关卡
 		public string playerId = null;		//playerid
 
 		public void Write(IStream os)
@@ -153,7 +154,7 @@ namespace garderel.pps
 			// The enum travels as its int value, and Read casts it back without checking it.
 			os.WriteInt32((int)type);
 			os.WriteInt32(2);
-			os.WriteInt32(MapId);
+			os.WriteInt32(mId);
 			os.WriteInt32(3);
 			os.WriteString(playerId);
 			os.WriteInt32(0);
@@ -171,7 +172,7 @@ namespace garderel.pps
 						type = (ProtoRankType)os.ReadInt32();
 						break;
 					case 2:
-						MapId = os.ReadInt32();
+						mId = os.ReadInt32();
 						break;
 					case 3:
 						playerId = os.ReadString();
@@ -183,6 +184,73 @@ namespace garderel.pps
 			
 		}
 		
+	}
+	
+	/// <summary>
+	/// Reply to GetRankRequest: the top players of one rank and the asker's zero-based place in it
+	/// (negative when unranked). players travels as a count followed by each player.
+	/// </summary>
+	public class GetRankResponse : Util.ISerializable
+	{
+		public int ret;
+		public ProtoRankType type;
+		public int mId;
+		public List<ProtoRankPlayer> players = new List<ProtoRankPlayer>();
+		public int myRank;
+
+		public void Write(IStream os)
+		{
+			os.WriteInt32(1);
+			os.WriteInt32(ret);
+			os.WriteInt32(2);
+			os.WriteInt32((int)type);
+			os.WriteInt32(3);
+			os.WriteInt32(mId);
+			os.WriteInt32(4);
+			os.WriteInt32(players.Count);
+			for (int i = 0; i < players.Count; ++i)
+			{
+				players[i].Write(os);
+			}
+			os.WriteInt32(5);
+			os.WriteInt32(myRank);
+			os.WriteInt32(0);
+		}
+
+		public void Read(IStream os)
+		{
+			int tag;
+			while ((tag = os.ReadInt32()) > 0)
+			{
+				switch (tag)
+				{
+					case 1:
+						ret = os.ReadInt32();
+						break;
+					case 2:
+						type = (ProtoRankType)os.ReadInt32();
+						break;
+					case 3:
+						mId = os.ReadInt32();
+						break;
+					case 4:
+						int count = os.ReadInt32();
+						players = new List<ProtoRankPlayer>(count);
+						for (int i = 0; i < count; ++i)
+						{
+							ProtoRankPlayer player = new ProtoRankPlayer();
+							player.Read(os);
+							players.Add(player);
+						}
+						break;
+					case 5:
+						myRank = os.ReadInt32();
+						break;
+					default:
+						break;
+				}
+			}
+		}
 	}
 	
 }
