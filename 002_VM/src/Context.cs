@@ -46,6 +46,7 @@ namespace VM
         internal object CallR(IMethod method, object self, object[] args, bool main)
         {
             int deep = StackDeep();
+            int top = m_nativeStack.top;
             try
             {
                 Call(method, self, args);
@@ -64,6 +65,8 @@ namespace VM
                     RetriveAndClearStackTrace(deep, traces);
                     cuaEx = new CuaException(ex.Message, env, traces, ex);
                 }
+                // The slots this call pushed (receiver, arguments, locals, operands) go as well.
+                m_nativeStack.Clear(m_nativeStack.top - top);
                 env.logger.Fatal(cuaEx.Message, cuaEx);
                 // At the entry point a failure yields the default of a value-type return, or null,
                 // instead of propagating.
@@ -82,9 +85,9 @@ namespace VM
         }
         internal void RetriveAndClearStackTrace(int deep, LinkedList<string> traces)
         {
-            // Pops at most deep frames from the top of the frame stack, and never more than are
-            // present, adding each to the trace.
-            Frame[] fs = new Frame[deep < m_frames.Count ? deep : m_frames.Count];
+            // Pops the frames above depth deep (the depth before the failed call), adding each to
+            // the trace.
+            Frame[] fs = new Frame[deep < m_frames.Count ? m_frames.Count - deep : 0];
             for (int i = 0; i < fs.Length; i++)
             {
                 fs[i] = m_frames.Pop();
@@ -162,9 +165,12 @@ namespace VM
                 // behind.
                 m_frames.Pop();
             }
-            else if (HasRet(method))
+            else
             {
-                m_nativeStack.PushValue(method.mtypes.returnType.InitObj());
+                // The receiver and arguments are dropped; a reference-type result is null.
+                m_nativeStack.Clear(method.paramscount + (method.isStatic ? 0 : 1));
+                if (HasRet(method))
+                    m_nativeStack.PushValue(method.mtypes.returnType.IsValueType ? method.mtypes.returnType.InitObj() : null);
             }
         }
         #endregion

@@ -184,7 +184,10 @@ namespace VM
                     AssemblyNameReference asmRef = def.AssemblyReferences[j];
                     if (m_modules.ContainsKey(asmRef.Name))
                         continue;
-                    LoadAssembly(asmRef.Name, asmRef.Version);
+                    // As in LoadRefAssembly, a reference not on the reference path is bound by the
+                    // domain.
+                    if (!LoadAssembly(asmRef.Name, asmRef.Version))
+                        LoadRefAssembly(AppDomain.CurrentDomain.Load(new AssemblyName(asmRef.FullName)));
                 }
                 for (int c = 0; c < def.Types.Count; c++)
                 {
@@ -259,15 +262,16 @@ namespace VM
         }
         /// <summary>
         /// An exact name and version match in the domain counts as loaded. Otherwise the dll is
-        /// taken from the reference path, and false is returned if it is not there.
+        /// taken from the reference path, and false is returned if it is not there or there is no
+        /// reference path.
         /// </summary>
         public bool LoadAssembly(string name, Version version)
         {
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             if (Array.Exists(assemblies, it => it.GetName().Name == name && it.GetName().Version == version))
                 return true;
-            string path = Path.Combine(m_refAssemblyPath, name) + ".dll";
-            if (File.Exists(path))
+            string path = m_refAssemblyPath == null ? null : Path.Combine(m_refAssemblyPath, name) + ".dll";
+            if (path != null && File.Exists(path))
             {
                 LoadRefAssembly(Assembly.LoadFrom(path));
                 return true;

@@ -166,17 +166,6 @@ namespace VM
             codePos = codebody.addr[offset];
         }
 
-        private int InheritDeep(Type me, Type baseType)
-        {
-            // The result is -1 when me does not derive from baseType. IsSubclassOf is false for
-            // the same type, so an equal pair also returns -1 here, and the zero branch below is
-            // never reached from this entry check.
-            if (!me.IsSubclassOf(baseType)) return -1;
-            // Each step up the BaseType chain adds one, so a nearer ancestor gives a smaller
-            // depth.
-            return me == baseType ? 0 : (InheritDeep(me.BaseType, baseType) + 1);
-        }
-
         /// <summary>
         /// This maps the current instruction index back to the Cecil instruction with the same IL
         /// offset, which the try-range checks need. It does a linear scan and returns null when
@@ -186,9 +175,9 @@ namespace VM
         {
             if (codebody == null)
                 return null;
-            // codePos is read without subtracting one. RunCode has already moved past the failing
-            // instruction, so the offset used is the one after the instruction that threw.
-            int index = codebody.opCodes[codePos].addr;
+            // RunCode has already moved past the failing instruction, so the one that threw is at
+            // codePos - 1.
+            int index = codebody.opCodes[codePos - 1].addr;
             for (int i = 0; i < codebody.body.Instructions.Count; i++)
             {
                 var ins = codebody.body.Instructions[i];
@@ -199,81 +188,51 @@ namespace VM
         }
 
         /// <summary> 异常处理 </summary>
-        public bool JumpToErr(CuaMethod method, Exception err)
+        public bool JumpToErr(CuaMethod method, Exception err, int deep)
         {
             var ins = GetCode();
             List<ExceptionHandler> enterTry = new List<ExceptionHandler>();
             ExceptionHandler closeHandler = null;
-            int deep = -1;
+            CuaInstance scriptErr;
+            m_scriptErrors.TryGetValue(err, out scriptErr);
 
+            // Clauses are searched in table order, which puts inner try blocks first: the first
+            // catch of a matching type wins, and the finally and fault clauses met before it run.
             foreach (var err_table in method.body.ExceptionHandlers)
             {
-                // Finally, fault and filter clauses are ignored, so only typed catch blocks can
-                // receive an exception.
+                // The try range holds TryStart up to, not including, TryEnd.
+                if (err_table.TryStart.Offset > ins.Offset || err_table.TryEnd.Offset <= ins.Offset)
+                    continue;
+                if (err_table.HandlerType == ExceptionHandlerType.Finally || err_table.HandlerType == ExceptionHandlerType.Fault)
+                {
+                    enterTry.Add(err_table);
+                    continue;
+                }
+                // Filter clauses are ignored.
                 if (err_table.HandlerType != ExceptionHandlerType.Catch)
                     continue;
-                var t_handler = env.DynamicType(err_table.CatchType, method).type;
-                // A clause qualifies when it catches the exact type or a base class of the
-                // exception.
-                if (t_handler != err.GetType() && !err.GetType().IsSubclassOf(t_handler))
+                var h_type = env.DynamicType(err_table.CatchType, method);
+                var t_handler = h_type.type;
+                // A script exception is matched by its script type, a host one by its class or a
+                // base class.
+                if (scriptErr != null && h_type is CuaType ? !h_type.IsAssignableFrom(scriptErr.type) : t_handler != err.GetType() && !err.GetType().IsSubclassOf(t_handler))
                     continue;
-                // The try range check is inclusive at both ends; an offset equal to TryEnd still
-                // counts as inside.
-                if (err_table.TryStart.Offset > ins.Offset || err_table.TryEnd.Offset < ins.Offset)
-                    continue;
-
-                if (closeHandler == null)
-                {
-                    closeHandler = err_table;
-                    deep = InheritDeep(t_handler, err.GetType());
-                }
-                else if (err_table.TryStart.Offset > closeHandler.TryStart.Offset || err_table.TryEnd.Offset < closeHandler.TryEnd.Offset)
-                {
-                    closeHandler = err_table;
-                    deep = InheritDeep(t_handler, err.GetType());
-                }
-                else if (err_table.TryStart.Offset == closeHandler.TryStart.Offset || err_table.TryEnd.Offset == closeHandler.TryEnd.Offset)
-                {
-                    if (t_handler == err.GetType())
-                    {
-                        //同级,类型相同
-                        closeHandler = err_table;
-                        deep = InheritDeep(t_handler, err.GetType());
-                    }
-                    else
-                    {
-                        var fixedHandle = env.DynamicType(closeHandler.CatchType, method).type;
-                        if (fixedHandle == err.GetType())
-                        {
-                            //已经找到更为合适的闭包
-                            continue;
-                        }
-                        else
-                        {
-                            var newDeep = InheritDeep(t_handler, err.GetType());
-                            if (newDeep == -1)
-                            {
-                                //更不相关的闭包
-                                continue;
-                            }
-                            else if (newDeep < deep)
-                            {
-                                //更为匹配的闭包
-                                closeHandler = err_table;
-                                deep = newDeep;
-                            }
-                        }
-                    }
-                }
-                enterTry.Add(err_table);
+                closeHandler = err_table;
+                break;
             }
 
+            for (int i = 0; i < enterTry.Count; i++)
+                RunFinally(enterTry[i]);
             if (closeHandler != null)
             {
                 //鉴于异常类型的继承性,对于满足条件在更外层方法调用中catch的异常,将可能在更内层的方法调用中被处理
-
+                // The frames of the calls that threw and their stack slots are dropped, so the
+                // handler starts on this frame's empty evaluation stack.
+                env.context.RetriveAndClearStackTrace(deep, new LinkedList<string>());
+                stack.Clear(stack.top - locVars - method.def.Body.Variables.Count);
                 SetCodePos(closeHandler.HandlerStart.Offset);
-                stack.PushValue(err);
+                m_err = err;
+                stack.PushValue(scriptErr ?? (object)err);
                 // The handler runs recursively inside this try. An exception thrown from the
                 // handler is then routed through the same search again.
                 RunCodeWithTry(method);
@@ -281,6 +240,29 @@ namespace VM
             }
             return false;
         }
+
+        /// <summary>
+        /// Runs a finally or fault handler up to its endfinally.
+        /// </summary>
+        private void RunFinally(ExceptionHandler h)
+        {
+            SetCodePos(h.HandlerStart.Offset);
+            m_finally++;
+            try
+            {
+                RunCode(m_method);
+            }
+            finally
+            {
+                m_finally--;
+            }
+        }
+        /// <summary> finally handlers being run (RunCode returns at their endfinally) </summary>
+        int m_finally;
+        /// <summary> the exception of the catch handler last entered, for rethrow </summary>
+        Exception m_err;
+        /// <summary> the script exception object behind each thrown host exception </summary>
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Exception, CuaInstance> m_scriptErrors = new System.Runtime.CompilerServices.ConditionalWeakTable<Exception, CuaInstance>();
 
         /// <summary>
         /// 执行虚拟机代码
@@ -299,7 +281,7 @@ namespace VM
                 bool catched = false;
                 if (method.body.HasExceptionHandlers)
                 {
-                    catched = JumpToErr(method, err);
+                    catched = JumpToErr(method, err, stack_deep);
                 }
                 if (!catched)
                 {
@@ -397,9 +379,10 @@ namespace VM
                     case Code.Blt_Un:
                         Blt_Un(op.TokenInteger);
                         break;
-                    // Finally blocks are not entered by Leave. Reaching endfinally by falling
-                    // through simply continues.
+                    // Ends a finally handler run by RunFinally.
                     case Code.Endfinally:
+                        if (m_finally > 0)
+                            return;
                         break;
 
                     #endregion
@@ -998,10 +981,16 @@ namespace VM
             codePos = addr_index;
         }
         /// <summary>
-        /// Leave only jumps. It does not empty the evaluation stack or run finally blocks.
+        /// Runs the finally handlers of the try blocks this leave exits, innermost first, then jumps.
         /// </summary>
         public void Leave(int addr_index)
         {
+            int from = codebody.opCodes[codePos - 1].addr, to = codebody.opCodes[addr_index].addr;
+            foreach (var h in m_method.body.ExceptionHandlers)
+            {
+                if (h.HandlerType == ExceptionHandlerType.Finally && h.TryStart.Offset <= from && from < h.TryEnd.Offset && (to < h.TryStart.Offset || h.TryEnd.Offset <= to))
+                    RunFinally(h);
+            }
             codePos = addr_index;
         }
         public void Brtrue(int addr_index)
@@ -1502,7 +1491,7 @@ namespace VM
             switch (A.VT)
             {
                 case StackObject.ValueType.Integer:
-                    stack.Push((ulong)A.I);
+                    stack.Push((ulong)(uint)A.I);
                     break;
                 case StackObject.ValueType.Long:
                     stack.Push((ulong)A.L);
@@ -1566,18 +1555,18 @@ namespace VM
             switch (A.VT)
             {
                 case StackObject.ValueType.Integer:
-                    // The unsigned reinterpretation yields a float. For example, -1 becomes
+                    // The unsigned reinterpretation yields a double. For example, -1 becomes
                     // 4294967295.
-                    stack.Push((float)(uint)A.I);
+                    stack.Push((double)(uint)A.I);
                     break;
                 case StackObject.ValueType.Long:
-                    stack.Push((float)(ulong)A.L);
+                    stack.Push((double)(ulong)A.L);
                     break;
                 case StackObject.ValueType.Single:
-                    stack.Push(A.F);
+                    stack.Push((double)A.F);
                     break;
                 case StackObject.ValueType.Double:
-                    stack.Push((float)A.D);
+                    stack.Push(A.D);
                     break;
 
                 default:
@@ -1592,6 +1581,12 @@ namespace VM
             // values at runtime.
             Type t = ilType.type == typeof(Type) ? typeof(IType) : ilType.type;
             var arr = Array.CreateInstance(t, length);
+            // Script structs start as their default value, not null.
+            if (ilType is CuaType && ilType.IsValueType && !ilType.IsEnum)
+            {
+                for (int i = 0; i < length; i++)
+                    arr.SetValue(ilType.InitObj(), i);
+            }
             stack.PushValue(arr);
         }
         public void LdLen()
@@ -1693,7 +1688,8 @@ namespace VM
         {
             var index = stack.PopAsInteger();
             var arr = stack.PopValue() as Array;
-            stack.PushValue(arr.GetValue(index));
+            var v = arr.GetValue(index);
+            stack.PushValue(v is CuaInstance ? Helper.PerformMemberwiseClone(v) : v);
         }
 
         /// <summary>
@@ -1832,7 +1828,7 @@ namespace VM
         private void Call(IMethod method, bool virt)
         {
             if (method == null)
-                return;
+                throw new MissingMethodException("unresolved method called in " + m_method.declareType.fullName + "." + m_method + " at " + m_method.opCodes[codePos - 1]);
             var sysMethod = method as SysMethod;
             if (sysMethod != null)
             {
@@ -1868,8 +1864,9 @@ namespace VM
                     }
                 }
                 var ret = sysMethod.Invoke(env, obj, objs);
+                // A script struct that host code returns (say from a List) is a copy, as in the CLR.
                 if (env.context.HasRet(sysMethod))
-                    stack.PushValue(ret);
+                    stack.PushValue(ret is CuaInstance ? Helper.PerformMemberwiseClone(ret) : ret);
             }
             else
             {
@@ -1879,6 +1876,8 @@ namespace VM
                     // The receiver sits right under the arguments; Peek's depth counts from the
                     // top, with paramscount + 1 reaching "this".
                     object a = stack.Peek(m.paramscount + 1).GetValue(true);
+                    if (a is Ref)
+                        a = (a as Ref).GetValue(stack);
                     var t = a as CuaInstance;
                     if (t.type != m.declareType)
                         m = t.GetMethodVirtual(m) as CuaMethod;
@@ -2237,6 +2236,9 @@ namespace VM
 
         public void Castclass(IType _type)
         {
+            var obj = stack.Peek();
+            if (obj.VT == StackObject.Object && obj.O != null && !_type.IsInst(obj.O))
+                throw new InvalidCastException("Unable to cast object of type '" + obj.O + "' to type '" + _type.fullName + "'.");
         }
 
         public void Throw(object obj)
@@ -2251,6 +2253,8 @@ namespace VM
                 if (t != null)
                 {
                     err = t.sysObj as Exception;
+                    if (err != null)
+                        m_scriptErrors.AddOrUpdate(err, t);
                 }
             }
             if (err == null)
@@ -2259,9 +2263,8 @@ namespace VM
         }
         public void Rethrow()
         {
-            // Rethrow pops the value on top of the stack and throws it, so the catch block must
-            // leave the exception there.
-            Throw(null);
+            // Rethrow throws the exception of the catch handler it is in.
+            throw m_err;
         }
 
         public void Volatile()
@@ -2271,7 +2274,7 @@ namespace VM
         {
             var r = stack.PopValue() as Ref;
             // The address target is overwritten with the type's default value.
-            r.SetValue(stack, new StackObject(_type.InitObj()));
+            r.SetValue(stack, new StackObject(_type.IsValueType ? _type.InitObj() : null));
         }
 
         public void Ldobj()

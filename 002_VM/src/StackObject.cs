@@ -63,7 +63,18 @@ namespace VM
 
         internal bool _CheckBRTrue()
         {
-            return VT != Object ? I != 0 : O != null;
+            switch (VT)
+            {
+                case Long:
+                    return L != 0;
+                case Float:
+                    return F != 0;
+                case Double:
+                    return D != 0;
+                case Object:
+                    return O != null;
+            }
+            return I != 0;
         }
 
         /// <summary>

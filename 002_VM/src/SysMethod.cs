@@ -184,24 +184,20 @@ namespace VM
             }
             catch (Exception e)
             {
-                // Every host frame the exception passes through appends its trace and method name,
-                // so one CuaException collects the full mixed call path. Other exceptions are
-                // wrapped once and logged before being rethrown.
+                // Reflection wraps what the host method threw; that exception goes on as it is, so
+                // a script catch of its type matches. A CuaException passing through a host frame
+                // gets that frame's trace and method name appended, so it collects the full mixed
+                // call path.
+                if (e is TargetInvocationException && e.InnerException != null)
+                    e = e.InnerException;
                 if (e is CuaException)
                 {
                     var t = e as CuaException;
                     t.traces.AddLast(e.StackTrace);
                     t.traces.AddLast(m_declareType.name + ":" + m_def.Name);
                 }
-                else
-                {
-                    var traces = new LinkedList<string>();
-                    traces.AddLast(e.StackTrace);
-                    traces.AddLast(m_declareType.name + ":" + m_def.Name);
-                    e = new CuaException(e.Message, env, traces, e);
-                }
-                env.logger.Fatal(e.Message, e);
-                throw e;
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e).Throw();
+                throw;
             }
         }
 

@@ -478,6 +478,11 @@ namespace VM
 
         public bool IsInst(object obj)
         {
+            // A script object is checked by its script type, which knows its host base and
+            // interfaces.
+            var cua = obj as CuaInstance;
+            if (cua != null && m_def != typeof(object))
+                return IsAssignableFrom(cua.type);
             return m_def.IsInstanceOfType(obj);
         }
 
