@@ -109,7 +109,7 @@ namespace DG.Tweening
 
         public static TweenerCore<Quaternion, Vector3, QuaternionOptions> DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
-            var t = DOTween.To<Quaternion, QuaternionOptions>(target, () => target.localEulerAngles, v => target.localRotation = Quaternion.Euler(v), endValue, duration);
+            var t = DOTween.To<Quaternion, QuaternionOptions>(target, () => target.localRotation.eulerAngles, v => target.localRotation = Quaternion.Euler(v), endValue, duration);
             t.m_rotation = true;
             t.m_rotateMode = mode;
             return t;

@@ -42,7 +42,6 @@ namespace UnityEngine.Networking
         CancellationTokenSource m_cancel;
         volatile bool m_done;
         string m_error;
-        long m_responseCode;
 
         public UnityWebRequest(string url, string method)
         {
@@ -57,7 +56,6 @@ namespace UnityEngine.Networking
 
         public bool isDone { get { return m_done; } }
         public string error { get { return m_done ? m_error : null; } }
-        public long responseCode { get { return m_responseCode; } }
 
         public void SetRequestHeader(string name, string value) { m_requestHeaders[name] = value; }
 
@@ -96,7 +94,6 @@ namespace UnityEngine.Networking
                     foreach (var h in response.Headers.Concat(response.Content.Headers))
                         headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
                     m_responseHeaders = headers;
-                    m_responseCode = (long)response.StatusCode;
                     if (downloadHandler != null) downloadHandler.m_data = body;
                     if (!response.IsSuccessStatusCode)
                         m_error = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;

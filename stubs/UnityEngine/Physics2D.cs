@@ -44,7 +44,7 @@ namespace UnityEngine
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
             if (m_isKinematic) return;
-            if (mode == ForceMode2D.Impulse) m_velocity += force / m_mass;
+            if (mode == ForceMode2D.Impulse) m_velocity += force * (1 / m_mass);
             else m_force += force;
         }
 
@@ -73,7 +73,7 @@ namespace UnityEngine
         {
             if (!m_isKinematic)
             {
-                m_velocity += (new Vector2(0, Gravity * m_gravityScale) + m_force / m_mass) * dt;
+                m_velocity += (new Vector2(0, Gravity * m_gravityScale) + m_force * (1 / m_mass)) * dt;
                 m_angularVelocity += m_torque / inertia * Mathf.Rad2Deg * dt;
             }
             m_force = Vector2.zero;
@@ -87,10 +87,8 @@ namespace UnityEngine
 
     public partial class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
-
         // The Rigidbody2D on this object or its nearest parent that has one.
-        public Rigidbody2D attachedRigidbody
+        internal Rigidbody2D attachedRigidbody
         {
             get
             {

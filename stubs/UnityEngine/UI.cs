@@ -42,9 +42,6 @@ namespace UnityEngine.UI
 
     public partial class Selectable : UIBehaviour
     {
-        bool m_interactable = true;
-
-        public bool interactable { get { return m_interactable; } set { m_interactable = value; } }
     }
 
     public partial class Button : Selectable
@@ -59,11 +56,9 @@ namespace UnityEngine.UI
     public partial class InputField : Selectable
     {
         public partial class OnChangeEvent : UnityEvent<string> { }
-        public partial class SubmitEvent : UnityEvent<string> { }
 
         string m_text = "";
         OnChangeEvent m_onValueChanged = new OnChangeEvent();
-        SubmitEvent m_onEndEdit = new SubmitEvent();
 
         // Setting a different text raises onValueChanged, as typing does.
         public string text
@@ -79,7 +74,6 @@ namespace UnityEngine.UI
         }
 
         public OnChangeEvent onValueChanged { get { return m_onValueChanged; } set { m_onValueChanged = value; } }
-        public SubmitEvent onEndEdit { get { return m_onEndEdit; } set { m_onEndEdit = value; } }
     }
 
     public partial class Slider : Selectable
