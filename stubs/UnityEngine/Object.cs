@@ -60,6 +60,7 @@ namespace UnityEngine
             {
                 var src = go.m_components[i];
                 var c = (Component)Activator.CreateInstance(src.GetType(), true);
+                if (c is Behaviour) ((Behaviour)c).m_enabled = ((Behaviour)src).m_enabled;
                 map[src] = c;
                 copy.Attach(c);
             }
