@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Util;
-using Config;
 using static Util.UnityHelper;
 
 namespace garderel
@@ -127,7 +126,7 @@ namespace garderel
         /// GetCallBack must be called before this, since m_createCustoms is invoked here to start
         /// the first level.
         /// </summary>
-        public override void Initialize(string mapRes, Action<bool> callbackEnd)
+        public override void Initialize(string mapRes, Action<bool> callbackEnd = null)
         {
             m_scene = GameObjPool.Inst().CreateObjSync(mapRes).transform;
             m_scene.position = Vector3.zero;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DeJson;
-using garderel.pps;
 using Net;
 using UnityEngine;
 using Util;

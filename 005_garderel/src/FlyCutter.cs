@@ -1,7 +1,4 @@
-using BigDataStruct;
 using DG.Tweening;
-using PureMVC.Interfaces;
-using PureMVC.Patterns;
 using System;
 using System.Collections;
 using System.Collections.Generic;

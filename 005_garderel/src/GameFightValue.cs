@@ -1,5 +1,4 @@
 using UnityEngine;
-using BigDataStruct;
 
 namespace garderel {
     /// <summary>

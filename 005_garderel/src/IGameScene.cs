@@ -1,6 +1,3 @@
-using BigDataStruct;
-using PureMVC.Interfaces;
-using PureMVC.Patterns;
 using System;
 using UnityEngine;
 using Util;

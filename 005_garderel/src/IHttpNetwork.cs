@@ -150,7 +150,7 @@ namespace garderel {
 		protected void Process(object proto)
 		{
 			Util.Logger.Instance.Info ("Execute protocol : " + proto.ToString ());
-			var impl = pps.ProtoImpls.manager.GetImpl (proto);
+			var impl = pps.ProtoImpls.manager.GetImpl (proto, 0L);
 			impl.Process ();
 		}
 	}

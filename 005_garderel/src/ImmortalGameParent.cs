@@ -1,4 +1,3 @@
-using BigDataStruct;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -120,6 +119,7 @@ namespace garderel {
             WillBeRemoveEffectId.Add(index);
         }
 
+        protected void BuffEffect(BeAddEffect beAddEffect, int index) { BuffEffect(beAddEffect, index, () => { }, () => { }); }
         protected virtual void BuffEffect(BeAddEffect beAddEffect, int index, Action BeforeAction, Action EndAction) {
             // A BeginTime of 0 marks a buff that has not started, so BeforeAction runs only once,
             // on the first call.
@@ -278,7 +278,7 @@ namespace garderel {
         public BeAddEffect(float HurtOrRestoreBlood) {
             // Positive values mean damage and zero or negative mean healing; the stored value
             // keeps its sign.
-            effect = HurtOrRestoreBlood > 0 ? Effect.HurtBlood : Effect.RestoreBlood;
+            effect = HurtOrRestoreBlood > 0 ? Effect.AttackOnce : Effect.RestoreBloodOnce;
             HurtOrRestore = HurtOrRestoreBlood;
         }
 
@@ -291,7 +291,7 @@ namespace garderel {
         }
 
         public BeAddEffect(float m_ContinueTime, float m_IntervalTime, float HurtOrRestoreBlood) {
-            effect = HurtOrRestoreBlood > 0 ? Effect.DoteHurtBlood : Effect.DoteRestoreBlood;
+            effect = HurtOrRestoreBlood > 0 ? Effect.AttackTimes : Effect.RestoreBloodTimes;
             // The first tick comes one IntervalTime after creation, not at once.
             BeginTime = Time.time;
             ContinueTime = m_ContinueTime + Time.time;

@@ -1,4 +1,3 @@
-using z = BehaviorLib;
 
 namespace garderel {
     public class WaitMainSubStateSwitchComplete : Util.IYieldInstruction {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Util;
 using DG.Tweening;
-using Config;
 using static Util.UnityHelper;
 
 namespace garderel

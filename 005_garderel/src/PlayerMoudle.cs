@@ -1,7 +1,6 @@
 using garderel.cfg;
 using garderel.pps;
 using Util;
-using Util.Event;
 
 using System;
 using System.Collections.Generic;
@@ -195,7 +194,7 @@ namespace garderel {
 		public void OnMainExit() {
 		}
 
-        public UResult ChallengeUpdate(int mapId, int value)
+        public UResult ChallengeUpdate(int mapId, int value = 0)
         {
             int best;
             m_bests.TryGetValue(mapId, out best);
@@ -312,7 +311,7 @@ namespace garderel {
 			return award;
 		}
 
-		public void TryGetSeasonReward(cfg.activity activity, Rank rank, bool ad) {
+		public void TryGetSeasonReward(cfg.activity activity, Rank rank, bool ad = false) {
 			// check expire
 			Season season = TryGetSeason (activity.mapId);
 			DateTime nowTime = DateTime.Now;

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Cua;
 using garderel.cfg;
 using UnityEngine;
 using UnityEngine.UI;

@@ -21,7 +21,7 @@ namespace garderel
     /// Every child of "dynamic" becomes a panel in child order, so panel i pairs with ranks[i] in
     /// SetValues.
     /// </summary>
-    public override void Initialize(string mapRes, System.Action<bool> callbackEnd) {
+    public override void Initialize(string mapRes, System.Action<bool> callbackEnd = null) {
       m_go = Singleton<GameObjPool>.Inst().CreateObjSync(mapRes,true);
       m_go.transform.position = Vector3.zero;
       m_lists.Clear();

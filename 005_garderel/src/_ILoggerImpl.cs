@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using VM;
 using Util;
+using Helper = VM.Helper;
 
 namespace garderel {
     internal class _ILoggerImpl : ILogger, ICrosserBridge {

@@ -9,6 +9,9 @@ namespace Net
         Norm = 0,
         Timeout = 1,
         Error = 2,
+        Nothing = Norm,
+        TIMEOUT = Timeout,
+        PROTOERROR = Error,
     }
 
     /// <summary>

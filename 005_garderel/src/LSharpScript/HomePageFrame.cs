@@ -5,11 +5,7 @@ using DG.Tweening;
 using garderel;
 using garderel.cfg;
 using garderel.tab;
-using Network.Protocol;
-using Network.GlobalRPC;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
-using Util.CG.Mesh;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 

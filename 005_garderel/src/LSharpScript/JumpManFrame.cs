@@ -4,11 +4,8 @@ using DG.Tweening;
 using garderel;
 using garderel.cfg;
 using garderel.tab;
-using Network.Protocol;
 using UnityEngine.UI;
 using System.Collections;
-using UnityEngine.UI.Extensions;
-using Polaris.Util;
 using UnityEngine.EventSystems;
 namespace garderel.LSharpScript
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Util;
-using system;
 using garderel;
 using garderel.cfg;
 

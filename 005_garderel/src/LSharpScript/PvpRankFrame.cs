@@ -1,8 +1,6 @@
 using garderel;
 using garderel.cfg;
 using garderel.tab;
-using LSharpSuper;
-using system;
 using UnityEngine;
 using UnityEngine.UI;
 using Util;
@@ -86,7 +84,7 @@ namespace garderel.LSharpScript
         {
             __LoadComponet(api.transform);
             // The list item template has to be set before __DoInit initialises the list.
-            clip_list.listItem = load(typeof(PvpRankItemPanel).Name);
+            clip_list.listItem = ILSharpWrapper.load(typeof(PvpRankItemPanel).Name);
             __DoInit();
             base.OnInitialize(api);
 

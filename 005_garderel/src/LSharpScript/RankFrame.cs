@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Util;
-using system;
 using garderel;
 using garderel.cfg;
 
@@ -45,7 +44,7 @@ namespace garderel.LSharpScript
         {
             __LoadComponet(api.transform);
             // The template has to be set before the list is initialised in __DoInit.
-            clip_list.listItem = load(typeof(PvpRankItemPanel).Name);
+            clip_list.listItem = ILSharpWrapper.load(typeof(PvpRankItemPanel).Name);
             __DoInit();
             base.OnInitialize(api);
 

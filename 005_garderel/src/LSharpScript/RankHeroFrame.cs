@@ -7,7 +7,7 @@ using garderel.pps;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using garderel.HttpNetwork;
+using static garderel.HttpNetwork;
 
 namespace garderel.LSharpScript
 {

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using garderel.cfg;
 using garderel.tab;
 using garderel.pps;
-using garderel.HttpNetwork;
+using static garderel.HttpNetwork;
 using System;
 using System.Collections;
 using System.Collections.Generic;

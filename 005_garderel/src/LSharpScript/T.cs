@@ -1,5 +1,4 @@
 using UnityEngine;
-using z = BehaviorLib;
 
 namespace garderel.LSharpScript {
     public class T

@@ -1,4 +1,5 @@
 using Net;
+using Util;
 
 namespace garderel.pps
 {
