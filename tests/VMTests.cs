@@ -105,6 +105,19 @@ public class VMTests
     }
 
     [Fact]
+    public void GameFeatures()
+    {
+        Same("Game", "Enums");
+        Same("Game", "Strings", new[] { typeof(int), typeof(string) }, 12, "ab");
+        Same("Game", "Iterators");
+        Same("Game", "Members");
+        Same("Game", "HostStructs");
+        Same("Game", "HostGenerics");
+        Same("Game", "Checked", new[] { typeof(int), typeof(int) }, 1, 2);
+        Same("Game", "Checked", new[] { typeof(int), typeof(int) }, int.MaxValue, 2);
+    }
+
+    [Fact]
     public void Exceptions()
     {
         Same("Errors", "ParseOr", new[] { typeof(string) }, "12");

@@ -157,15 +157,21 @@ namespace VM
         internal IMethod GetMethodVirtual(IMethod method)
         {
             CuaType ctype = type as CuaType;
+            var dname = method.declareType.fullName;
+            // An explicit implementation of a generic interface is named as C# writes the
+            // interface: Ns.IFace<Ns.Arg>.Method.
+            var gargs = method.declareType.gargs;
+            if (gargs != null && gargs.Count > 0 && dname.IndexOf('`') > 0)
+                dname = Helper.GetTypeName(new System.Text.StringBuilder(), dname.Substring(0, dname.IndexOf('`')), gargs);
             if (ctype != null)
             {
                 // The qualified name also matches an explicit interface implementation in the
                 // runtime type.
-                return ctype.FindMethod(method.name, method.declareType.fullName + "." + method.name, method.mtypes,true);
+                return ctype.FindMethod(method.name, dname + "." + method.name, method.mtypes,true);
             }
             else
             {
-                return (type as ISysType).FindMethod(method.name, method.declareType.fullName + "." + method.name, method.mtypes,true,Mono.Cecil.MetadataToken.Zero);
+                return (type as ISysType).FindMethod(method.name, dname + "." + method.name, method.mtypes,true,Mono.Cecil.MetadataToken.Zero);
             }
         }
 

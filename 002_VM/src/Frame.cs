@@ -522,6 +522,14 @@ namespace VM
                     case Code.Add:
                         Add();
                         break;
+                    case Code.Add_Ovf:
+                    case Code.Add_Ovf_Un:
+                    case Code.Sub_Ovf:
+                    case Code.Sub_Ovf_Un:
+                    case Code.Mul_Ovf:
+                    case Code.Mul_Ovf_Un:
+                        Ovf(op.code);
+                        break;
 
                     case Code.Sub:
                         Sub();
@@ -736,9 +744,17 @@ namespace VM
                     case Code.Newarr:
                         NewArr(op.TokenType);
                         break;
-                    // The constrained prefix has no effect here. The following callvirt does its
-                    // own dispatch.
+                    // The constrained prefix has no effect here: the following callvirt does its
+                    // own dispatch, except ToString on a script enum, which gives the member name.
                     case Code.Constrained:
+                        var next = method.opCodes[codePos];
+                        if (op.TokenType is CuaType && op.TokenType.IsEnum && next.code == Code.Callvirt && next.TokenMethod.name == "ToString" && next.TokenMethod.paramscount == 0)
+                        {
+                            var v = Convert.ToInt64((stack.PopValue() as Ref).GetValue(stack));
+                            var f = ((CuaType)op.TokenType).def.Fields.FirstOrDefault(it => it.IsStatic && it.HasConstant && Convert.ToInt64(it.Constant) == v);
+                            stack.PushValue(f != null ? f.Name : v.ToString());
+                            codePos++;
+                        }
                         break;
                     case Code.Isinst:
                         Isinst(op.TokenType);
@@ -1171,6 +1187,44 @@ namespace VM
                     default:
                         throw new NotImplementedException();
                 }
+            }
+        }
+        /// <summary>
+        /// Checked add, sub and mul (C# checked arithmetic) on two int or two long operands; the
+        /// .un forms work on the unsigned values. Overflow throws OverflowException.
+        /// </summary>
+        public void Ovf(Code code)
+        {
+            var A = stack.Pop();
+            var B = stack.Pop();
+            switch (B.VT)
+            {
+                case StackObject.ValueType.Integer:
+                    uint ua = unchecked((uint)A.I), ub = unchecked((uint)B.I);
+                    switch (code)
+                    {
+                        case Code.Add_Ovf: stack.Push(checked(B.I + A.I)); break;
+                        case Code.Sub_Ovf: stack.Push(checked(B.I - A.I)); break;
+                        case Code.Mul_Ovf: stack.Push(checked(B.I * A.I)); break;
+                        case Code.Add_Ovf_Un: stack.Push(checked(ub + ua)); break;
+                        case Code.Sub_Ovf_Un: stack.Push(checked(ub - ua)); break;
+                        default: stack.Push(checked(ub * ua)); break;
+                    }
+                    break;
+                case StackObject.ValueType.Long:
+                    ulong la = unchecked((ulong)A.L), lb = unchecked((ulong)B.L);
+                    switch (code)
+                    {
+                        case Code.Add_Ovf: stack.Push(checked(B.L + A.L)); break;
+                        case Code.Sub_Ovf: stack.Push(checked(B.L - A.L)); break;
+                        case Code.Mul_Ovf: stack.Push(checked(B.L * A.L)); break;
+                        case Code.Add_Ovf_Un: stack.Push(checked(lb + la)); break;
+                        case Code.Sub_Ovf_Un: stack.Push(checked(lb - la)); break;
+                        default: stack.Push(checked(lb * la)); break;
+                    }
+                    break;
+                default:
+                    throw new NotImplementedException();
             }
         }
         public void Sub()
@@ -1834,9 +1888,11 @@ namespace VM
             {
                 var objs = GetArgs(sysMethod);
                 object obj = null;
+                Ref objRef = null;
                 if (!sysMethod.isStatic)
                 {
                     obj = stack.PopValue();
+                    objRef = obj as Ref;
                     if (obj is Ref)
                         obj = (obj as Ref).GetValue(stack);
                 }
@@ -1864,6 +1920,10 @@ namespace VM
                     }
                 }
                 var ret = sysMethod.Invoke(env, obj, objs);
+                // A host struct reached through an address (say an array element) is a boxed copy,
+                // so what the method changed in it is written back.
+                if (objRef != null && obj != null && obj.GetType().IsValueType && !obj.GetType().IsPrimitive)
+                    objRef.SetValue(stack, new StackObject(obj));
                 // A script struct that host code returns (say from a List) is a copy, as in the CLR.
                 if (env.context.HasRet(sysMethod))
                     stack.PushValue(ret is CuaInstance ? Helper.PerformMemberwiseClone(ret) : ret);
@@ -1924,9 +1984,13 @@ namespace VM
         {
             var value = stack.Pop();
             object instance = stack.PopValue();
+            var r = instance as Ref;
             if (instance is Ref)
                 instance = (instance as Ref).GetValue(stack);
             field.__SetValue(instance, value);
+            // A host struct reached through an address is a boxed copy, so it is written back.
+            if (r != null && instance != null && instance.GetType().IsValueType)
+                r.SetValue(stack, new StackObject(instance));
         }
         private void Stsfld(IFieldDirectVisit field)
         {

@@ -610,7 +610,6 @@ namespace VM
                         TokenInteger = body.addr[((Mono.Cecil.Cil.Instruction)_p).Offset];
                         break;
                     case Mono.Cecil.Cil.Code.Constrained:
-                        break;
                     case Mono.Cecil.Cil.Code.Box:
                     case Mono.Cecil.Cil.Code.Castclass:
                     case Mono.Cecil.Cil.Code.Ldobj:
