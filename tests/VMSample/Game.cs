@@ -87,11 +87,13 @@ namespace VMSample
             var grid = new Vector2[1];
             grid[0] = new Vector2(3, 4);
             grid[0] = Vector2.Normalize(grid[0]);
+            var points = new System.Drawing.Point[1];
+            points[0].Offset(2, 3);
             var map = new Dictionary<int, Item> { { 1, new Item(5, "a") }, { 2, new Item(6, "b") } };
             int scores = 0;
             foreach (var kv in map)
                 scores += kv.Key * kv.Value.score;
-            return v.X + v.Y + arr[1].Y + scores + grid[0].Y;
+            return v.X + v.Y + arr[1].Y + scores + grid[0].Y + points[0].Y;
         }
         public static int HostGenerics()
         {
