@@ -97,6 +97,7 @@ public class VMTests
     public void GenericsLambdasSwitches()
     {
         Same("Generics", "SortAndIndex");
+        Same("Generics", "NewOfParameter");
         Same("Lambdas", "Closures", new[] { typeof(int) }, 3);
         foreach (var n in new[] { 0, 3, 5, 7, -1 })
             Same("Switches", "Int", new[] { typeof(int) }, n);
@@ -113,6 +114,7 @@ public class VMTests
         Same("Game", "Members");
         Same("Game", "HostStructs");
         Same("Game", "HostGenerics");
+        Same("Game", "TypeKeys");
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, 1, 2);
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, int.MaxValue, 2);
     }

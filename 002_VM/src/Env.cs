@@ -404,7 +404,9 @@ namespace VM
 
             protected override IType Inst(Env env, GenericInstanceType git, IType[] args)
             {
-                var sys = env.FindSysType(git).MakeGenericType(Array.ConvertAll(args, it => it.type));
+                // Type arguments become IType, as in NewArr, since scripts carry types as IType
+                // values: a Dictionary<Type, int> keeps each script type apart.
+                var sys = env.FindSysType(git).MakeGenericType(Array.ConvertAll(args, it => it.type == typeof(Type) ? typeof(IType) : it.type));
                 var ret = env.m_sysTypes.GetType(env, sys, args);
                 env.Add(ret);
                 return ret;
@@ -443,7 +445,8 @@ namespace VM
                 ret.gargs = new IType[inst.GenericArguments.Count];
                 for (int k = 0; k < inst.GenericArguments.Count; k++)
                 {
-                    ret.gargs[k] = this.GetType(inst.GenericArguments[k], declareType.gargs, caller?.mtypes.gargs);
+                    // The arguments are written in the caller's terms (its type's and its own).
+                    ret.gargs[k] = this.GetType(inst.GenericArguments[k], caller?.declareType.gargs, caller?.mtypes.gargs);
                 }
             }
             else

@@ -106,6 +106,15 @@ namespace VMSample
             items.Sort(cmp);
             return idx * 100 + tags.Count * 10 + items[0].score;
         }
+        public static int TypeKeys()
+        {
+            var ids = new Dictionary<Type, int>();
+            ids.Add(typeof(Dog), 1);
+            ids.Add(typeof(Cat), 2);
+            var types = new Dictionary<int, Type> { { 2, typeof(Cat) } };
+            object c = new Cat();
+            return ids[c.GetType()] * 10 + ids[typeof(Dog)] + (types[2] == c.GetType() ? 100 : 0);
+        }
         public static int Checked(int a, int b)
         {
             try { return checked(a + b); }

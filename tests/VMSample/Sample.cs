@@ -137,8 +137,14 @@ namespace VMSample
         public T Get() { return value; }
     }
 
+    public class Maker<T> where T : new()
+    {
+        public T Make() { return new T(); }
+    }
+
     public static class Generics
     {
+        public static int NewOfParameter() { return new Maker<Cat>().Make().lives + new Maker<List<int>>().Make().Count; }
         public static string SortAndIndex()
         {
             var list = new List<Item> { new Item(3, "c"), new Item(1, "a"), new Item(2, "b") };
