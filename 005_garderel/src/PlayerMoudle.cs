@@ -228,7 +228,7 @@ namespace garderel {
                             m_seasons.RemoveAt(i);
                         }
                     }
-                    else if (CSingleton<tab.activity>.Inst().Find(it.mapId) == null) {
+                    else if (CSingleton<tab.activity>.Inst().Find(act => act.mapId == it.mapId) == null) {
                         bSave = true;
                         m_seasons.RemoveAt(i);
                     }

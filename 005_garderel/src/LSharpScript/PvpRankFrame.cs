@@ -171,8 +171,9 @@ namespace garderel.LSharpScript
         {
             // Only the rank for this screen's type and map counts; updates for other boards are
             // ignored.
-            if (rank.type == m_rank.type && rank.mId == m_rank.mId)
+            if (rank.type == pps.ProtoRankType.Pvp && rank.mId == m_activity.mapId)
             {
+                m_rank = rank;
                 clip_list.SetValues(rank.players.ToArray());
                 UnityHelper.Hide(failShow);
                 // myRank is zero-based, with a negative value for unranked; it is shown one-based,
