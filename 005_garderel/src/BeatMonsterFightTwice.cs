@@ -123,10 +123,9 @@ namespace garderel
         }
 
         private string CreateName() {
-            // Random.Range(int,int) excludes its upper bound, so with Count-1 as the bound the
-            // last first and last name are never picked. A list with one entry gives Range(0,0),
-            // which returns 0; an empty list throws.
-            return m_firsts[Random.Range(0, m_firsts.Count - 1)] + m_lasts[Random.Range(0, m_lasts.Count - 1)];
+            // Random.Range(int,int) excludes its upper bound, so Count as the bound lets every
+            // first and last name be picked; an empty list throws.
+            return m_firsts[Random.Range(0, m_firsts.Count)] + m_lasts[Random.Range(0, m_lasts.Count)];
         }
 
         private void Update() {

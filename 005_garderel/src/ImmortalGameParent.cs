@@ -148,9 +148,9 @@ namespace garderel {
         }
 
         protected virtual void DestoryEffect() {
-            // Ids are removed from the back so that earlier removals do not shift later indexes.
-            // This only holds if the ids were added in rising order without duplicates.
-            for (int i = WillBeRemoveEffectId.Count - 1; i >= 0; i--) {
+            // The callers walk the effects backwards, so the ids come in falling order: removing
+            // them in that order keeps the later (lower) indexes valid.
+            for (int i = 0; i < WillBeRemoveEffectId.Count; i++) {
                 InMeEffect.RemoveAt(WillBeRemoveEffectId[i]);
             }
             WillBeRemoveEffectId.Clear();
@@ -276,9 +276,9 @@ namespace garderel {
         public float HurtOrRestore;
 
         public BeAddEffect(float HurtOrRestoreBlood) {
-            // Positive values mean damage and zero or negative mean healing; the stored value
+            // Positive values mean healing and zero or negative mean damage; the stored value
             // keeps its sign.
-            effect = HurtOrRestoreBlood > 0 ? Effect.AttackOnce : Effect.RestoreBloodOnce;
+            effect = HurtOrRestoreBlood > 0 ? Effect.RestoreBloodOnce : Effect.AttackOnce;
             HurtOrRestore = HurtOrRestoreBlood;
         }
 
@@ -291,7 +291,7 @@ namespace garderel {
         }
 
         public BeAddEffect(float m_ContinueTime, float m_IntervalTime, float HurtOrRestoreBlood) {
-            effect = HurtOrRestoreBlood > 0 ? Effect.AttackTimes : Effect.RestoreBloodTimes;
+            effect = HurtOrRestoreBlood > 0 ? Effect.RestoreBloodTimes : Effect.AttackTimes;
             // The first tick comes one IntervalTime after creation, not at once.
             BeginTime = Time.time;
             ContinueTime = m_ContinueTime + Time.time;

@@ -104,12 +104,17 @@ namespace UnityEngine
             return m_placeholder ? AddMissing<T>() : default(T);
         }
 
-        // On a placeholder a missing component of a concrete type is added.
+        // On a placeholder a missing component of a concrete type is added; the Transform fields its prefab would
+        // have set point at the placeholder's children named like the fields.
         T AddMissing<T>()
         {
             var type = typeof(T);
             if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type)) return default(T);
-            return (T)(object)AddComponent(type);
+            var c = AddComponent(type);
+            foreach (var field in type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+                if (typeof(Transform).IsAssignableFrom(field.FieldType) && field.GetValue(c) == null)
+                    field.SetValue(c, transform.Find(field.Name));
+            return (T)(object)c;
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)

@@ -97,7 +97,20 @@ namespace UnityEngine
 
         public int childCount { get { return m_children.Count; } }
 
-        public Transform GetChild(int index) { return m_children[index]; }
+        // On a placeholder the missing children up to index are made (named by their index).
+        public Transform GetChild(int index)
+        {
+            while (m_gameObject.m_placeholder && m_children.Count <= index) MakeChild(m_children.Count.ToString());
+            return m_children[index];
+        }
+
+        Transform MakeChild(string name)
+        {
+            var go = new GameObject(name, typeof(RectTransform), false);
+            go.m_placeholder = true;
+            go.transform.SetParent(this, false);
+            return go.transform;
+        }
 
         // Finds a child by name or by a "a/b" path. On a placeholder the missing children are made.
         public Transform Find(string path)
@@ -117,10 +130,7 @@ namespace UnityEngine
                 if (next == null)
                 {
                     if (!t.m_gameObject.m_placeholder) return null;
-                    var go = new GameObject(part, typeof(RectTransform), false);
-                    go.m_placeholder = true;
-                    go.transform.SetParent(t, false);
-                    next = go.transform;
+                    next = t.MakeChild(part);
                 }
                 t = next;
             }
