@@ -399,11 +399,11 @@ namespace garderel
                 {
                     m_thunderDamage += thunderDamage;
                     if (!string.IsNullOrEmpty(hurtAudio)) Singleton<MusicManager>.Inst().PlaySound(hurtAudio, 1f);
-                    if (!string.IsNullOrEmpty(hurtAudio)) Singleton<MusicManager>.Inst().PlaySound(hurtAudio1, 1f);
+                    if (!string.IsNullOrEmpty(hurtAudio1)) Singleton<MusicManager>.Inst().PlaySound(hurtAudio1, 1f);
                     {
                         int i = UnityEngine.Random.Range(0, 3);
                         float pitch = UnityEngine.Random.Range(1f, 1.5f);
-                        if (!string.IsNullOrEmpty(hurtAudio)) Singleton<MusicManager>.Inst().PlaySound(hurtElectic[i], pitch);
+                        if (!string.IsNullOrEmpty(hurtElectic[i])) Singleton<MusicManager>.Inst().PlaySound(hurtElectic[i], pitch);
                     }
                     if (!string.IsNullOrEmpty(hurtFx)) FXControl.CombatAutoDestroy(hurtFx, target.transform.position, 1f);
                     m_map.m_cor.StartCoroutine(ThunderHurt());

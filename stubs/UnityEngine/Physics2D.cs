@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Rigidbody2D, UnityEngine.Collider2D, UnityEngine.BoxCollider2D and UnityEngine.ForceMode2D.
 // Bodies integrate velocity, gravity (-9.81 y, times gravityScale), forces and torque at each fixed step of
 // EngineLoop. A kinematic body still moves by its velocity but gravity and forces do not act on it.
-// Contacts are not computed: they come from EngineLoop.Trigger.
+// Contacts are not computed: they come from EngineLoop.Trigger, and a body lands on the ground under it (the
+// blank placeholder scenes have no floor) through EngineLoop.Rest: it then stays still until pushed up.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -24,6 +25,7 @@ namespace UnityEngine
         float m_mass = 1;
         Vector2 m_force;
         float m_torque;
+        bool m_resting;
 
         internal Rigidbody2D() { }
 
@@ -69,8 +71,24 @@ namespace UnityEngine
                 if (!body.m_destroyed && body.gameObject.activeInHierarchy && body.gameObject.InScene) body.Step(dt);
         }
 
+        internal void Rest()
+        {
+            m_resting = true;
+            m_velocity = Vector2.zero;
+            m_angularVelocity = 0;
+        }
+
         void Step(float dt)
         {
+            if (m_resting && m_velocity.y <= 0 && m_force.y <= 0)
+            {
+                m_velocity = Vector2.zero;
+                m_angularVelocity = 0;
+                m_force = Vector2.zero;
+                m_torque = 0;
+                return;
+            }
+            m_resting = false;
             if (!m_isKinematic)
             {
                 m_velocity += (new Vector2(0, Gravity * m_gravityScale) + m_force * (1 / m_mass)) * dt;
@@ -82,6 +100,15 @@ namespace UnityEngine
             var p = t.position;
             t.position = new Vector3(p.x + m_velocity.x * dt, p.y + m_velocity.y * dt, p.z);
             if (m_angularVelocity != 0) t.rotation = Quaternion.Euler(0, 0, m_angularVelocity * dt) * t.rotation;
+        }
+    }
+
+    public static partial class EngineLoop
+    {
+        // The body on an object lands on the ground under it.
+        public static void Rest(GameObject go)
+        {
+            go.GetComponent<Rigidbody2D>().Rest();
         }
     }
 

@@ -10,6 +10,7 @@
 //   type <path> <text>            set the text of the InputField at a path
 //   slide <path> <value>          set the value of the Slider at a path
 //   trigger <pathA> <pathB> [exit] a trigger contact (enter, or exit) between two objects
+//   rest <path>                   the body at a path lands on the ground under it and stays until pushed up
 //   screens                       the open screens with their texts, inputs, sliders and shown buttons
 //   tree <path>                   the active objects under a path with their world positions
 //   quit
@@ -77,6 +78,7 @@ static class Program
             case "type": Get<InputField>(a[1]).text = string.Join(" ", a.Skip(2)); Advance(FrameTime); break;
             case "slide": Get<Slider>(a[1]).value = float.Parse(a[2], Inv); Advance(FrameTime); break;
             case "trigger": EngineLoop.Trigger(Find(a[1]).gameObject, Find(a[2]).gameObject, a.Length < 4 || a[3] != "exit"); Advance(FrameTime); break;
+            case "rest": EngineLoop.Rest(Find(a[1]).gameObject); Advance(FrameTime); break;
             case "screens": foreach (var root in Roots()) Screen(root); break;
             case "tree": Tree(Find(a[1]), a[1]); break;
             default: throw new ArgumentException("unknown command " + a[0]);

@@ -20,7 +20,8 @@ namespace garderel
     // A game's data on a collider: its width and what it belongs to.
     public class CollisionParam : MonoBehaviour
     {
-        public float width;
+        // A blank placeholder piece is taken as one unit wide, the size of a default collider.
+        public float width = 1;
         public object value;
     }
 

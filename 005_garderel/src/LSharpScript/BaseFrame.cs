@@ -527,6 +527,28 @@ DisplayHp();
 }
         }
         
+        protected override void OnFingerHandler(FingerEvent eventData)
+        {
+Vector2 point;
+// A press on the left half of the screen punches on the left, otherwise on the right.
+if(eventData.GetType()==typeof(FingerDownEvent)&&Framework.ScreenToRectangleLocal(eventData.Position,out point,null))
+{
+if(m_cutTree.Punch(point.x<0))
+{
+m_score++;
+score.text=m_score.ToString();
+m_hp.current+=m_awardHp;
+}
+else
+{
+// A punch into a branch stops the game; the results come after the death is shown.
+m_prepared=false;
+m_cutTree.PlayerDie();
+api.coroutineHelper.StartCoroutine(CrashDeath());
+}
+}
+        }
+        
         private System.Collections.IEnumerator CrashDeath()
         {
             yield return WaitSeconds.Delay(1f,TimeType.FightAnimTime);

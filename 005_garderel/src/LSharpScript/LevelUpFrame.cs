@@ -74,7 +74,6 @@ namespace garderel.LSharpScript
             succeed.onClick.AddListener(delegate()
             {
                 GuiManager.Inst().HideFrame(api.name);
-                GuiManager.Inst().ShowFrame(typeof(HomePageFrame).Name);
                 // Last() is taken as the highest configured level; the level only rises while the
                 // next level number is within that id.
                 var lastLvCfg = CSingleton<tab.lvl>.Inst().Last();
@@ -90,13 +89,15 @@ namespace garderel.LSharpScript
                     // coins are still saved.
                     HSingleton<PlayerModule>.Inst().coin = m_levelUp.player.coin.current;
                 }
+                // Home is shown after the save, so it shows the new level and coins.
+                GuiManager.Inst().ShowFrame(typeof(HomePageFrame).Name);
             });
             failed.onClick.AddListener(delegate()
             {
                 GuiManager.Inst().HideFrame(api.name);
-                GuiManager.Inst().ShowFrame(typeof(HomePageFrame).Name);
                 // A loss keeps whatever coins are left after the run; nothing is refunded.
                 HSingleton<PlayerModule>.Inst().coin = m_levelUp.player.coin.current;
+                GuiManager.Inst().ShowFrame(typeof(HomePageFrame).Name);
             });
             m_sliderRc = costPerSec.GetComponent<RectTransform>();	
         }

@@ -120,6 +120,12 @@ HintClickAnyWhereBtn = transform.Find("@HintClickAnyWhereBtn").GetComponent<Unit
             }
         }
 
+        protected override void OnFingerHandler(FingerEvent eventData)
+        {
+            // Each press is a jump while the player is alive.
+            if (m_alive && eventData.GetType() == typeof(FingerDownEvent)) m_tripleJump.Jump();
+        }
+
         /// <summary>
         /// The win flag is ignored; every result ends the run the same way.
         /// </summary>
