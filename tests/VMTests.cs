@@ -98,6 +98,7 @@ public class VMTests
     {
         Same("Generics", "SortAndIndex");
         Same("Generics", "NewOfParameter");
+        Same("Generics", "MakersApart");
         Same("Lambdas", "Closures", new[] { typeof(int) }, 3);
         foreach (var n in new[] { 0, 3, 5, 7, -1 })
             Same("Switches", "Int", new[] { typeof(int) }, n);
@@ -115,6 +116,9 @@ public class VMTests
         Same("Game", "HostStructs");
         Same("Game", "HostGenerics");
         Same("Game", "TypeKeys");
+        Same("Game", "FieldsFound");
+        Same("Game", "KeyField");
+        Same("Game", "MemberCompare");
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, 1, 2);
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, int.MaxValue, 2);
     }

@@ -46,7 +46,7 @@ namespace VM
         private static Dictionary<Type, DelegateBridge.IBridge> m_bridges = new Dictionary<Type, DelegateBridge.IBridge>();
         /// <summary>
         /// Registers redirections for array initialisation, the Activator.CreateInstance overloads,
-        /// typeof handles and object.GetType, keyed by their MethodBase.
+        /// the IsDefined extensions, typeof handles and object.GetType, keyed by their MethodBase.
         /// </summary>
         static Env()
         {
@@ -66,6 +66,9 @@ namespace VM
                 else if (def.Name == "CreateInstance" && def.GetParameters().Length == 2)
                     m_redirections.Add(def, Redirections.CreateInstance2);
             }
+            foreach (var isDefined in typeof(CustomAttributeExtensions).GetMethods())
+                if (isDefined.Name == "IsDefined")
+                    m_redirections.Add(isDefined, Redirections.IsDefined);
             def = typeof(Type).GetMethod("GetTypeFromHandle");
             m_redirections.Add(def, Redirections.GetTypeFromHandle);
             def = typeof(object).GetMethod("GetType");
@@ -404,9 +407,9 @@ namespace VM
 
             protected override IType Inst(Env env, GenericInstanceType git, IType[] args)
             {
-                // Type arguments become IType, as in NewArr, since scripts carry types as IType
-                // values: a Dictionary<Type, int> keeps each script type apart.
-                var sys = env.FindSysType(git).MakeGenericType(Array.ConvertAll(args, it => it.type == typeof(Type) ? typeof(IType) : it.type));
+                // A Type argument becomes IType (Helper.ScriptSide): a Dictionary<Type, int> keeps
+                // each script type apart.
+                var sys = env.FindSysType(git).MakeGenericType(Array.ConvertAll(args, it => Helper.ScriptSide(it.type)));
                 var ret = env.m_sysTypes.GetType(env, sys, args);
                 env.Add(ret);
                 return ret;

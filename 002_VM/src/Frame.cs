@@ -1632,8 +1632,8 @@ namespace VM
         {
             var length = stack.PopAsInteger();
             // Arrays of Type become arrays of IType, because type tokens are carried as IType
-            // values at runtime.
-            Type t = ilType.type == typeof(Type) ? typeof(IType) : ilType.type;
+            // values at runtime (and so for the other reflection wrappers).
+            Type t = Helper.ScriptSide(ilType.type);
             var arr = Array.CreateInstance(t, length);
             // Script structs start as their default value, not null.
             if (ilType is CuaType && ilType.IsValueType && !ilType.IsEnum)

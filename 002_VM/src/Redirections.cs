@@ -74,6 +74,15 @@ namespace VM
         }
 
         /// <summary>
+        /// The extension form member.IsDefined(attributeType[, inherit]) on a member wrapper; the
+        /// inherit flag defaults to true, as in the extension.
+        /// </summary>
+        public static object IsDefined(Env env, object self, object[] args, IType[] genArgs)
+        {
+            return (args[0] as IMemberInfo).IsDefined(args[1] as IType, args.Length < 3 || Convert.ToBoolean(args[2]));
+        }
+
+        /// <summary>
         /// Fills a preallocated primitive array from raw little-endian bytes, for example the bytes
         /// 01 00 02 00 give a short[] of { 1, 2 }. The source is a byte[] or a CuaField's initial
         /// value. The element count comes from the byte length, so the target must hold at least
@@ -206,6 +215,10 @@ namespace VM
                 case "Equals":
                     // Equals always reports false, even for the same member.
                     return false;
+                case "op_Equality":
+                    return args[0] == args[1];
+                case "op_Inequality":
+                    return args[0] != args[1];
                 default:
                     throw new NotSupportedException("Reflection not support! " + mdef.DeclaringType.Name + ":" + mdef.Name);
             }

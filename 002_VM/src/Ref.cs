@@ -217,6 +217,21 @@ namespace VM
         internal static readonly global::VM.IMethod[] NullMethods = new IMethod[0];
 
         static System.Collections.Generic.Dictionary<Type, uint> m_primitiveCaches;
+
+        /// <summary>
+        /// Scripts hold reflection objects as the interpreter's wrappers (typeof gives an IType,
+        /// GetFields an IField[], ...), so host generics and arrays over those types are made over
+        /// the wrappers, and signatures compare the two (and arrays of them) as the same.
+        /// </summary>
+        static readonly System.Collections.Generic.Dictionary<Type, Type> m_wrappers = new System.Collections.Generic.Dictionary<Type, Type> {
+            { typeof(Type), typeof(IType) }, { typeof(System.Reflection.FieldInfo), typeof(IField) },
+            { typeof(System.Reflection.MethodInfo), typeof(IMethod) }, { typeof(System.Reflection.PropertyInfo), typeof(IProperty) } };
+        internal static Type ScriptSide(Type t) {
+            Type w;
+            if (t.IsArray && t.GetArrayRank() == 1)
+                return ScriptSide(t.GetElementType()).MakeArrayType();
+            return m_wrappers.TryGetValue(t, out w) ? w : t;
+        }
         
         static Helper() {
             m_primitiveCaches = new System.Collections.Generic.Dictionary<Type, uint>();

@@ -39,7 +39,7 @@ namespace VM
             m_types = mtypes;
             if (def.IsGenericMethodDefinition)
             {
-                m_def = (def as MethodInfo).MakeGenericMethod(Array.ConvertAll(mtypes.gargs, it => it.type));
+                m_def = (def as MethodInfo).MakeGenericMethod(Array.ConvertAll(mtypes.gargs, it => Helper.ScriptSide(it.type)));
             }
             else
                 m_def = def;

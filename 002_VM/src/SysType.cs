@@ -296,7 +296,7 @@ namespace VM
                     {
                         t = t.GetElementType();
                     }
-                    if (t != rargs[i].type)
+                    if (Helper.ScriptSide(t) != Helper.ScriptSide(rargs[i].type))
                         return false;
                 }
 
@@ -317,7 +317,7 @@ namespace VM
             }
             else
             {
-                if (mtypes.returnType != null && (m as MethodInfo).ReturnType != mtypes.returnType.type)
+                if (mtypes.returnType != null && Helper.ScriptSide((m as MethodInfo).ReturnType) != Helper.ScriptSide(mtypes.returnType.type))
                     return false;
             }
 
@@ -325,12 +325,13 @@ namespace VM
         }
 
         /// <summary>
-        /// Reuses the cached wrapper for the same reflected method; an earlier entry with a zero
+        /// Reuses the cached wrapper for the same reflected method and generic arguments (script
+        /// types all close a host generic method over CuaInstance); an earlier entry with a zero
         /// token gets the later nonzero token, and a nonzero token is never replaced.
         /// </summary>
         SysMethod Find(MethodBase m, IType[] gargs, MetadataToken token)
         {
-            int index = m_methods.FindIndex(it => it.Value.def == m);
+            int index = m_methods.FindIndex(it => it.Value.def == m && Helper.ArgTypesMatch(it.Value.mtypes.gargs, gargs));
             if (index >= 0)
             {
                 var v = m_methods[index];
@@ -379,7 +380,7 @@ namespace VM
                         && m.GetParameters().Length == mtypes.args.Length
                         && m.IsGenericMethodDefinition && m.ContainsGenericParameters && m.GetGenericArguments().Length == mtypes.gargs.Length)
                     {
-                        m = m.MakeGenericMethod(Array.ConvertAll(mtypes.gargs, it => it.type));
+                        m = m.MakeGenericMethod(Array.ConvertAll(mtypes.gargs, it => Helper.ScriptSide(it.type)));
                         if (ArgTypesMatch(m, mtypes))
                         {
                             return Find(m, mtypes.gargs, token);

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Numerics;
+using System.Reflection;
 using System.Text;
 
 namespace VMSample
@@ -22,6 +23,13 @@ namespace VMSample
         public event Action<int> Hit;
         public Outer() { Made++; }
         public void Fire(int x) { if (Hit != null) Hit(x); }
+    }
+
+    public class KeyAttribute : Attribute { }
+    public class Keyed
+    {
+        public int a;
+        [Key] public int id = 4;
     }
 
     public static class Game
@@ -114,6 +122,23 @@ namespace VMSample
             var types = new Dictionary<int, Type> { { 2, typeof(Cat) } };
             object c = new Cat();
             return ids[c.GetType()] * 10 + ids[typeof(Dog)] + (types[2] == c.GetType() ? 100 : 0);
+        }
+        public static string FieldsFound()
+        {
+            var fields = typeof(Item).GetFields();
+            var tag = Array.Find(fields, f => f.FieldType == typeof(string));
+            var names = new List<FieldInfo>(fields).ConvertAll(f => f.Name);
+            return tag.Name + "," + tag.GetValue(new Item(1, "x")) + "," + string.Join(",", names.ToArray());
+        }
+        public static string KeyField()
+        {
+            var key = Array.Find(typeof(Keyed).GetFields(), f => f.IsDefined(typeof(KeyAttribute)));
+            return key.Name + key.GetValue(new Keyed());
+        }
+        public static int MemberCompare()
+        {
+            var tag = typeof(Item).GetField("tag");
+            return (tag != null ? 1 : 0) + (tag == typeof(Item).GetField("score") ? 10 : 0) + (typeof(Item) != typeof(Keyed) ? 100 : 0);
         }
         public static int Checked(int a, int b)
         {

@@ -144,6 +144,7 @@ namespace VMSample
 
     public static class Generics
     {
+        public static string MakersApart() { return new Maker<Dog>().Make().Speak() + new Maker<Cat>().Make().Speak(); }
         public static int NewOfParameter() { return new Maker<Cat>().Make().lives + new Maker<List<int>>().Make().Count; }
         public static string SortAndIndex()
         {
