@@ -110,7 +110,8 @@ namespace garderel {
 
         void OnTriggerEnter2D(CollisionWrapper src , Collider2D tgt) {
             // The callback runs before the status changes, so it still sees the old status if it
-            // reads it.
+            // reads it. A contact after the crash ends nothing more.
+            if ( m_carStatus == CarStatus.Dead ) return;
             m_endCallback(false);
             m_carStatus = CarStatus.Dead;
         }

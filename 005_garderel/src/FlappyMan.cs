@@ -386,9 +386,8 @@ namespace garderel{
                     if (m_addScore) {
                         Singleton<MusicManager>.Inst().PlaySound(musicOfWow , UnityEngine.Random.Range(0.6f , 0.8f));
                     }
-                    // Called with the inverted flag: false means the player scored and true means
-                    // they did not.
-                    m_passAddScore( !m_addScore );
+                    // True (the "wow" pass) scores a point, false costs one.
+                    m_passAddScore( m_addScore );
                 }
                 break;
             }

@@ -161,10 +161,10 @@ namespace garderel
 
         public override void UnInitialize()
         {
-            
+            // Leaving a game that has not ended takes its scene away; the end (and its results) is left out.
             if (m_combatEnd != null)
             {
-                m_combatEnd(true);
+                EndGame();
                 m_combatEnd = null;
             }
         }

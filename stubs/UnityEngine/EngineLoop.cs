@@ -25,8 +25,8 @@ namespace UnityEngine
         public static void Step(float dt)
         {
             Time.frameCount++;
-            Time.deltaTime = dt;
-            Time.time += dt;
+            Time.deltaTime = dt * Time.timeScale;
+            Time.time += Time.deltaTime;
             Time.realtimeSinceStartup += dt;
 
             foreach (var mb in s_behaviours.ToArray())
@@ -38,7 +38,7 @@ namespace UnityEngine
                 }
             }
 
-            s_fixedTime += dt;
+            s_fixedTime += Time.deltaTime;
             float step = Time.fixedDeltaTime;
             while (s_fixedTime >= step - 1e-6f)
             {
@@ -46,7 +46,7 @@ namespace UnityEngine
                 Time.deltaTime = step;
                 SendAll(MonoBehaviour.Message.FixedUpdate);
                 Rigidbody2D.StepAll(step);
-                Time.deltaTime = dt;
+                Time.deltaTime = dt * Time.timeScale;
             }
 
             SendAll(MonoBehaviour.Message.Update);

@@ -20,7 +20,12 @@ namespace garderel
         }
 
         // While true the game waits: the frames pause on show until their start button and while a dialog is open.
-        public bool pause { get; set; }
+        // Game time stands still as Unity pauses (Time.timeScale 0): frame time, physics, tweens and game-time waits.
+        public bool pause
+        {
+            get { return Time.timeScale == 0; }
+            set { Time.timeScale = value ? 0 : 1; }
+        }
 
         public Camera camera2d { get; private set; }
 

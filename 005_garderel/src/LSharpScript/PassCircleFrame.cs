@@ -14,11 +14,17 @@ namespace garderel.LSharpScript
     {
         public Button setting;
         public Text score;
+        public Button StartGameBtn;
+        public RectTransform Hide;
+        public Button closeUIButton;
 
         private void __LoadComponet(Transform transform)
         {
             setting = transform.Find("@setting").GetComponent<Button>();
             score = transform.Find("score").GetComponent<Text>();
+            StartGameBtn = transform.Find("@StartGameBtn").GetComponent<Button>();
+            Hide = transform.Find("@Hide").GetComponent<RectTransform>();
+            closeUIButton = transform.Find("@closeUIButton").GetComponent<Button>();
         }
 
         private void __DoInit() 
@@ -64,9 +70,9 @@ namespace garderel.LSharpScript
 
         protected override Button settingButton { get { return setting; } }
         protected override Text scoreText { get { return score; } }
-		protected override Button OpenGameBtn { get { return null; } }
-		protected override Button TeachUICloseBtn { get { return null; } }
-		protected override Transform TeachUI { get { return null; } }
+		protected override Button OpenGameBtn { get { return StartGameBtn; } }
+		protected override Button TeachUICloseBtn { get { return closeUIButton; } }
+		protected override Transform TeachUI { get { return Hide; } }
 		public override void OnInitialize(BehaviorWrapper api)
         {
             __LoadComponet(api.transform);
