@@ -119,6 +119,9 @@ public class VMTests
         Same("Game", "FieldsFound");
         Same("Game", "KeyField");
         Same("Game", "MemberCompare");
+        Same("Game", "BoxedEnumerator");
+        Same("Game", "NullCtorArgument");
+        Same("Game", "ReadonlyHostStruct");
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, 1, 2);
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, int.MaxValue, 2);
     }

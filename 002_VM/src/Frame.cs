@@ -1921,12 +1921,22 @@ namespace VM
                 }
                 var ret = sysMethod.Invoke(env, obj, objs);
                 // A host struct reached through an address (say an array element) is a boxed copy,
-                // so what the method changed in it is written back.
-                if (objRef != null && obj != null && obj.GetType().IsValueType && !obj.GetType().IsPrimitive)
+                // so what the method changed in it is written back. A readonly struct changes
+                // nothing, and its address may be that of a readonly field (DateTime.MinValue).
+                if (objRef != null && obj != null && obj.GetType().IsValueType && !obj.GetType().IsPrimitive
+                    && !obj.GetType().IsDefined(typeof(System.Runtime.CompilerServices.IsReadOnlyAttribute), false))
                     objRef.SetValue(stack, new StackObject(obj));
-                // A script struct that host code returns (say from a List) is a copy, as in the CLR.
+                // A script struct that host code returns (say from a List) is a copy, as in the CLR;
+                // a host struct returned as an object or interface (say an enumerator) is a box,
+                // shared, not copied.
                 if (env.context.HasRet(sysMethod))
-                    stack.PushValue(ret is CuaInstance ? Helper.PerformMemberwiseClone(ret) : ret);
+                {
+                    var rt = ret != null ? ret.GetType() : null;
+                    if (rt != null && rt.IsValueType && !rt.IsPrimitive && !rt.IsEnum && !sysMethod.mtypes.returnType.IsValueType)
+                        stack.PushBoxedValue(ret);
+                    else
+                        stack.PushValue(ret is CuaInstance ? Helper.PerformMemberwiseClone(ret) : ret);
+                }
             }
             else
             {

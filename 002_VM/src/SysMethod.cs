@@ -148,12 +148,17 @@ namespace VM
                         }
                         else
                         {
-                            // A null self means a host object is being created, not initialised.
+                            // A null self means a host object is being created, not initialised,
+                            // by this very constructor (a null argument fits several overloads).
                             // Abstract types give null.
                             if (self == null)
                             {
                                 if (!m_declareType.type.IsAbstract)
-                                    return Helper.ActivatorCreateInstance(m_declareType, a);
+                                {
+                                    var made = (m_def as ConstructorInfo).Invoke(a);
+                                    var specify = m_declareType as SysTypeSpecify;
+                                    return specify != null ? new CuaInstance(specify, made) : made;
+                                }
                                 return null;
                             }
                             return m_def.Invoke(self, a);

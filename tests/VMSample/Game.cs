@@ -140,6 +140,22 @@ namespace VMSample
             var tag = typeof(Item).GetField("tag");
             return (tag != null ? 1 : 0) + (tag == typeof(Item).GetField("score") ? 10 : 0) + (typeof(Item) != typeof(Keyed) ? 100 : 0);
         }
+        public static string BoxedEnumerator()
+        {
+            IDictionary map = new Dictionary<int, int> { { 1, 10 }, { 2, 20 } };
+            var s = "";
+            foreach (DictionaryEntry e in map)
+                s += e.Key + "=" + e.Value + ";";
+            return s;
+        }
+        public static string NullCtorArgument()
+        {
+            return new StringBuilder((string)null).Append(new string('a', 2)).ToString();
+        }
+        public static int ReadonlyHostStruct()
+        {
+            return DateTime.MinValue.AddDays(3).Day + TimeSpan.Zero.Add(TimeSpan.FromHours(2)).Hours;
+        }
         public static int Checked(int a, int b)
         {
             try { return checked(a + b); }
