@@ -120,7 +120,9 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             var found = FindInChildren<T>(includeInactive);
-            return found != null || !m_placeholder ? found : AddMissing<T>();
+            if (found != null || !m_placeholder) return found;
+            // A placeholder that has parts (children) gets the component on a part of its own, named like the type.
+            return transform.childCount == 0 ? AddMissing<T>() : transform.Find(typeof(T).Name).gameObject.GetComponent<T>();
         }
 
         internal T FindInChildren<T>(bool includeInactive)

@@ -3,7 +3,8 @@
 // person (or a test) can use the game without a screen. Each command answers with its output and then "ok"
 // (or "error: ..."). Commands:
 //   wait <seconds>                advance time, in frames of 1/30 s
-//   click <path>                  click the Button at a path ("Frame/@a/@b"; the first name is a scene root)
+//   click <path>                  click the Button at a path ("Frame/@a/@b"; the first name is a scene root;
+//                                 "name[i]" is the i-th object of that name among its siblings, from 0)
 //   down <x> <y> | move <x> <y> | up <x> <y>
 //                                 a finger pressed, dragged, released at a screen position (pixels, origin
 //                                 bottom-left), through FingerGestures and the UI pointer/drag handlers
@@ -93,28 +94,39 @@ static class Program
     }
 
     // Looks a path up without making children: the first name is a scene root, or any root holds the path.
+    // A name "name[i]" is the i-th (from 0) shown object of that name among its siblings.
     static Transform Find(string path)
     {
         var names = path.Split('/');
+        var top = Pick(Roots(), names[0]);
+        var t = top != null ? Child(top, names.Skip(1)) : null;
         foreach (var root in Roots())
-        {
-            var t = root.name == names[0] ? Child(root, names.Skip(1)) : Child(root, names);
-            if (t != null) return t;
-        }
-        throw new ArgumentException("no object at " + path);
+            if (t == null) t = Child(root, names);
+        if (t == null) throw new ArgumentException("no object at " + path);
+        return t;
     }
 
     static Transform Child(Transform t, IEnumerable<string> names)
     {
         foreach (var name in names)
         {
-            Transform next = null;
-            for (int i = 0; i < t.childCount && next == null; ++i)
-                if (t.GetChild(i).name == name && t.GetChild(i).gameObject.activeSelf) next = t.GetChild(i);
-            if (next == null) return null;
-            t = next;
+            var children = new List<Transform>();
+            for (int i = 0; i < t.childCount; ++i) children.Add(t.GetChild(i));
+            t = Pick(children, name);
+            if (t == null) return null;
         }
         return t;
+    }
+
+    static Transform Pick(IEnumerable<Transform> all, string name)
+    {
+        int skip = 0, at = name.EndsWith("]") ? name.LastIndexOf('[') : -1;
+        if (at > 0)
+        {
+            skip = int.Parse(name.Substring(at + 1, name.Length - at - 2), Inv);
+            name = name.Substring(0, at);
+        }
+        return all.Where(x => x.name == name && x.gameObject.activeSelf).Skip(skip).FirstOrDefault();
     }
 
     // The shown component of a type on the object at a path (never adding one to a placeholder).
