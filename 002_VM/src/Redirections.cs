@@ -246,6 +246,8 @@ namespace VM
                     return type.IsPrimitive;
                 case "get_BaseType":
                     return type.baseType;
+                case "GetElementType":
+                    return type.IsArray ? ((IArrayType)type).GetElementType() : null;
                 case "op_Equality":
                     // This compares references, so two distinct IType wrappers for the same type
                     // would compare unequal.
@@ -292,7 +294,7 @@ namespace VM
                     }
                     return type.type.IsAssignableFrom(args[0].GetType());
                 case "get_IsGenericType":
-                    return type.gargs.Count > 0;
+                    return type.gargs != null && type.gargs.Count > 0;
                 case "GetGenericArguments":
                     return type.gargs;
                 case "GetTypeFromHandle":
