@@ -119,6 +119,7 @@ public class VMTests
         Same("Game", "FieldsFound");
         Same("Game", "KeyField");
         Same("Game", "MemberCompare");
+        Same("Game", "ElementType");
         Same("Game", "BoxedEnumerator");
         Same("Game", "NullCtorArgument");
         Same("Game", "ReadonlyHostStruct");

@@ -140,6 +140,10 @@ namespace VMSample
             var tag = typeof(Item).GetField("tag");
             return (tag != null ? 1 : 0) + (tag == typeof(Item).GetField("score") ? 10 : 0) + (typeof(Item) != typeof(Keyed) ? 100 : 0);
         }
+        public static string ElementType()
+        {
+            return typeof(Item[]).GetElementType().Name + typeof(Item).IsGenericType;
+        }
         public static string BoxedEnumerator()
         {
             IDictionary map = new Dictionary<int, int> { { 1, 10 }, { 2, 20 } };
