@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+
+/// <summary>
+/// The game run by the Unity player stand-in (stubs/UnityPlayer) as a child process, with its own
+/// PlayerPrefs folder: the constructor waits for "ready", Send writes one command and returns the
+/// lines it printed before "ok". The player's log (standard error) is kept in Log.
+/// </summary>
+public sealed class GamePlayer : IDisposable
+{
+    readonly Process m_process;
+    readonly BlockingCollection<string> m_lines = new BlockingCollection<string>();
+    readonly StringBuilder m_log = new StringBuilder();
+    readonly TimeSpan m_timeout;
+
+    public GamePlayer(string prefs, IDictionary<string, string> env = null, int timeoutSeconds = 60)
+    {
+        m_timeout = TimeSpan.FromSeconds(timeoutSeconds);
+        var root = RepoRoot();
+        // The player is built in the tests' configuration: tests/bin/<Configuration>/net10.0/.
+        var config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+        var dll = Path.Combine(root, "stubs", "UnityPlayer", "bin", config, "net10.0", "UnityPlayer.dll");
+        var info = new ProcessStartInfo("dotnet", "\"" + dll + "\"")
+        {
+            WorkingDirectory = root,
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            StandardInputEncoding = new UTF8Encoding(false),
+            StandardOutputEncoding = Encoding.UTF8,
+            StandardErrorEncoding = Encoding.UTF8,
+        };
+        info.Environment["GARDEREL_PREFS"] = prefs;
+        if (env != null)
+            foreach (var kv in env)
+                info.Environment[kv.Key] = kv.Value;
+        m_process = Process.Start(info);
+        m_process.OutputDataReceived += (s, e) =>
+        {
+            if (e.Data == null) m_lines.CompleteAdding();
+            else m_lines.Add(e.Data);
+        };
+        m_process.ErrorDataReceived += (s, e) =>
+        {
+            if (e.Data != null) lock (m_log) m_log.AppendLine(e.Data);
+        };
+        m_process.BeginOutputReadLine();
+        m_process.BeginErrorReadLine();
+        ReadUntil("ready");
+    }
+
+    /// <summary>What the player wrote to standard error so far (the game's log).</summary>
+    public string Log
+    {
+        get { lock (m_log) return m_log.ToString(); }
+    }
+
+    /// <summary>Runs one command; throws on "error: ...", on the player's exit or on timeout.</summary>
+    public List<string> Send(string command)
+    {
+        m_process.StandardInput.WriteLine(command);
+        m_process.StandardInput.Flush();
+        return ReadUntil("ok");
+    }
+
+    List<string> ReadUntil(string end)
+    {
+        var lines = new List<string>();
+        var deadline = DateTime.UtcNow + m_timeout;
+        while (true)
+        {
+            string line;
+            var left = deadline - DateTime.UtcNow;
+            if (left < TimeSpan.Zero || !m_lines.TryTake(out line, left))
+                throw new InvalidOperationException((m_lines.IsCompleted ? "the player exited" : "no \"" + end + "\" in time")
+                    + " after:\n" + string.Join("\n", lines) + "\nlog:\n" + Log);
+            if (line == end)
+                return lines;
+            if (line.StartsWith("error:"))
+                throw new InvalidOperationException(line + "\nlog:\n" + Log);
+            lines.Add(line);
+        }
+    }
+
+    /// <summary>The repository root: the first folder up from the tests that holds Garderel.sln.</summary>
+    public static string RepoRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "Garderel.sln")))
+            dir = dir.Parent;
+        return dir.FullName;
+    }
+
+    public void Dispose()
+    {
+        if (!m_process.HasExited)
+            m_process.Kill(true);
+        m_process.Dispose();
+    }
+}
