@@ -462,8 +462,10 @@ namespace VM
 
         public IField[] GetFields(BindingFlags flags = BindingFlags.Instance | BindingFlags.Public)
         {
-            // Returns inherited and static fields too, in index order; flags has no effect.
-            return m_fields.ToArray();
+            // Inherited fields too, in index order, those that flags asks for (static or instance,
+            // public or not).
+            return m_fields.FindAll(f => (flags & (f.isStatic ? BindingFlags.Static : BindingFlags.Instance)) != 0
+                && (flags & (f.isPublic ? BindingFlags.Public : BindingFlags.NonPublic)) != 0).ToArray();
         }
 
         public IProperty GetProperty(string name, BindingFlags flags)

@@ -28,6 +28,9 @@ namespace VMSample
     public class KeyAttribute : Attribute { }
     public class Keyed
     {
+        public static int count;
+        int hidden = 1;
+        public int Hidden { get { return hidden; } }
         public int a;
         [Key] public int id = 4;
     }
@@ -133,7 +136,8 @@ namespace VMSample
         public static string KeyField()
         {
             var key = Array.Find(typeof(Keyed).GetFields(), f => f.IsDefined(typeof(KeyAttribute)));
-            return key.Name + key.GetValue(new Keyed());
+            return key.Name + key.GetValue(new Keyed()) + typeof(Keyed).GetFields(BindingFlags.Public | BindingFlags.Instance).Length
+                + typeof(Keyed).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Length + typeof(Keyed).GetFields(BindingFlags.Public | BindingFlags.Static).Length;
         }
         public static int MemberCompare()
         {
