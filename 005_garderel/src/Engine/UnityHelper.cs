@@ -9,9 +9,10 @@ namespace Util
         public static void Show(this Component c, bool unused = false) { c.gameObject.SetActive(true); }
         public static void Hide(this Component c, bool unused = false) { c.gameObject.SetActive(false); }
 
+        // A missing piece of art (a blank placeholder lacks it, so c is null) has nothing to show or hide.
         public static void ShowHide(this Component c, bool show, bool unused = false)
         {
-            c.gameObject.SetActive(show);
+            if (c != null) c.gameObject.SetActive(show);
         }
 
         public static bool IsShow(Component c) { return c.gameObject.activeSelf; }
