@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using garderel;
 using UnityEngine;
@@ -7,11 +10,97 @@ using Util;
 using Xunit;
 
 /// <summary>
-/// The monster fight (BeatMonsterFightTwice, Monster, ImmortalGameParent). The effect rules run natively here
-/// (the hot code is referenced as an assembly), on their frame clock TimerManager.
+/// The monster fight (BeatMonsterFrame, BeatMonsterFightFrame and BeatMonsterFightTwice, BeatMonsterResultFrame):
+/// played through the start class under the Unity player stand-in (CUA mode); the effect rules of its fighters
+/// (Monster, ImmortalGameParent) run natively (the hot code is referenced as an assembly) on their frame clock.
 /// </summary>
 public class MonsterFightTests
 {
+    const string Fight = "BeatMonsterFightFrame/";
+
+    [Fact]
+    public void AFightIsPlayedFromAnAreaToItsResult()
+    {
+        var prefs = Directory.CreateTempSubdirectory("garderel-prefs").FullName;
+        try
+        {
+            using (var game = new GamePlayer(prefs))
+            {
+                game.Send("type CreatePlayerFrame/@name 明");
+                game.Send("click CreatePlayerFrame/@confirm");
+                game.Send("click HomePageFrame/@ShowUI/@JumpBeat");
+                // The first area (8 monsters, text 20601) asks for 3 of them; a third of 3 wins.
+                Assert.Equal("Monsters of 北京: beat 3 of 8", Text(game.Send("screens"), "BeatMonsterFrame/@choice/@beatmonster/BeatmonsterItemPanel(Clone)/@Text"));
+                game.Send("click BeatMonsterFrame/@choice/@beatmonster/BeatmonsterItemPanel(Clone)[0]");
+                var screens = game.Send("screens");
+                Assert.Equal("0/3", Text(screens, Fight + "@outBtn/@KillNumText"));
+                Assert.Equal(3, screens.Count(l => l == "screen beatmonster_monster"));
+
+                // Walk with the joystick toward the nearest monster's place on the mini-map (4 map units a unit).
+                var map = game.Send("tree " + Fight + "@minimap");
+                var start = Position(map.First(l => l.Contains("@minimap/@player ")));
+                var target = map.Where(l => l.Contains("beatMonster_miniMapM")).Select(l => (Position(l) - start) * 0.25f).OrderBy(p => p.magnitude).First();
+                var knob = new Vector2(300, 300) + target.normalized * 50;
+                game.Send("down 300 300");
+                game.Send(string.Format(CultureInfo.InvariantCulture, "move {0} {1}", knob.x, knob.y));
+                for (int i = 0; i < 200 && Text(game.Send("screens"), Fight + "@getThingsShow") != "进入战斗"; ++i)
+                    game.Send("wait 0.25");
+                game.Send("up 300 300");
+                var at = Position(game.Send("tree beatmonster_player")[0]);
+                Assert.True((target - at).magnitude < target.magnitude - 2, "the player walked toward the monster");
+
+                // Strike (healing when low) until the monster dies: the kill shows the win button.
+                for (int i = 0; i < 12 && Text(game.Send("screens"), Fight + "@outBtn/@KillNumText") == "0/3"; ++i)
+                {
+                    game.Send("click " + Fight + (Blood(game)[0] <= 4 ? "@recover_click" : "@hurt_click"));
+                    game.Send("wait 2.2");
+                }
+                screens = game.Send("screens");
+                Assert.Equal("1/3", Text(screens, Fight + "@outBtn/@KillNumText"));
+                Assert.Contains("  button " + Fight + "@outBtn/@WinShow/@winBtn", screens);
+
+                var hurt = Blood(game);
+                game.Send("click " + Fight + "@recover_click");
+                game.Send("wait 2.1");
+                var healed = Blood(game);
+                Assert.True(healed[0] >= Math.Min(hurt[1], hurt[0] + 7) && healed[0] <= Math.Min(hurt[1], hurt[0] + 14), hurt[0] + " healed to " + healed[0]);
+
+                game.Send("click " + Fight + "@outBtn/@WinShow/@winBtn");
+                screens = game.Send("screens");
+                Assert.DoesNotContain("screen beatmonster_monster", screens);
+                Assert.Equal("恭喜获得10灵气", Text(screens, "BeatMonsterResultFrame/background/npc_man/Speak/@ResulText"));
+                Assert.Equal("10", Text(screens, "BeatMonsterResultFrame/@currency"));
+                game.Send("click BeatMonsterResultFrame/option/@leave");
+                Assert.Contains("screen HomePageFrame", game.Send("screens"));
+                Assert.DoesNotContain("[Fatal]", game.Log);
+            }
+        }
+        finally
+        {
+            Directory.Delete(prefs, true);
+        }
+    }
+
+    // The text at a path in the screens listing ("" when it is not shown).
+    static string Text(List<string> screens, string path)
+    {
+        var line = screens.FirstOrDefault(l => l.StartsWith("  text " + path + " = "));
+        return line == null ? "" : line.Substring(("  text " + path + " = ").Length);
+    }
+
+    // The fight's hp bar text "now/max".
+    static float[] Blood(GamePlayer game)
+    {
+        return Text(game.Send("screens"), Fight + "@BloodText").Split('/').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+    }
+
+    // x and y of a tree line "  path (x, y, z)".
+    static Vector2 Position(string line)
+    {
+        var v = line.Substring(line.LastIndexOf('(') + 1).TrimEnd(')').Split(',');
+        return new Vector2(float.Parse(v[0], CultureInfo.InvariantCulture), float.Parse(v[1], CultureInfo.InvariantCulture));
+    }
+
     static TimerManager Timer()
     {
         if (Singleton<GameObjPool>.Inst() == null) new GameObjPool();
