@@ -12,7 +12,8 @@
 //   slide <path> <value>          set the value of the Slider at a path
 //   trigger <pathA> <pathB> [exit] a trigger contact (enter, or exit) between two objects
 //   rest <path>                   the body at a path lands on the ground under it and stays until pushed up
-//   screens                       the open screens with their texts, inputs, sliders and shown buttons
+//   screens                       the open screens with their texts (and a text's colour when not white),
+//                                 inputs, sliders and shown buttons
 //   tree <path>                   the active objects under a path with their world positions
 //   quit
 // Settings (environment): GARDEREL_RESOURCES (the assets folder), GARDEREL_PREFS (the PlayerPrefs folder),
@@ -174,6 +175,8 @@ static class Program
         foreach (var c in root.GetComponentsInChildren<Component>(false))
         {
             if (c is Text) Console.WriteLine("  text " + PathOf(c.transform) + " = " + ((Text)c).text);
+            if (c is Text && ((Text)c).color != Color.white) Console.WriteLine("  color " + PathOf(c.transform) + " = " + ((Text)c).color);
+            if (c is TextMesh) Console.WriteLine("  text " + PathOf(c.transform) + " = " + ((TextMesh)c).text);
             if (c is InputField) Console.WriteLine("  input " + PathOf(c.transform) + " = " + ((InputField)c).text);
             if (c is Slider) Console.WriteLine("  slider " + PathOf(c.transform) + " = " + ((Slider)c).value.ToString(Inv));
             if (c is Button) Console.WriteLine("  button " + PathOf(c.transform));

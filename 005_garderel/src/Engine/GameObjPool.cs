@@ -1,16 +1,27 @@
 // Makes the game's objects from their prefabs (a blank placeholder when the prefab is missing) and takes them
 // back. Each object it makes carries a _PoolMarker, where a game keeps its own data for the object.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace garderel
 {
     public class GameObjPool : Singleton<GameObjPool>
     {
+        // The prefabs are blank placeholders here, so the children a scene counts (rather than finds by name) are
+        // made from this table: prefab, path, count. The rank hero scene has a panel for each map.
+        static readonly Dictionary<string, KeyValuePair<string, int>> s_counted = new Dictionary<string, KeyValuePair<string, int>>
+        {
+            { "rankHero", new KeyValuePair<string, int>("dynamic", 10) },
+        };
+
         // The second argument (callers pass true) made no difference that its callers show; it is not used.
         public GameObject CreateObjSync(string name, bool unused = false)
         {
             var go = Object.Instantiate(Resources.Load<GameObject>(name));
             go.name = name;
+            KeyValuePair<string, int> counted;
+            if (s_counted.TryGetValue(name, out counted))
+                for (int i = 0; i < counted.Value; ++i) go.transform.Find(counted.Key).GetChild(i);
             if (go.GetComponent<_PoolMarker>() == null) go.AddComponent<_PoolMarker>();
             return go;
         }
