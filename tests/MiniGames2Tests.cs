@@ -6,7 +6,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// CutTree, ChopMonster, JumpMan and LevelUp, each opened from its home-screen item and played with
+/// CutTree, TripleJump, ChopMonster, JumpMan and LevelUp, each opened from its home-screen item and played with
 /// finger input through the start class under the Unity player stand-in (CUA mode) to its result.
 /// </summary>
 public class MiniGames2Tests
@@ -96,6 +96,50 @@ public class MiniGames2Tests
             Assert.Contains("screen CutTreeFrame", player.Send("screens"));
             player.Send("wait 1.1");
             AssertResult(player, safe);
+        });
+    }
+
+    [Fact]
+    public void TripleJumpUprightLandingsScoreTheJumpsUpToThreeAndATrapEndsTheGame()
+    {
+        Play(player =>
+        {
+            const string man = "TripleJump/dynamic/@player", talk = "TripleJump/dynamic/@followCamera";
+            Start(player, "TripleJumpFrame", "@HintClickAnyWhereBtn");
+            player.Send("rest " + man);
+            // The body falls through the blank scene's ground height: at the first frame with a new
+            // remark it has landed, and it rests there (standing, so it does not tip over).
+            Func<string, string> land = before =>
+            {
+                player.Send("wait 5");
+                for (int frame = 0; frame < 150 && Text(player.Send("screens"), talk) == before; ++frame) player.Send("wait 0.033");
+                player.Send("rest " + man);
+                return Text(player.Send("screens"), talk);
+            };
+            Tap(player, Left);
+            player.Send("wait 0.3");
+            Tap(player, Left);
+            Assert.Equal("Two jumps!", land(""));
+            Assert.Equal("2", Text(player.Send("screens"), "TripleJumpFrame/@score"));
+            // A fourth tap in the air is not a jump.
+            Tap(player, Left);
+            player.Send("wait 0.3");
+            Tap(player, Left);
+            player.Send("wait 0.4");
+            Tap(player, Left);
+            player.Send("wait 1");
+            Tap(player, Left);
+            Assert.Equal("Three jumps!", land("Two jumps!"));
+            Assert.Equal("5", Text(player.Send("screens"), "TripleJumpFrame/@score"));
+            // Road is no trap; a trap ends the game.
+            var road = player.Send("tree TripleJump/dynamic/@start").Select(l => l.Trim().Split(' ')[0]);
+            player.Send("trigger " + man + " " + road.First(p => p.EndsWith("/tiling_road_base")));
+            player.Send("wait 1.1");
+            Assert.DoesNotContain("screen ResultFrame", player.Send("screens"));
+            player.Send("trigger " + man + " " + road.First(p => p.Contains("/trap_")));
+            Assert.Contains("screen TripleJumpFrame", player.Send("screens"));
+            player.Send("wait 1.1");
+            AssertResult(player, 5);
         });
     }
 
