@@ -131,12 +131,14 @@ public class MiniGames2Tests
             Tap(player, Left);
             Assert.Equal("Three jumps!", land("Two jumps!"));
             Assert.Equal("5", Text(player.Send("screens"), "TripleJumpFrame/@score"));
-            // Road is no trap; a trap ends the game.
-            var road = player.Send("tree TripleJump/dynamic/@start").Select(l => l.Trim().Split(' ')[0]);
-            player.Send("trigger " + man + " " + road.First(p => p.EndsWith("/tiling_road_base")));
+            // Road is no trap; a trap (one comes into view every 27 to 46 units run) ends the game.
+            Func<string, string> road = piece => player.Send("tree TripleJump/dynamic/@start")
+                .Select(l => l.Trim().Split(' ')[0]).FirstOrDefault(p => p.Contains(piece));
+            player.Send("trigger " + man + " " + road("/tiling_road_base"));
             player.Send("wait 1.1");
             Assert.DoesNotContain("screen ResultFrame", player.Send("screens"));
-            player.Send("trigger " + man + " " + road.First(p => p.Contains("/trap_")));
+            for (int wait = 0; wait < 10 && road("/trap_") == null; ++wait) player.Send("wait 0.5");
+            player.Send("trigger " + man + " " + road("/trap_"));
             Assert.Contains("screen TripleJumpFrame", player.Send("screens"));
             player.Send("wait 1.1");
             AssertResult(player, 5);
