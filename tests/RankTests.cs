@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using garderel.pps;
 using Util;
 using Xunit;
@@ -325,6 +328,64 @@ public class RankTests
                 player.Send("click " + Home + "@specialPop/@jump");
                 Assert.DoesNotContain("  button RankHeroFrame/@prise", player.Send("screens"));
                 Assert.DoesNotContain("[Fatal]", player.Log);
+            }
+        });
+    }
+
+    [Fact]
+    public void AGzipReplyIsTakenOnlyWhenItsContentMd5Matches()
+    {
+        WithRival((prefs, server) =>
+        {
+            // A go-between that gzips the server's replies and names their MD5 in the CONTENT header (or a wrong one).
+            var wrongMd5 = false;
+            var replies = 0;
+            var proxy = new HttpListener();
+            var url = "http://127.0.0.1:" + FreePort() + "/";
+            proxy.Prefixes.Add(url);
+            proxy.Start();
+            var http = new HttpClient();
+            Task.Run(() =>
+            {
+                while (proxy.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = proxy.GetContext(); } catch (HttpListenerException) { return; }
+                    var body = new MemoryStream();
+                    context.Request.InputStream.CopyTo(body);
+                    var reply = http.PostAsync(server.Url, new ByteArrayContent(body.ToArray())).Result.Content.ReadAsByteArrayAsync().Result;
+                    var zipped = new MemoryStream();
+                    using (var gzip = new GZipStream(zipped, CompressionLevel.Optimal, true)) gzip.Write(reply, 0, reply.Length);
+                    context.Response.AddHeader("Content-Encoding", "gzip");
+                    context.Response.AddHeader("CONTENT", wrongMd5 ? new string('0', 32) : Convert.ToHexString(MD5.HashData(reply)).ToLowerInvariant());
+                    context.Response.OutputStream.Write(zipped.ToArray(), 0, (int)zipped.Length);
+                    context.Response.Close();
+                    Interlocked.Increment(ref replies);
+                }
+            });
+            try
+            {
+                using (var player = NewPlayer(prefs, url))
+                {
+                    // The upload's reply comes gzipped and gives the player its id.
+                    PlayCrossStreet(player, prefs);
+                    wrongMd5 = true;
+                    player.Send("click ResultFrame/option/@rank");
+                    Until(player, s => Volatile.Read(ref replies) == 2);
+                    Thread.Sleep(200);
+                    player.Send("wait 0.1");
+                    var screens = player.Send("screens");
+                    Assert.Empty(Rows(screens, "ResultFrame/@bgart/rank/clip/@list"));
+                    Assert.NotNull(Text(screens, "ResultFrame/@bgart/@warning"));
+                    wrongMd5 = false;
+                    player.Send("click ResultFrame/option/@rank");
+                    Until(player, s => Rows(s, "ResultFrame/@bgart/rank/clip/@list").Count == 2);
+                    Assert.DoesNotContain("[Fatal]", player.Log);
+                }
+            }
+            finally
+            {
+                proxy.Close();
             }
         });
     }

@@ -137,9 +137,10 @@ namespace garderel {
 		//----------------------------------------------------------------
 		protected int UnZip(byte[] data, byte[] temp) {
 			GZipInputStream inputStream = new GZipInputStream (new MemoryStream(data));
-			int cnt = 0;
-			while (inputStream.Available > 0) {
-				cnt += inputStream.Read (temp, cnt, temp.Length - cnt);
+			int cnt = 0, read;
+			// Available stays 1 at the end of the stream (it may hold another member): a read of 0 ends it too.
+			while (inputStream.Available > 0 && (read = inputStream.Read (temp, cnt, temp.Length - cnt)) > 0) {
+				cnt += read;
 			}
 			return cnt;
 		}
