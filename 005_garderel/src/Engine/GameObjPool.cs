@@ -7,21 +7,30 @@ namespace garderel
 {
     public class GameObjPool : Singleton<GameObjPool>
     {
-        // The prefabs are blank placeholders here, so the children a scene counts (rather than finds by name) are
-        // made from this table: prefab, path, count. The rank hero scene has a panel for each map.
+        // The prefabs are blank placeholders here, so the children a frame or scene counts (rather than finds by
+        // name) are made from this table: prefab, path, count. The result screen has a star for each drop tier; the
+        // rank hero scene has a panel for each map.
         static readonly Dictionary<string, KeyValuePair<string, int>> s_counted = new Dictionary<string, KeyValuePair<string, int>>
         {
+            { "ResultFrame", new KeyValuePair<string, int>("@result/@stars", 3) },
             { "rankHero", new KeyValuePair<string, int>("dynamic", 10) },
         };
 
-        // The second argument (callers pass true) made no difference that its callers show; it is not used.
-        public GameObject CreateObjSync(string name, bool unused = false)
+        // A copy of the prefab, named like it.
+        public static GameObject Instantiate(string name)
         {
             var go = Object.Instantiate(Resources.Load<GameObject>(name));
             go.name = name;
             KeyValuePair<string, int> counted;
             if (s_counted.TryGetValue(name, out counted))
                 for (int i = 0; i < counted.Value; ++i) go.transform.Find(counted.Key).GetChild(i);
+            return go;
+        }
+
+        // The second argument (callers pass true) made no difference that its callers show; it is not used.
+        public GameObject CreateObjSync(string name, bool unused = false)
+        {
+            var go = Instantiate(name);
             if (go.GetComponent<_PoolMarker>() == null) go.AddComponent<_PoolMarker>();
             return go;
         }

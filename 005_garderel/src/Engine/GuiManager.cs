@@ -11,13 +11,6 @@ namespace garderel
         readonly Dictionary<string, BehaviorWrapper> m_frames = new Dictionary<string, BehaviorWrapper>();
         readonly List<BehaviorWrapper> m_shown = new List<BehaviorWrapper>();
 
-        // The frame prefabs are blank placeholders here, so the children a frame counts (rather than finds by
-        // name) are made from this table: frame, path, count. The result screen has a star for each drop tier.
-        static readonly Dictionary<string, KeyValuePair<string, int>> s_counted = new Dictionary<string, KeyValuePair<string, int>>
-        {
-            { "ResultFrame", new KeyValuePair<string, int>("@result/@stars", 3) },
-        };
-
         public void Initialize()
         {
         }
@@ -40,11 +33,7 @@ namespace garderel
             BehaviorWrapper frame;
             if (!m_frames.TryGetValue(name, out frame))
             {
-                var go = Object.Instantiate(Resources.Load<GameObject>(name));
-                go.name = name;
-                KeyValuePair<string, int> counted;
-                if (s_counted.TryGetValue(name, out counted))
-                    for (int i = 0; i < counted.Value; ++i) go.transform.Find(counted.Key).GetChild(i);
+                var go = GameObjPool.Instantiate(name);
                 var wrapper = go.GetComponent<ILSharpWrapper>();
                 wrapper.script = name;
                 m_frames.Add(name, frame = wrapper);
