@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 /// <summary>
@@ -93,6 +94,22 @@ public sealed class GamePlayer : IDisposable
         while (!File.Exists(Path.Combine(dir.FullName, "Garderel.sln")))
             dir = dir.Parent;
         return dir.FullName;
+    }
+
+    /// <summary>The text shown at a path in a "screens" listing; null when there is none.</summary>
+    public static string Text(List<string> screens, string path)
+    {
+        var head = "  text " + path + " = ";
+        var line = screens.FirstOrDefault(l => l.StartsWith(head));
+        return line == null ? null : line.Substring(head.Length);
+    }
+
+    /// <summary>Runs a test with a new PlayerPrefs folder, removed afterwards.</summary>
+    public static void InTempPrefs(Action<string> test)
+    {
+        var prefs = Directory.CreateTempSubdirectory("garderel-prefs").FullName;
+        try { test(prefs); }
+        finally { Directory.Delete(prefs, true); }
     }
 
     public void Dispose()

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static GamePlayer;
 
 /// <summary>
 /// CutTree, TripleJump, ChopMonster, JumpMan and LevelUp, each opened from its home-screen item and played with
@@ -52,11 +53,6 @@ public class MiniGames2Tests
     {
         player.Send("down " + at);
         player.Send("up " + at);
-    }
-
-    static string Text(List<string> screens, string path)
-    {
-        return screens.Single(l => l.StartsWith("  text " + path + " = ")).Substring(("  text " + path + " = ").Length);
     }
 
     static float Y(GamePlayer player, string path)

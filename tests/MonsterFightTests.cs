@@ -8,6 +8,7 @@ using garderel;
 using UnityEngine;
 using Util;
 using Xunit;
+using static GamePlayer;
 
 /// <summary>
 /// The monster fight (BeatMonsterFrame, BeatMonsterFightFrame and BeatMonsterFightTwice, BeatMonsterResultFrame):
@@ -82,12 +83,6 @@ public class MonsterFightTests
     }
 
     // The text at a path in the screens listing ("" when it is not shown).
-    static string Text(List<string> screens, string path)
-    {
-        var line = screens.FirstOrDefault(l => l.StartsWith("  text " + path + " = "));
-        return line == null ? "" : line.Substring(("  text " + path + " = ").Length);
-    }
-
     // The fight's hp bar text "now/max".
     static float[] Blood(GamePlayer game)
     {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static GamePlayer;
 
 /// <summary>
 /// Creating the player and the home screen's jobs, through the start class under the Unity player
@@ -17,19 +18,6 @@ public class PlayerProfileTests
     {
         return File.ReadAllLines(Path.Combine(GamePlayer.RepoRoot(), "001_garderel", "data", table + ".txt"))
             .Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split('\t')).ToArray();
-    }
-
-    static string Text(List<string> screens, string path)
-    {
-        var head = "  text " + path + " = ";
-        return screens.Single(l => l.StartsWith(head)).Substring(head.Length);
-    }
-
-    static void InTempPrefs(Action<string> run)
-    {
-        var prefs = Directory.CreateTempSubdirectory("garderel-prefs").FullName;
-        try { run(prefs); }
-        finally { Directory.Delete(prefs, true); }
     }
 
     [Fact]

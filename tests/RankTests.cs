@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using garderel.pps;
 using Util;
 using Xunit;
+using static GamePlayer;
 
 /// <summary>
 /// The rank jobs: the game started by its start class under the Unity player stand-in (CUA mode), talking to the
@@ -113,12 +114,6 @@ public class RankTests
         }
     }
 
-    static string Text(List<string> screens, string path)
-    {
-        var line = screens.FirstOrDefault(l => l.StartsWith("  text " + path + " = "));
-        return line == null ? null : line.Substring(("  text " + path + " = ").Length);
-    }
-
     // The rank rows (PvpRankItemPanel) of a list: place, name, score.
     static List<string[]> Rows(List<string> screens, string list)
     {
@@ -155,19 +150,6 @@ public class RankTests
         var score = int.Parse(Text(result, "ResultFrame/@result/@score"));
         Assert.True(score > 0);
         return score;
-    }
-
-    static void InTempPrefs(Action<string> test)
-    {
-        var prefs = Directory.CreateTempSubdirectory("garderel-rank").FullName;
-        try
-        {
-            test(prefs);
-        }
-        finally
-        {
-            Directory.Delete(prefs, true);
-        }
     }
 
     // A rank server where a rival leads map 1 (Cross Street) with 100, beside an empty prefs folder.
