@@ -123,6 +123,7 @@ public class VMTests
         Same("Game", "BoxedEnumerator");
         Same("Game", "NullCtorArgument");
         Same("Game", "ReadonlyHostStruct");
+        Same("Game", "ObjectText");
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, 1, 2);
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, int.MaxValue, 2);
     }

@@ -44,6 +44,14 @@ namespace VM
         {
         }
 
+        /// <summary>
+        /// What object.ToString gives a script object natively: its type's full name.
+        /// </summary>
+        public override string ToString()
+        {
+            return m_type.fullName;
+        }
+
         internal CuaInstance(CuaType type)
         {
             m_type = type;

@@ -164,6 +164,11 @@ namespace VMSample
         {
             return DateTime.MinValue.AddDays(3).Day + TimeSpan.Zero.Add(TimeSpan.FromHours(2)).Hours;
         }
+        public static string ObjectText()
+        {
+            object o = new Keyed();
+            return o.ToString() + "|" + ("at " + o);
+        }
         public static int Checked(int a, int b)
         {
             try { return checked(a + b); }
