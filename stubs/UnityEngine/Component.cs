@@ -94,7 +94,7 @@ namespace UnityEngine
             if (method == null) return;
             try
             {
-                method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { arg });
+                method.Invoke(this, message >= Message.OnTriggerEnter2D ? new[] { arg } : null);
             }
             catch (TargetInvocationException e)
             {

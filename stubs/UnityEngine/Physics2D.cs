@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Rigidbody2D, UnityEngine.Collider2D, UnityEngine.BoxCollider2D and UnityEngine.ForceMode2D.
-// Bodies integrate velocity, gravity (-9.81 y, times gravityScale), forces and torque at each fixed step of
+// Bodies integrate velocity, gravity (-9.81 y, at a gravity scale of 1), forces and torque at each fixed step of
 // EngineLoop. A kinematic body still moves by its velocity but gravity and forces do not act on it.
 // Contacts are not computed: they come from EngineLoop.Trigger, and a body lands on the ground under it (the
 // blank placeholder scenes have no floor) through EngineLoop.Rest: it then stays still until pushed up.
@@ -36,8 +36,6 @@ namespace UnityEngine
         // Degrees per second.
         public float angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; } }
         public bool isKinematic { get { return m_isKinematic; } set { m_isKinematic = value; } }
-        public float gravityScale { get { return m_gravityScale; } set { m_gravityScale = value; } }
-        public float mass { get { return m_mass; } set { m_mass = value; } }
         // The body's rotational inertia, taken as its mass at unit radius.
         float inertia { get { return m_mass; } }
 

@@ -1,9 +1,8 @@
 // Stand-in for UnityEngine.PlayerPrefs. The values live in <folder>/prefs.txt, where <folder> is the setting
 // GARDEREL_PREFS (default: ./prefs under the current directory). The file is read on first use and written
-// on each change. One value a line: key, type letter (i, f, s) and value, tab-separated, with \\ \t \n escaped.
+// by Save. One value a line: key and value, tab-separated, with \\ \t \n escaped.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -11,7 +10,7 @@ namespace UnityEngine
 {
     public static partial class PlayerPrefs
     {
-        static Dictionary<string, object> s_values;
+        static Dictionary<string, string> s_values;
 
         static string FilePath()
         {
@@ -20,50 +19,27 @@ namespace UnityEngine
             return Path.Combine(folder, "prefs.txt");
         }
 
-        static Dictionary<string, object> Values()
+        static Dictionary<string, string> Values()
         {
             if (s_values != null) return s_values;
-            s_values = new Dictionary<string, object>();
+            s_values = new Dictionary<string, string>();
             var file = FilePath();
             if (!File.Exists(file)) return s_values;
             foreach (var line in File.ReadAllLines(file, Encoding.UTF8))
             {
                 var parts = line.Split('\t');
-                if (parts.Length != 3) continue;
-                string key = Unescape(parts[0]), value = Unescape(parts[2]);
-                switch (parts[1])
-                {
-                    case "i": s_values[key] = int.Parse(value, CultureInfo.InvariantCulture); break;
-                    case "f": s_values[key] = float.Parse(value, CultureInfo.InvariantCulture); break;
-                    default: s_values[key] = value; break;
-                }
+                if (parts.Length != 2) continue;
+                s_values[Unescape(parts[0])] = Unescape(parts[1]);
             }
             return s_values;
         }
 
-        static void Set(string key, object value)
-        {
-            Values()[key] = value;
-            Save();
-        }
+        public static void SetString(string key, string value) { Values()[key] = value ?? ""; }
 
-        static T Get<T>(string key, T defaultValue)
+        public static string GetString(string key, string defaultValue = "")
         {
-            object v;
-            return Values().TryGetValue(key, out v) && v is T ? (T)v : defaultValue;
-        }
-
-        public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
-        public static void SetString(string key, string value) { Set(key, value ?? ""); }
-        public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-        public static float GetFloat(string key, float defaultValue = 0) { return Get(key, defaultValue); }
-        public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
-        public static bool HasKey(string key) { return Values().ContainsKey(key); }
-
-        public static void DeleteKey(string key)
-        {
-            if (Values().Remove(key)) Save();
+            string v;
+            return Values().TryGetValue(key, out v) ? v : defaultValue;
         }
 
         public static void Save()
@@ -72,12 +48,7 @@ namespace UnityEngine
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             var sb = new StringBuilder();
             foreach (var pair in Values())
-            {
-                string type = pair.Value is int ? "i" : pair.Value is float ? "f" : "s";
-                string value = pair.Value is float ? ((float)pair.Value).ToString("R", CultureInfo.InvariantCulture)
-                    : Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
-                sb.Append(Escape(pair.Key)).Append('\t').Append(type).Append('\t').Append(Escape(value)).Append('\n');
-            }
+                sb.Append(Escape(pair.Key)).Append('\t').Append(Escape(pair.Value)).Append('\n');
             File.WriteAllText(file, sb.ToString(), new UTF8Encoding(false));
         }
 

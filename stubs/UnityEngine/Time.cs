@@ -38,7 +38,7 @@ namespace UnityEngine
 
     public static partial class Application
     {
-        // Raised by Quit; the player stand-in listens and stops its loop.
+        // Raised by Quit; the player stand-in listens and ends the program.
         public static event Action quitting;
         public static void Quit()
         {

@@ -80,21 +80,16 @@ namespace UnityEngine.UI
     {
         public partial class SliderEvent : UnityEvent<float> { }
 
-        float m_minValue;
-        float m_maxValue = 1;
         float m_value;
         SliderEvent m_onValueChanged = new SliderEvent();
 
-        public float minValue { get { return m_minValue; } set { m_minValue = value; this.value = m_value; } }
-        public float maxValue { get { return m_maxValue; } set { m_maxValue = value; this.value = m_value; } }
-
-        // Clamped to [minValue, maxValue]; a change raises onValueChanged.
+        // Clamped to Unity's default range [0, 1]; a change raises onValueChanged.
         public float value
         {
             get { return m_value; }
             set
             {
-                value = Mathf.Clamp(value, m_minValue, m_maxValue);
+                value = Mathf.Clamp01(value);
                 if (m_value == value) return;
                 m_value = value;
                 m_onValueChanged.Invoke(value);

@@ -36,6 +36,8 @@ static class Program
 
     static int Main()
     {
+        // As a Unity player, Application.Quit ends the program.
+        Application.quitting += () => Environment.Exit(0);
         var go = new GameObject("GameMain");
         go.AddComponent<garderel.GameMain>();
         Advance(FrameTime);
@@ -146,7 +148,7 @@ static class Program
         s_last = pos;
         if (phase == 0) FingerGestures.RaiseFingerDown(0, pos);
         if (phase == 2) FingerGestures.RaiseFingerUp(0, pos);
-        foreach (var c in Handlers(pos))
+        foreach (var c in Handlers())
         {
             if (phase == 0 && c is IPointerDownHandler) ((IPointerDownHandler)c).OnPointerDown(data);
             if (phase == 1 && !s_dragging && c is IBeginDragHandler) ((IBeginDragHandler)c).OnBeginDrag(data);
@@ -160,7 +162,7 @@ static class Program
     }
 
     // The shown UI handlers under a position; nothing is laid out here, so each handler covers the screen.
-    static List<Component> Handlers(Vector2 pos)
+    static List<Component> Handlers()
     {
         var found = new List<Component>();
         foreach (var root in Roots())
