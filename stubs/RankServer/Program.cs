@@ -1,5 +1,5 @@
 // Stand-in for the game's rank server. It listens on http://127.0.0.1:<port>/ (port from the setting
-// GARDEREL_RANK_PORT, default 8642, the game's default GamePath.debug.rankURL) and speaks the game's own
+// GARDEREL_RANK_PORT, default 8642; the game finds it through GARDEREL_RANK_URL) and speaks the game's own
 // protocol: each POST body is one message as the game's Protos/NetHelper encode it (Int32 PID, then the
 // message), and the reply body is one such message, plain (no gzip, no CONTENT header).
 //   UploadScoreRequest -> UploadScoreResponse: keeps the player's best score for the map; a player

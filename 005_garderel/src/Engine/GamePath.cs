@@ -7,17 +7,8 @@ namespace garderel
     {
         public static class debug
         {
-            // The rank server: the setting GARDEREL_RANK_URL, or this machine at the port GARDEREL_RANK_PORT
-            // (default 8642).
-            public static readonly string rankURL = RankURL();
-
-            static string RankURL()
-            {
-                var url = Environment.GetEnvironmentVariable("GARDEREL_RANK_URL");
-                if (!string.IsNullOrEmpty(url)) return url;
-                var port = Environment.GetEnvironmentVariable("GARDEREL_RANK_PORT");
-                return "http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8642" : port) + "/";
-            }
+            // The rank server: the setting GARDEREL_RANK_URL (null when unset; a send then ends in an error).
+            public static readonly string rankURL = Environment.GetEnvironmentVariable("GARDEREL_RANK_URL");
         }
 
         public static class music
