@@ -263,6 +263,18 @@ namespace VM
         Exception m_err;
         /// <summary> the script exception object behind each thrown host exception </summary>
         static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Exception, CuaInstance> m_scriptErrors = new System.Runtime.CompilerServices.ConditionalWeakTable<Exception, CuaInstance>();
+        /// <summary> whether each host struct type is readonly </summary>
+        static readonly Dictionary<Type, bool> m_readOnlyStructs = new Dictionary<Type, bool>();
+        static bool IsReadOnlyStruct(Type t)
+        {
+            lock (m_readOnlyStructs)
+            {
+                bool ret;
+                if (!m_readOnlyStructs.TryGetValue(t, out ret))
+                    m_readOnlyStructs.Add(t, ret = t.IsDefined(typeof(System.Runtime.CompilerServices.IsReadOnlyAttribute), false));
+                return ret;
+            }
+        }
 
         /// <summary>
         /// 执行虚拟机代码
@@ -1924,7 +1936,7 @@ namespace VM
                 // so what the method changed in it is written back. A readonly struct changes
                 // nothing, and its address may be that of a readonly field (DateTime.MinValue).
                 if (objRef != null && obj != null && obj.GetType().IsValueType && !obj.GetType().IsPrimitive
-                    && !obj.GetType().IsDefined(typeof(System.Runtime.CompilerServices.IsReadOnlyAttribute), false))
+                    && !IsReadOnlyStruct(obj.GetType()))
                     objRef.SetValue(stack, new StackObject(obj));
                 // A script struct that host code returns (say from a List) is a copy, as in the CLR;
                 // a host struct returned as an object or interface (say an enumerator) is a box,

@@ -50,49 +50,27 @@ namespace garderel
         public float value;
     }
 
-    // A sprite animation; nothing is drawn here, so it keeps whether it plays and its frame.
+    // A sprite animation; nothing is drawn here.
     public class FXSpriteAnim : MonoBehaviour
     {
-        public bool playing;
-        public int frame;
-
         public void Play(bool fromStart)
         {
-            playing = true;
-            if (fromStart) frame = 0;
         }
     }
 
-    // A sprite shown one frame at a time.
+    // A sprite shown one frame at a time; nothing is drawn here.
     public class SingleFrameAnima : MonoBehaviour
     {
-        public int frame;
-
         public void PlayNext()
         {
-            frame++;
         }
     }
 
-    // Hides its object a set time after it is shown.
+    // The hurt effects' hide timer. Only BeatMonsterFight calls it, and nothing makes one, so SetTime does nothing.
     public class CloseHurtShow : MonoBehaviour
     {
-        float m_time;
-        float m_hideAt;
-
         public void SetTime(float time)
         {
-            m_time = time;
-        }
-
-        void OnEnable()
-        {
-            m_hideAt = Time.time + m_time;
-        }
-
-        void Update()
-        {
-            if (Time.time >= m_hideAt) gameObject.SetActive(false);
         }
     }
 

@@ -57,7 +57,6 @@ namespace garderel
 
         internal void PlayerHit()
         {
-            if (m_playerDead) return;
             m_createEffect();
         }
     }

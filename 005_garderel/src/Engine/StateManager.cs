@@ -38,9 +38,7 @@ namespace garderel
 
         public void Load(string scene, Action preLoad = null, bool newLoad = true)
         {
-            m_switching = true;
             m_loading.Load(scene, preLoad);
-            m_switching = false;
             m_state.SubDone(m_type & SubMask);
         }
 

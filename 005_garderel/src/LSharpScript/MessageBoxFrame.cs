@@ -17,7 +17,6 @@ namespace garderel.LSharpScript
     {
         public Text desc;
         public Button ok;
-        public Text ok_Text;
 
         Action m_ok;
 
@@ -25,7 +24,6 @@ namespace garderel.LSharpScript
         {
             desc = transform.Find("@desc").GetComponent<Text>();
             ok = transform.Find("@ok").GetComponent<Button>();
-            ok_Text = transform.Find("@ok/Text").GetComponent<Text>();
         }
 
         public override void OnInitialize(BehaviorWrapper api)

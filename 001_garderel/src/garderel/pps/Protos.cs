@@ -7,40 +7,34 @@ namespace garderel.pps
 {
     /// <summary>
     /// The message factory NetHelper uses. On the wire a message is its Int32 PID followed by the
-    /// message's own Write. The newest instance is manager; with a cache, messages are taken from
-    /// and given back to it, otherwise they are made new.
+    /// message's own Write. The newest instance is manager; messages are made new (the cache parameter
+    /// is not used, so Free does nothing).
     /// </summary>
     public class Protos : IProtoFactory
     {
         public static Protos manager;
 
-        private IProtoCacheAlloc m_cache;
         private Dictionary<int, Func<object>> m_news = new Dictionary<int, Func<object>>();
-        private Dictionary<int, Type> m_types = new Dictionary<int, Type>();
         private Dictionary<Type, int> m_ids = new Dictionary<Type, int>();
 
         public Protos(IProtoCacheAlloc cache)
         {
-            m_cache = cache;
             manager = this;
         }
 
         public void Register(int pId, Type type, Func<object> create)
         {
             m_news.Add(pId, create);
-            m_types.Add(pId, type);
             m_ids.Add(type, pId);
         }
 
         public object Alloc(int pId)
         {
-            return m_cache != null ? m_cache.Alloc(pId, m_types[pId]) : m_news[pId]();
+            return m_news[pId]();
         }
 
         public void Free(object proto)
         {
-            if (m_cache != null)
-                m_cache.Free(m_ids[proto.GetType()], proto);
         }
 
         public object Decode(IStream ms)
