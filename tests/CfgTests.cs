@@ -9,6 +9,8 @@ using Net;
 using Util;
 using Xunit;
 
+// Sets Protos.manager and NetHelper.factory, as RankTests does: not run beside it.
+[Collection("Protos statics")]
 public class CfgTests
 {
     public class TextAt
@@ -19,10 +21,7 @@ public class CfgTests
 
     static byte[] BuiltTableZip()
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Garderel.sln")))
-            dir = dir.Parent;
-        return File.ReadAllBytes(Path.Combine(dir.FullName, "out", "Resources", "tables.bytes"));
+        return File.ReadAllBytes(Path.Combine(GamePlayer.RepoRoot(), "out", "Resources", "tables.bytes"));
     }
 
     [Fact]

@@ -5,11 +5,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Xunit;
 
 /// <summary>
 /// The game run by the Unity player stand-in (stubs/UnityPlayer) as a child process, with its own
 /// PlayerPrefs folder: the constructor waits for "ready", Send writes one command and returns the
-/// lines it printed before "ok". The player's log (standard error) is kept in Log.
+/// lines it printed before "ok". The player's log (standard error) is kept in Log; Dispose fails the test
+/// when it holds an error.
 /// </summary>
 public sealed class GamePlayer : IDisposable
 {
@@ -21,13 +23,9 @@ public sealed class GamePlayer : IDisposable
     public GamePlayer(string prefs, IDictionary<string, string> env = null, int timeoutSeconds = 60)
     {
         m_timeout = TimeSpan.FromSeconds(timeoutSeconds);
-        var root = RepoRoot();
-        // The player is built in the tests' configuration: tests/bin/<Configuration>/net10.0/.
-        var config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-        var dll = Path.Combine(root, "stubs", "UnityPlayer", "bin", config, "net10.0", "UnityPlayer.dll");
-        var info = new ProcessStartInfo("dotnet", "\"" + dll + "\"")
+        var info = new ProcessStartInfo("dotnet", "\"" + BuiltDll("UnityPlayer") + "\"")
         {
-            WorkingDirectory = root,
+            WorkingDirectory = RepoRoot(),
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
@@ -51,7 +49,12 @@ public sealed class GamePlayer : IDisposable
         };
         m_process.BeginOutputReadLine();
         m_process.BeginErrorReadLine();
-        ReadUntil("ready");
+        try { ReadUntil("ready"); }
+        catch
+        {
+            Stop();
+            throw;
+        }
     }
 
     /// <summary>What the player wrote to standard error so far (the game's log).</summary>
@@ -60,7 +63,7 @@ public sealed class GamePlayer : IDisposable
         get { lock (m_log) return m_log.ToString(); }
     }
 
-    /// <summary>Runs one command; throws on "error: ...", on the player's exit or on timeout.</summary>
+    /// <summary>Runs one command; throws on "error: ..." or "frame error: ...", on the player's exit or on timeout.</summary>
     public List<string> Send(string command)
     {
         m_process.StandardInput.WriteLine(command);
@@ -81,7 +84,7 @@ public sealed class GamePlayer : IDisposable
                     + " after:\n" + string.Join("\n", lines) + "\nlog:\n" + Log);
             if (line == end)
                 return lines;
-            if (line.StartsWith("error:"))
+            if (line.StartsWith("error:") || line.StartsWith("frame error:"))
                 throw new InvalidOperationException(line + "\nlog:\n" + Log);
             lines.Add(line);
         }
@@ -94,6 +97,27 @@ public sealed class GamePlayer : IDisposable
         while (!File.Exists(Path.Combine(dir.FullName, "Garderel.sln")))
             dir = dir.Parent;
         return dir.FullName;
+    }
+
+    /// <summary>A stand-in program as built in the tests' configuration: stubs/<name>/bin/<Configuration>/net10.0/<name>.dll.</summary>
+    public static string BuiltDll(string name)
+    {
+        var config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+        return Path.Combine(RepoRoot(), "stubs", name, "bin", config, "net10.0", name + ".dll");
+    }
+
+    /// <summary>The rows of a shipped table (001_garderel/data/<table>.txt): no header, no blank lines, cells split on tabs.</summary>
+    public static string[][] Rows(string table)
+    {
+        return File.ReadAllLines(Path.Combine(RepoRoot(), "001_garderel", "data", table + ".txt"))
+            .Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split('\t')).ToArray();
+    }
+
+    /// <summary>Names the player on the first start's CreatePlayerFrame and confirms it.</summary>
+    public void CreatePlayer(string name)
+    {
+        Send("type CreatePlayerFrame/@name " + name);
+        Send("click CreatePlayerFrame/@confirm");
     }
 
     /// <summary>The text shown at a path in a "screens" listing; null when there is none.</summary>
@@ -112,10 +136,21 @@ public sealed class GamePlayer : IDisposable
         finally { Directory.Delete(prefs, true); }
     }
 
-    public void Dispose()
+    // Ends the player and waits for the end of its output, so Log holds all it wrote.
+    void Stop()
     {
         if (!m_process.HasExited)
             m_process.Kill(true);
+        m_process.WaitForExit();
         m_process.Dispose();
+    }
+
+    public void Dispose()
+    {
+        Stop();
+        // An error in the log fails the test: the interpreter's "[Fatal]", or the engine's "Error: " (an exception
+        // in a script's message).
+        var log = Log;
+        Assert.False(log.Contains("[Fatal]") || log.Split('\n').Any(l => l.StartsWith("Error: ")), "an error in the log:\n" + log);
     }
 }

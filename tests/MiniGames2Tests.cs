@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Xunit;
 using static GamePlayer;
@@ -18,28 +17,20 @@ public class MiniGames2Tests
     // Runs a game session with a new player (named on CreatePlayerFrame) in its own prefs folder.
     static void Play(Action<GamePlayer> play)
     {
-        var prefs = Directory.CreateTempSubdirectory("garderel-prefs").FullName;
-        try
+        InTempPrefs(prefs =>
         {
             using (var player = new GamePlayer(prefs))
             {
-                player.Send("type CreatePlayerFrame/@name 明");
-                player.Send("click CreatePlayerFrame/@confirm");
+                player.CreatePlayer("明");
                 play(player);
-                Assert.DoesNotContain("[Fatal]", player.Log);
             }
-        }
-        finally
-        {
-            Directory.Delete(prefs, true);
-        }
+        });
     }
 
     // Clicks the home-screen item of a game (the items follow the map table's rows).
     static void OpenItem(GamePlayer player, string uiFrame)
     {
-        var rows = File.ReadAllLines(Path.Combine(GamePlayer.RepoRoot(), "001_garderel", "data", "map.txt")).Skip(1).ToList();
-        player.Send("click " + Items + "[" + rows.FindIndex(r => r.Split('\t')[3] == uiFrame) + "]");
+        player.Send("click " + Items + "[" + Array.FindIndex(Rows("map"), r => r[3] == uiFrame) + "]");
     }
 
     static void Start(GamePlayer player, string frame, string hintClose)

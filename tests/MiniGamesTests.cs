@@ -24,9 +24,16 @@ public class MiniGamesTests
 
         public Game()
         {
-            player = new GamePlayer(m_prefs);
-            player.Send("type CreatePlayerFrame/@name 军");
-            player.Send("click CreatePlayerFrame/@confirm");
+            try
+            {
+                player = new GamePlayer(m_prefs);
+                player.CreatePlayer("军");
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public List<string> Send(string command) { return player.Send(command); }
@@ -49,9 +56,9 @@ public class MiniGamesTests
 
         public string Text(string path)
         {
-            var line = Send("screens").FirstOrDefault(l => l.StartsWith("  text " + path + " = "));
-            Assert.True(line != null, "no text " + path);
-            return line.Substring(("  text " + path + " = ").Length);
+            var text = GamePlayer.Text(Send("screens"), path);
+            Assert.True(text != null, "no text " + path);
+            return text;
         }
 
         public int Score(string frame) { return int.Parse(Text(frame + "/@score")); }
@@ -79,22 +86,25 @@ public class MiniGamesTests
             Assert.DoesNotContain("screen " + game, shown);
             Assert.Equal(score.ToString(), Text("ResultFrame/@result/@score"));
             Assert.Equal(map, Text("ResultFrame/@bgart/@gamename"));
-            var row = File.ReadAllLines(Data("map")).Select(l => l.Split('\t')).First(r => r[1] == map);
+            var row = GamePlayer.Rows("map").First(r => r[1] == map);
             var tier = row[5].Split('|').Count(d => score >= int.Parse(d.Split(',')[0])) - 1;
-            var titles = File.ReadAllLines(Data("messageTip")).Select(l => l.Split('\t')).First(r => r[0] == "20102")[1].Split('|');
+            var titles = GamePlayer.Rows("messageTip").First(r => r[0] == "20102")[1].Split('|');
             Assert.Equal(titles[tier + 1], Text("ResultFrame/@result/@title"));
             Assert.Equal(tier + 1, Tree("ResultFrame/@result/@stars").Count - 1);
-            Assert.DoesNotContain("[Fatal]", player.Log);
         }
 
         public void Dispose()
         {
-            player.Dispose();
-            Directory.Delete(m_prefs, true);
+            try
+            {
+                if (player != null) player.Dispose();
+            }
+            finally
+            {
+                Directory.Delete(m_prefs, true);
+            }
         }
     }
-
-    static string Data(string table) { return Path.Combine(GamePlayer.RepoRoot(), "001_garderel", "data", table + ".txt"); }
 
     [Fact]
     public void CrossStreetDrivesFastWhileHeldAndACrashEndsTheRunOnce()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using garderel;
@@ -15,6 +14,7 @@ using static GamePlayer;
 /// played through the start class under the Unity player stand-in (CUA mode); the effect rules of its fighters
 /// (Monster, ImmortalGameParent) run natively (the hot code is referenced as an assembly) on their frame clock.
 /// </summary>
+[Collection("Util statics")]
 public class MonsterFightTests
 {
     const string Fight = "BeatMonsterFightFrame/";
@@ -22,13 +22,11 @@ public class MonsterFightTests
     [Fact]
     public void AFightIsPlayedFromAnAreaToItsResult()
     {
-        var prefs = Directory.CreateTempSubdirectory("garderel-prefs").FullName;
-        try
+        InTempPrefs(prefs =>
         {
             using (var game = new GamePlayer(prefs))
             {
-                game.Send("type CreatePlayerFrame/@name 明");
-                game.Send("click CreatePlayerFrame/@confirm");
+                game.CreatePlayer("明");
                 game.Send("click HomePageFrame/@ShowUI/@JumpBeat");
                 // The first area (8 monsters, text 20601) asks for 3 of them; a third of 3 wins.
                 Assert.Equal("Monsters of 北京: beat 3 of 8", Text(game.Send("screens"), "BeatMonsterFrame/@choice/@beatmonster/BeatmonsterItemPanel(Clone)/@Text"));
@@ -73,16 +71,10 @@ public class MonsterFightTests
                 Assert.Equal("10", Text(screens, "BeatMonsterResultFrame/@currency"));
                 game.Send("click BeatMonsterResultFrame/option/@leave");
                 Assert.Contains("screen HomePageFrame", game.Send("screens"));
-                Assert.DoesNotContain("[Fatal]", game.Log);
             }
-        }
-        finally
-        {
-            Directory.Delete(prefs, true);
-        }
+        });
     }
 
-    // The text at a path in the screens listing ("" when it is not shown).
     // The fight's hp bar text "now/max".
     static float[] Blood(GamePlayer game)
     {
@@ -102,14 +94,47 @@ public class MonsterFightTests
         return Singleton<TimerManager>.Inst() ?? new TimerManager();
     }
 
-    [Fact]
-    public void DamageMakesAnAttackEffectAndAHealARestoreEffect()
+    // The player's fight rules, noting each frame the effects (kind and value) it holds before it takes them.
+    class NotingPlayer : Player
     {
-        // Callers pass damage negative (Monster.cs:182, Player's strikes) and heals positive.
-        Assert.Equal(Effect.AttackOnce, new BeAddEffect(-8).effect);
-        Assert.Equal(Effect.RestoreBloodOnce, new BeAddEffect(7).effect);
-        Assert.Equal(Effect.AttackTimes, new BeAddEffect(3f, 1f, -2f).effect);
-        Assert.Equal(Effect.RestoreBloodTimes, new BeAddEffect(3f, 1f, 2f).effect);
+        public readonly List<(Effect kind, float value)> held = new List<(Effect, float)>();
+
+        public NotingPlayer() : base("beatmonster_player", new BeatValues(1, 1, 20, 100, 0, 1)) { }
+
+        protected override void OnUpdateAliveHappen()
+        {
+            held.AddRange(InMeEffect.Select(e => (e.effect, e.HurtOrRestore)));
+            base.OnUpdateAliveHappen();
+        }
+    }
+
+    [Fact]
+    public void AMonstersStrikeIsAnAttackEffectAndTheHealSkillARestoreEffect()
+    {
+        var timer = Timer();
+        if (Singleton<MusicManager>.Inst() == null) new MusicManager();
+        var player = new NotingPlayer();
+        var monster = new Monster("beatmonster_monster", new BeatValues(3, 1, 10, 100, 0, 0), "m", 0, player.go.transform.position + new Vector3(2, 0, 0));
+        try
+        {
+            player.SetPlayerCallback(ui => { }, mask => { });
+            player.GetMonster(monster);
+            monster.GetPlayer(player);
+            player.OpenRestoreBlood();
+            // 2 s on, the monster within reach strikes (minus its attack) and the heal skill's charge ends (7 to 14).
+            for (int frame = 0; frame < 75; ++frame)
+            {
+                EngineLoop.Step(1 / 30f);
+                timer.Update();
+            }
+            Assert.Contains((Effect.AttackOnce, -3f), player.held);
+            Assert.Contains(player.held, h => h.kind == Effect.RestoreBloodOnce && h.value >= 7 && h.value <= 14);
+        }
+        finally
+        {
+            monster.Destory();
+            player.Destory();
+        }
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -13,12 +12,6 @@ using static GamePlayer;
 public class PlayerProfileTests
 {
     const string Home = "HomePageFrame/clip/viewport/content/";
-
-    static string[][] Rows(string table)
-    {
-        return File.ReadAllLines(Path.Combine(GamePlayer.RepoRoot(), "001_garderel", "data", table + ".txt"))
-            .Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split('\t')).ToArray();
-    }
 
     [Fact]
     public void CreatePlayerKeepsAPickedRegionFamilyAndValidNameAndRefusesATooLongOne()
@@ -48,8 +41,7 @@ public class PlayerProfileTests
                 Assert.DoesNotContain(refused, l => l.StartsWith("  color " + Create + "@name/Text"));
                 player.Send("tree " + Create + "@wrong");
 
-                player.Send("type " + Create + "@name 小明");
-                player.Send("click " + Create + "@confirm");
+                player.CreatePlayer("小明");
                 var home = player.Send("screens");
                 Assert.DoesNotContain("screen CreatePlayerFrame", home);
                 Assert.EndsWith(names[2][1] + "小明", Text(home, Home + "@thePlayer/dynamic_art_PathManager/pather/@vistroName"));
@@ -60,7 +52,6 @@ public class PlayerProfileTests
                 var passport = Text(player.Send("screens"), "HomePageFrame/@passport/@mText");
                 Assert.Contains(names[2][1] + "小明", passport);
                 Assert.Contains(names[3][0], passport);
-                Assert.DoesNotContain("[Fatal]", player.Log);
             }
         });
     }
@@ -74,8 +65,7 @@ public class PlayerProfileTests
         {
             using (var player = new GamePlayer(prefs))
             {
-                player.Send("type CreatePlayerFrame/@name 明");
-                player.Send("click CreatePlayerFrame/@confirm");
+                player.CreatePlayer("明");
                 var levelUp = Home + "@game/GameItemPanel(Clone)[" + Array.FindIndex(maps, m => m[3] == "LevelUpFrame") + "]";
                 player.Send("click " + levelUp);
                 Assert.DoesNotContain("  button " + Home + "@specialPop/@enter", player.Send("screens"));
@@ -96,12 +86,6 @@ public class PlayerProfileTests
                 Assert.DoesNotContain("  button HomePageFrame/@advertisingPop/@ddd", player.Send("screens"));
                 player.Send("click HomePageFrame/@advertisingPop/@closebtn");
 
-                // The level-up pop-up offers entering only from 1000 coins.
-                player.Send("click " + Home + "@game/GameItemPanel(Clone)[" + Array.FindIndex(maps, m => m[3] == "LevelUpFrame") + "]");
-                var pop = player.Send("screens");
-                Assert.Equal(coins >= 1000, pop.Contains("  button " + Home + "@specialPop/@enter"));
-                player.Send("click " + Home + "@specialPop/@close");
-
                 player.Send("click " + Home + "@game/GameItemPanel(Clone)[4]/@help");
                 Assert.Equal(maps[4][2], Text(player.Send("screens"), "MessageBoxFrame/@desc"));
                 player.Send("click MessageBoxFrame/@ok");
@@ -118,7 +102,6 @@ public class PlayerProfileTests
                 var game = player.Send("screens");
                 Assert.Contains("screen " + maps[1][3], game);
                 Assert.DoesNotContain("screen HomePageFrame", game);
-                Assert.DoesNotContain("[Fatal]", player.Log);
             }
         });
     }

@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using garderel.pps;
+using Net;
 using Util;
 using Xunit;
 using static GamePlayer;
@@ -20,6 +21,7 @@ using static GamePlayer;
 /// The rank jobs: the game started by its start class under the Unity player stand-in (CUA mode), talking to the
 /// rank server stand-in (stubs/RankServer) that each test starts on a free loopback port.
 /// </summary>
+[Collection("Protos statics")]
 public class RankTests
 {
     const string Home = "HomePageFrame/clip/viewport/content/";
@@ -31,11 +33,16 @@ public class RankTests
         readonly Process m_process;
         public readonly string Url;
 
+        static RankServer()
+        {
+            new Protos(null);
+            ProtoReg.Register();
+            NetHelper.factory = Protos.manager;
+        }
+
         public RankServer()
         {
-            var config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-            var dll = Path.Combine(GamePlayer.RepoRoot(), "stubs", "RankServer", "bin", config, "net10.0", "RankServer.dll");
-            var info = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { RedirectStandardOutput = true };
+            var info = new ProcessStartInfo("dotnet", "\"" + BuiltDll("RankServer") + "\"") { RedirectStandardOutput = true };
             info.Environment["GARDEREL_RANK_PORT"] = FreePort().ToString();
             m_process = Process.Start(info);
             var line = m_process.StandardOutput.ReadLine();
@@ -45,27 +52,21 @@ public class RankTests
 
         public void Upload(int mapId, string name, int score)
         {
-            var request = new UploadScoreRequest { mapId = mapId, player = new ProtoRankPlayer { name = name, score = score } };
-            Ask(PID.UploadScoreRequest, request, new UploadScoreResponse());
+            Ask(new UploadScoreRequest { mapId = mapId, player = new ProtoRankPlayer { name = name, score = score } });
         }
 
         public GetRankResponse Ranks(int mapId)
         {
-            return Ask(PID.GetRankRequest, new GetRankRequest { type = ProtoRankType.Pve, mId = mapId }, new GetRankResponse());
+            return (GetRankResponse)Ask(new GetRankRequest { type = ProtoRankType.Pve, mId = mapId });
         }
 
-        // One message as the game's Protos write it: the PID, then the message.
-        T Ask<T>(int pid, ISerializable request, T reply) where T : ISerializable
+        // One message and its reply, written and read as the game does (NetHelper with the game's Protos).
+        object Ask(object request)
         {
             var body = new MemoryStream();
-            var os = new CodeStream(body);
-            os.WriteInt32(pid);
-            request.Write(os);
+            NetHelper.Encode(request, new CodeStream(body));
             var bytes = s_http.PostAsync(Url, new ByteArrayContent(body.ToArray())).Result.Content.ReadAsByteArrayAsync().Result;
-            var ins = new CodeStream(new MemoryStream(bytes));
-            ins.ReadInt32();
-            reply.Read(ins);
-            return reply;
+            return NetHelper.Decode(new CodeStream(new MemoryStream(bytes)));
         }
 
         public void Dispose()
@@ -88,8 +89,7 @@ public class RankTests
     static GamePlayer NewPlayer(string prefs, string url)
     {
         var player = Start(prefs, url);
-        player.Send("type CreatePlayerFrame/@name 明");
-        player.Send("click CreatePlayerFrame/@confirm");
+        player.CreatePlayer("明");
         return player;
     }
 
@@ -112,6 +112,17 @@ public class RankTests
             Thread.Sleep(30);
             player.Send("wait 0.034");
         }
+    }
+
+    // Clicks the result screen's rank button until done: a click while a request is out sends nothing.
+    static List<string> ClickRankUntil(GamePlayer player, Func<List<string>, bool> done)
+    {
+        return Until(player, s =>
+        {
+            if (done(s)) return true;
+            player.Send("click ResultFrame/option/@rank");
+            return false;
+        });
     }
 
     // The rank rows (PvpRankItemPanel) of a list: place, name, score.
@@ -177,7 +188,6 @@ public class RankTests
                 Assert.Equal(score, ranked.score);
                 Assert.EndsWith("明", ranked.name);
                 Assert.Contains("\"playerId\":\"" + ranked.playerId + "\"", Prefs(prefs));
-                Assert.DoesNotContain("[Fatal]", player.Log);
             }
         });
     }
@@ -256,7 +266,6 @@ public class RankTests
                 var game = player.Send("screens");
                 Assert.Contains("screen CrossStreetFrame", game);
                 Assert.DoesNotContain("screen PvpRankFrame", game);
-                Assert.DoesNotContain("[Fatal]", player.Log);
             }
             // Later starts: the other activity's reward is taken, and this season's is not paid again.
             using (var player = Start(prefs, server.Url))
@@ -309,7 +318,6 @@ public class RankTests
                 player.Send("click RankHeroFrame/@close");
                 player.Send("click " + Home + "@specialPop/@jump");
                 Assert.DoesNotContain("  button RankHeroFrame/@prise", player.Send("screens"));
-                Assert.DoesNotContain("[Fatal]", player.Log);
             }
         });
     }
@@ -321,7 +329,7 @@ public class RankTests
         {
             // A go-between that gzips the server's replies and names their MD5 in the CONTENT header (or a wrong one).
             var wrongMd5 = false;
-            var replies = 0;
+            var asks = 0;
             var proxy = new HttpListener();
             var url = "http://127.0.0.1:" + FreePort() + "/";
             proxy.Prefixes.Add(url);
@@ -333,6 +341,7 @@ public class RankTests
                 {
                     HttpListenerContext context;
                     try { context = proxy.GetContext(); } catch (HttpListenerException) { return; }
+                    Interlocked.Increment(ref asks);
                     var body = new MemoryStream();
                     context.Request.InputStream.CopyTo(body);
                     var reply = http.PostAsync(server.Url, new ByteArrayContent(body.ToArray())).Result.Content.ReadAsByteArrayAsync().Result;
@@ -342,7 +351,6 @@ public class RankTests
                     context.Response.AddHeader("CONTENT", wrongMd5 ? new string('0', 32) : Convert.ToHexString(MD5.HashData(reply)).ToLowerInvariant());
                     context.Response.OutputStream.Write(zipped.ToArray(), 0, (int)zipped.Length);
                     context.Response.Close();
-                    Interlocked.Increment(ref replies);
                 }
             });
             try
@@ -351,18 +359,15 @@ public class RankTests
                 {
                     // The upload's reply comes gzipped and gives the player its id.
                     PlayCrossStreet(player, prefs);
+                    // The game sends a request only once it is done with the one before: when a second rank
+                    // request has come (the third request, after the upload), the bad reply to the first was taken.
                     wrongMd5 = true;
-                    player.Send("click ResultFrame/option/@rank");
-                    Until(player, s => Volatile.Read(ref replies) == 2);
-                    Thread.Sleep(200);
-                    player.Send("wait 0.1");
+                    ClickRankUntil(player, s => Volatile.Read(ref asks) == 3);
                     var screens = player.Send("screens");
                     Assert.Empty(Rows(screens, "ResultFrame/@bgart/rank/clip/@list"));
                     Assert.NotNull(Text(screens, "ResultFrame/@bgart/@warning"));
                     wrongMd5 = false;
-                    player.Send("click ResultFrame/option/@rank");
-                    Until(player, s => Rows(s, "ResultFrame/@bgart/rank/clip/@list").Count == 2);
-                    Assert.DoesNotContain("[Fatal]", player.Log);
+                    ClickRankUntil(player, s => Rows(s, "ResultFrame/@bgart/rank/clip/@list").Count == 2);
                 }
             }
             finally
@@ -403,22 +408,20 @@ public class RankTests
                     player.Send("wait 0.5");
                     player.Send("trigger CrossStreet/dynamic/Car CrossStreet/dynamic/StreetWay");
                     player.Send("wait 1.1");
-                    // The upload goes out and hangs; while it is out, the rank request is not sent.
+                    // The upload goes out and hangs; a rank click while it is out sends nothing, then or later.
                     Until(player, s => connections() == 1);
                     player.Send("click ResultFrame/option/@rank");
                     player.Send("wait 1");
-                    Thread.Sleep(300);
-                    player.Send("wait 0.034");
-                    Assert.Equal(1, connections());
-                    // After its 5 s the request is given up: the list still warns, and a new request goes out.
+                    // After its 5 s the request is given up: the click was not kept for then, the list still
+                    // warns, and a new request goes out.
                     player.Send("wait 5");
                     var screens = player.Send("screens");
+                    Assert.Equal(1, connections());
                     Assert.NotNull(Text(screens, "ResultFrame/@bgart/@warning"));
                     Assert.Empty(Rows(screens, "ResultFrame/@bgart/rank/clip/@list"));
                     player.Send("click ResultFrame/option/@rank");
                     Until(player, s => connections() == 2);
                     Assert.DoesNotContain("\"playerId\":\"", Prefs(prefs));
-                    Assert.DoesNotContain("[Fatal]", player.Log);
                 }
             });
         }

@@ -9,6 +9,8 @@ using System.Text;
 using Util;
 using Xunit;
 
+// Shares Util.Coroutine.manager and Coroutine.custom with MonsterFightTests (its TimerManager): not run beside it.
+[Collection("Util statics")]
 public class UtilTests
 {
     [Fact]
