@@ -124,6 +124,8 @@ public class VMTests
         Same("Game", "NullCtorArgument");
         Same("Game", "ReadonlyHostStruct");
         Same("Game", "ObjectText");
+        Same("Game", "BoxedEnum");
+        Same("Game", "WrapperCasts");
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, 1, 2);
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, int.MaxValue, 2);
     }
@@ -137,6 +139,7 @@ public class VMTests
         Same("Errors", "ThrowerPlace");
         Same("Errors", "Finally");
         Same("Errors", "FinallyPaths");
+        Same("Errors", "RethrowInner");
         Same("Dispatch", "CastWrong");
         Same("Generics", "Defaults");
     }

@@ -46,7 +46,8 @@ namespace VM
         private static Dictionary<Type, DelegateBridge.IBridge> m_bridges = new Dictionary<Type, DelegateBridge.IBridge>();
         /// <summary>
         /// Registers redirections for array initialisation, the Activator.CreateInstance overloads,
-        /// the IsDefined extensions, typeof handles and object.GetType, keyed by their MethodBase.
+        /// the MemberInfo IsDefined extensions, typeof handles and object.GetType, keyed by their
+        /// MethodBase.
         /// </summary>
         static Env()
         {
@@ -67,7 +68,7 @@ namespace VM
                     m_redirections.Add(def, Redirections.CreateInstance2);
             }
             foreach (var isDefined in typeof(CustomAttributeExtensions).GetMethods())
-                if (isDefined.Name == "IsDefined")
+                if (isDefined.Name == "IsDefined" && isDefined.GetParameters()[0].ParameterType == typeof(MemberInfo))
                     m_redirections.Add(isDefined, Redirections.IsDefined);
             def = typeof(Type).GetMethod("GetTypeFromHandle");
             m_redirections.Add(def, Redirections.GetTypeFromHandle);

@@ -231,7 +231,7 @@ namespace VM
                 env.context.RetriveAndClearStackTrace(deep, new LinkedList<string>());
                 stack.Clear(stack.top - locVars - method.def.Body.Variables.Count);
                 SetCodePos(closeHandler.HandlerStart.Offset);
-                m_err = err;
+                (m_err ?? (m_err = new Dictionary<ExceptionHandler, Exception>()))[closeHandler] = err;
                 stack.PushValue(scriptErr ?? (object)err);
                 // The handler runs recursively inside this try. An exception thrown from the
                 // handler is then routed through the same search again.
@@ -259,8 +259,8 @@ namespace VM
         }
         /// <summary> finally handlers being run (RunCode returns at their endfinally) </summary>
         int m_finally;
-        /// <summary> the exception of the catch handler last entered, for rethrow </summary>
-        Exception m_err;
+        /// <summary> the exception of each catch handler entered, for rethrow </summary>
+        Dictionary<ExceptionHandler, Exception> m_err;
         /// <summary> the script exception object behind each thrown host exception </summary>
         static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Exception, CuaInstance> m_scriptErrors = new System.Runtime.CompilerServices.ConditionalWeakTable<Exception, CuaInstance>();
         /// <summary> whether each host struct type is readonly </summary>
@@ -762,9 +762,7 @@ namespace VM
                         var next = method.opCodes[codePos];
                         if (op.TokenType is CuaType && op.TokenType.IsEnum && next.code == Code.Callvirt && next.TokenMethod.name == "ToString" && next.TokenMethod.paramscount == 0)
                         {
-                            var v = Convert.ToInt64((stack.PopValue() as Ref).GetValue(stack));
-                            var f = ((CuaType)op.TokenType).def.Fields.FirstOrDefault(it => it.IsStatic && it.HasConstant && Convert.ToInt64(it.Constant) == v);
-                            stack.PushValue(f != null ? f.Name : v.ToString());
+                            stack.PushValue(EnumName(op.TokenType, Convert.ToInt64((stack.PopValue() as Ref).GetValue(stack))));
                             codePos++;
                         }
                         break;
@@ -926,6 +924,13 @@ namespace VM
             }
         }
 
+        /// <summary> the name of a script enum member by its value, or the number if none has it </summary>
+        static string EnumName(IType type, long v)
+        {
+            var f = ((CuaType)type).def.Fields.FirstOrDefault(it => it.IsStatic && it.HasConstant && Convert.ToInt64(it.Constant) == v);
+            return f != null ? f.Name : v.ToString();
+        }
+
         public void Box(IType type)
         {
             var obj = stack.Pop();
@@ -936,6 +941,9 @@ namespace VM
                 var v = Enum.ToObject(type.type, obj.I);
                 stack.PushBoxedValue(v);
             }
+            // A script enum is held as an int; the box keeps its script type.
+            else if (type is CuaType && type.IsEnum)
+                stack.PushBoxEnum(obj.I, type);
             else
             {
                 switch (obj.VT)
@@ -1903,6 +1911,13 @@ namespace VM
                 Ref objRef = null;
                 if (!sysMethod.isStatic)
                 {
+                    // ToString on a boxed script enum gives the member name.
+                    var boxedEnum = stack.Peek().BoxedEnum;
+                    if (boxedEnum != null && virt && sysMethod.name == "ToString" && sysMethod.paramscount == 0)
+                    {
+                        stack.PushValue(EnumName(boxedEnum, stack.Pop().I));
+                        return;
+                    }
                     obj = stack.PopValue();
                     objRef = obj as Ref;
                     if (obj is Ref)
@@ -2349,8 +2364,11 @@ namespace VM
         }
         public void Rethrow()
         {
-            // Rethrow throws the exception of the catch handler it is in.
-            throw m_err;
+            // Rethrow throws the exception of the innermost catch handler it is in (inner handlers
+            // come first in the table).
+            int at = codebody.opCodes[codePos - 1].addr;
+            throw m_err[m_method.body.ExceptionHandlers.First(h => h.HandlerType == ExceptionHandlerType.Catch
+                && h.HandlerStart.Offset <= at && (h.HandlerEnd == null || at < h.HandlerEnd.Offset))];
         }
 
         public void Volatile()

@@ -119,6 +119,11 @@ namespace VM
             m_list[m_top++].SetBoxedValue(v);
         }
 
+        public void PushBoxEnum(int v, IType t)
+        {
+            m_list[m_top++].SetBoxEnum(v, t);
+        }
+
         public StackObject Pop()
         {
             return m_list[--m_top];

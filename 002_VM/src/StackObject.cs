@@ -391,6 +391,22 @@ namespace VM
         }
 
         /// <summary>
+        /// A boxed script enum stays an Integer (host code sees the int) marked with low code 16,
+        /// its script type kept in O, so ToString on the box gives the member name.
+        /// </summary>
+        public void SetBoxEnum(int value, IType type)
+        {
+            I = value;
+            O = type;
+            m_valueType = StackObject.Integer | 16u;
+        }
+
+        public IType BoxedEnum
+        {
+            get { return m_valueType == (StackObject.Integer | 16u) ? (IType)O : null; }
+        }
+
+        /// <summary>
         /// Object slots hold a memberwise copy after cloning, so a value type loaded twice does not
         /// share one instance; numeric slots are copied by value.
         /// </summary>

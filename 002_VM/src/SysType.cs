@@ -484,7 +484,8 @@ namespace VM
             var cua = obj as CuaInstance;
             if (cua != null && m_def != typeof(object))
                 return IsAssignableFrom(cua.type);
-            return m_def.IsInstanceOfType(obj);
+            // Scripts hold reflection objects as wrappers (Helper.ScriptSide): an IType is a Type.
+            return m_def.IsInstanceOfType(obj) || Helper.ScriptSide(m_def).IsInstanceOfType(obj);
         }
 
         public Delegate CreateDelegate(Type deletype, object self, SysMethod _method)

@@ -169,6 +169,17 @@ namespace VMSample
             object o = new Keyed();
             return o.ToString() + "|" + ("at " + o);
         }
+        public static string BoxedEnum()
+        {
+            object o = Mood.Sleepy;
+            return o.ToString() + "," + o + "," + (Mood)o;
+        }
+        public static string WrapperCasts()
+        {
+            object t = typeof(Item);
+            object f = typeof(Item).GetFields();
+            return ((Type)t).Name + ((FieldInfo[])f).Length + (t is Type ? "+" : "-");
+        }
         public static int Checked(int a, int b)
         {
             try { return checked(a + b); }

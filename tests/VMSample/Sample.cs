@@ -319,6 +319,21 @@ namespace VMSample
             catch (InvalidOperationException) { r += 16; }
             return counter + r * 10000 + Res.disposed * 1000000;
         }
+        public static string RethrowInner()
+        {
+            try
+            {
+                try { Thrower(); }
+                catch (InvalidOperationException)
+                {
+                    try { throw new ArgumentException("inner"); }
+                    catch (ArgumentException) { }
+                    throw;
+                }
+            }
+            catch (Exception e) { return e.Message; }
+            return "";
+        }
         public static int Fail(int a) { Thrower(); return a; }
         public static int CatchInCallee() { try { Thrower(); } catch (Exception) { return 1; } return 0; }
         public static int CallsMissing(int a) { return Math.Abs(a) + 1; }
