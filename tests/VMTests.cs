@@ -125,6 +125,7 @@ public class VMTests
         Same("Game", "ReadonlyHostStruct");
         Same("Game", "ObjectText");
         Same("Game", "BoxedEnum");
+        Same("Game", "BoxedZero");
         Same("Game", "WrapperCasts");
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, 1, 2);
         Same("Game", "Checked", new[] { typeof(int), typeof(int) }, int.MaxValue, 2);

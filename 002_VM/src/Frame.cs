@@ -968,6 +968,9 @@ namespace VM
                     default:
                         throw new NotImplementedException();
                 }
+                // A boxed primitive stays in its numeric slot, marked so null checks see an object.
+                if (obj.VT != StackObject.ValueType.Object)
+                    stack.MarkBox();
             }
         }
         /// <summary>
@@ -2039,9 +2042,13 @@ namespace VM
 
         public void Isinst(IType type)
         {
-            var obj = stack.PopValue();
-            // Isinst pushes null on a failed test, never throws.
-            stack.PushValue(type.IsInst(obj) ? obj : null);
+            var obj = stack.Pop();
+            // Isinst pushes null on a failed test, never throws; a passed value keeps its slot, so a
+            // box stays marked.
+            if (type.IsInst(obj.GetValue()))
+                stack.PushFieldValue(obj);
+            else
+                stack.PushValue(null);
         }
         public void Ldtoken(object token, CuaMethod caller)
         {

@@ -124,6 +124,11 @@ namespace VM
             m_list[m_top++].SetBoxEnum(v, t);
         }
 
+        public void MarkBox()
+        {
+            m_list[m_top - 1].MarkBox();
+        }
+
         public StackObject Pop()
         {
             return m_list[--m_top];

@@ -19,6 +19,12 @@ namespace VM
         public const uint Object = 83886080u;
 
         /// <summary>
+        /// Low bit marking a box held in a numeric slot (SetBoxEnum, Frame.Box), so null checks see
+        /// an object however small the number.
+        /// </summary>
+        const uint Boxed = 0x800000u;
+
+        /// <summary>
         /// The same kinds under the names Frame uses.
         /// </summary>
         public static class ValueType
@@ -63,6 +69,8 @@ namespace VM
 
         internal bool _CheckBRTrue()
         {
+            if ((m_valueType & Boxed) != 0)
+                return true;
             switch (VT)
             {
                 case Long:
@@ -85,7 +93,7 @@ namespace VM
         public object GetValue(bool asRef = false)
         {
             var vt = VT;
-            var lower = m_valueType & 0x00ffffff;
+            var lower = m_valueType & 0x00ffffff & ~Boxed;
             switch (vt)
             {
                 case StackObject.Integer:
@@ -398,12 +406,17 @@ namespace VM
         {
             I = value;
             O = type;
-            m_valueType = StackObject.Integer | 16u;
+            m_valueType = StackObject.Integer | Boxed | 16u;
         }
 
         public IType BoxedEnum
         {
-            get { return m_valueType == (StackObject.Integer | 16u) ? (IType)O : null; }
+            get { return m_valueType == (StackObject.Integer | Boxed | 16u) ? (IType)O : null; }
+        }
+
+        public void MarkBox()
+        {
+            m_valueType |= Boxed;
         }
 
         /// <summary>
@@ -483,7 +496,7 @@ namespace VM
 
         /// <summary>
         /// Unsigned compare: integers are reinterpreted as unsigned, so -1 is greater than 1. For
-        /// objects only x being non-null matters.
+        /// objects only x being non-null matters, and a box in a numeric slot is never null.
         /// </summary>
         public static bool Gt_Un(StackObject x, StackObject y)
         {
@@ -504,7 +517,7 @@ namespace VM
                         
                 }
             }
-            return false;
+            return (x.m_valueType & Boxed) != 0 && y.VT == Object;
         }
 
         public static bool GtEq(StackObject x, StackObject y)

@@ -174,6 +174,11 @@ namespace VMSample
             object o = Mood.Sleepy;
             return o.ToString() + "," + o + "," + (Mood)o;
         }
+        public static string BoxedZero()
+        {
+            object a = 0, b = 0L, c = Mood.Calm;
+            return (a != null) + "," + a + "," + b + "," + (c != null) + "," + c + "," + (a is int);
+        }
         public static string WrapperCasts()
         {
             object t = typeof(Item);
