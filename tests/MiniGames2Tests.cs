@@ -178,6 +178,11 @@ public class MiniGames2Tests
             shoot(null);
             player.Send("wait 1.1");
             AssertResult(player, score);
+            // "yes" replays from level 1, which has no bonus apples left from the boss level.
+            player.Send("click ResultFrame/option/@yes");
+            var replay = player.Send("screens");
+            Assert.Equal("1", Text(replay, "ChopMonsterFrame/passNumPlace/@passNum"));
+            Assert.InRange(replay.Count(l => l == "screen monster_apple"), 2, 4);
         });
     }
 
@@ -198,10 +203,11 @@ public class MiniGames2Tests
                 player.Send("rest " + man);
                 var before = Y(player, man);
                 Tap(player, Left);
-                player.Send("wait 0.5");
+                player.Send("wait 0.9");
                 player.Send("rest " + man);
                 var y = Y(player, man);
-                Assert.True(y > before + 10);
+                // At the top of a jump of about 4 units, under a wall segment (4.92).
+                Assert.InRange(y - before, 3.5f, 4.5f);
                 score = (int)(y + 7);
                 Assert.Equal(score.ToString(), Text(player.Send("screens"), "JumpManFrame/@score"));
             }

@@ -143,10 +143,10 @@ public class MiniGamesTests
             const string player = "FlappyMan/dynamic/@player";
             const string towers = "FlappyMan/dynamic/@towers/flappyman_tower";
             // A pass through a tower's gap: +1 when the player is more than 6.39 above the tower, else -1.
+            Func<int, float> mark = tower => game.Tree("FlappyMan/dynamic/@towers").Where(t => t.path.EndsWith("/flappyman_tower")).ElementAt(tower).y + 6.39f;
             Func<int, int> pass = tower =>
             {
-                var mark = game.Tree("FlappyMan/dynamic/@towers").Where(t => t.path.EndsWith("/flappyman_tower")).ElementAt(tower).y + 6.39f;
-                var change = game.At(player).y > mark ? 1 : -1;
+                var change = game.At(player).y > mark(tower) ? 1 : -1;
                 game.Send("trigger " + player + " " + towers + "[" + tower + "]/passCollider");
                 return change;
             };
@@ -154,9 +154,17 @@ public class MiniGamesTests
             game.Send("wait 0.5");
             var expected = pass(0);
             Assert.Equal(expected, game.Score("FlappyManFrame"));
-            var before = game.At(player).y;
-            game.Tap();
-            Assert.True(game.At(player).y > before + 7, "a tap lifts the player");
+            // Each tap lifts a hop of about 2 units in its 0.5 s climb, under the scene's top (13); taps climb the
+            // player above the next tower's mark.
+            do
+            {
+                var before = game.At(player).y;
+                game.Tap();
+                game.Send("wait 0.5");
+                var top = game.At(player).y;
+                Assert.InRange(top - before, 1.3f, 2.3f);
+                Assert.True(top < 13, "the hop stays inside the scene");
+            } while (game.At(player).y <= mark(1));
             Assert.Equal(1, pass(1));
             expected += 1;
             Assert.Equal(expected, game.Score("FlappyManFrame"));

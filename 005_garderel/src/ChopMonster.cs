@@ -149,11 +149,11 @@ namespace garderel
 
             m_chopTime = ChopTime.Wait;
 
+            m_AddAppleNum = 0;
+
             m_createCustoms(true);
 
             m_bossOpen = false;
-
-            m_AddAppleNum = 0;
         }
 
         public override void UnInitialize()

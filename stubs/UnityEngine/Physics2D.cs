@@ -36,6 +36,7 @@ namespace UnityEngine
         // Degrees per second.
         public float angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; } }
         public bool isKinematic { get { return m_isKinematic; } set { m_isKinematic = value; } }
+        public float mass { set { m_mass = value; } }
         // The body's rotational inertia, taken as its mass at unit radius.
         float inertia { get { return m_mass; } }
 

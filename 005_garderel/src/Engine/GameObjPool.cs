@@ -16,6 +16,15 @@ namespace garderel
             { "rankHero", new KeyValuePair<string, int>("dynamic", 10) },
         };
 
+        // The bodies' masses, which the games' pushes are written for: prefab, path, mass. FlappyMan's tap (a force of
+        // 310000 over one 0.02 s step) lifts the player about 2 units, climbing for 0.5 s as its tilt does; JumpMan's
+        // jump (an impulse of 180) lifts the man about 4 units, less than a wall segment (4.92).
+        static readonly Dictionary<string, KeyValuePair<string, float>> s_masses = new Dictionary<string, KeyValuePair<string, float>>
+        {
+            { "FlappyMan", new KeyValuePair<string, float>("dynamic/@player", 1000) },
+            { "JumpMan", new KeyValuePair<string, float>("@jumpman_player", 20) },
+        };
+
         // A copy of the prefab, named like it.
         public static GameObject Instantiate(string name)
         {
@@ -24,6 +33,8 @@ namespace garderel
             KeyValuePair<string, int> counted;
             if (s_counted.TryGetValue(name, out counted))
                 for (int i = 0; i < counted.Value; ++i) go.transform.Find(counted.Key).GetChild(i);
+            KeyValuePair<string, float> body;
+            if (s_masses.TryGetValue(name, out body)) go.transform.Find(body.Key).GetComponent<Rigidbody2D>().mass = body.Value;
             return go;
         }
 
