@@ -141,6 +141,7 @@ public class VMTests
         Same("Errors", "Finally");
         Same("Errors", "FinallyPaths");
         Same("Errors", "RethrowInner");
+        Same("Errors", "CaughtType", new[] { typeof(int) }, 0);
         Same("Dispatch", "CastWrong");
         Same("Generics", "Defaults");
     }

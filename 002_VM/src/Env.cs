@@ -46,8 +46,8 @@ namespace VM
         private static Dictionary<Type, DelegateBridge.IBridge> m_bridges = new Dictionary<Type, DelegateBridge.IBridge>();
         /// <summary>
         /// Registers redirections for array initialisation, the Activator.CreateInstance overloads,
-        /// the MemberInfo IsDefined extensions, typeof handles and object.GetType, keyed by their
-        /// MethodBase.
+        /// the MemberInfo IsDefined extensions, typeof handles, object.GetType and Exception.GetType
+        /// (which hides it), keyed by their MethodBase.
         /// </summary>
         static Env()
         {
@@ -73,6 +73,8 @@ namespace VM
             def = typeof(Type).GetMethod("GetTypeFromHandle");
             m_redirections.Add(def, Redirections.GetTypeFromHandle);
             def = typeof(object).GetMethod("GetType");
+            m_redirections.Add(def, Redirections.GetType);
+            def = typeof(Exception).GetMethod("GetType");
             m_redirections.Add(def, Redirections.GetType);
         }
         internal static Redirection Redirect(MethodInfo def)

@@ -334,6 +334,11 @@ namespace VMSample
             catch (Exception e) { return e.Message; }
             return "";
         }
+        public static string CaughtType(int zero)
+        {
+            try { return (1 / zero).ToString(); }
+            catch (DivideByZeroException e) { return e.GetType().Name + (e.GetType() == typeof(DivideByZeroException)); }
+        }
         public static int Fail(int a) { Thrower(); return a; }
         public static int CatchInCallee() { try { Thrower(); } catch (Exception) { return 1; } return 0; }
         public static int CallsMissing(int a) { return Math.Abs(a) + 1; }
