@@ -30,15 +30,32 @@ public class MonsterFightTests
                 game.Send("click HomePageFrame/@ShowUI/@JumpBeat");
                 // The first area (8 monsters, text 20601) asks for 3 of them; a third of 3 wins.
                 Assert.Equal("Monsters of 北京: beat 3 of 8", Text(game.Send("screens"), "BeatMonsterFrame/@choice/@beatmonster/BeatmonsterItemPanel(Clone)/@Text"));
-                game.Send("click BeatMonsterFrame/@choice/@beatmonster/BeatmonsterItemPanel(Clone)[0]");
+                const string area = "BeatMonsterFrame/@choice/@beatmonster/BeatmonsterItemPanel(Clone)[0]";
+                game.Send("click " + area);
                 var screens = game.Send("screens");
                 Assert.Equal("0/3", Text(screens, Fight + "@outBtn/@KillNumText"));
                 Assert.Equal(3, screens.Count(l => l == "screen beatmonster_monster"));
 
-                // Walk with the joystick toward the nearest monster's place on the mini-map (4 map units a unit).
-                var map = game.Send("tree " + Fight + "@minimap");
-                var start = Position(map.First(l => l.Contains("@minimap/@player ")));
-                var target = map.Where(l => l.Contains("beatMonster_miniMapM")).Select(l => (Position(l) - start) * 0.25f).OrderBy(p => p.magnitude).First();
+                // Walk with the joystick toward the nearest monster's place on the mini-map (4 map units a unit). The
+                // monsters are dropped anywhere on the map, so the area is left and opened again until the nearest
+                // starts 10 or more units away, out of its chase reach (8). A second passes at home, as the fight's
+                // "进入战斗" shows for a second and the frame is shown again as it was.
+                Func<Vector2> nearest = () =>
+                {
+                    var map = game.Send("tree " + Fight + "@minimap");
+                    var start = Position(map.First(l => l.Contains("@minimap/@player ")));
+                    return map.Where(l => l.Contains("beatMonster_miniMapM")).Select(l => (Position(l) - start) * 0.25f).OrderBy(p => p.magnitude).First();
+                };
+                var target = nearest();
+                for (int i = 0; i < 30 && target.magnitude < 10; ++i)
+                {
+                    game.Send("click " + Fight + "@outBtn");
+                    game.Send("click " + Fight + "@HintUI/@jumpHome");
+                    game.Send("wait 1.1");
+                    game.Send("click HomePageFrame/@ShowUI/@JumpBeat");
+                    game.Send("click " + area);
+                    target = nearest();
+                }
                 var knob = new Vector2(300, 300) + target.normalized * 50;
                 game.Send("down 300 300");
                 game.Send(string.Format(CultureInfo.InvariantCulture, "move {0} {1}", knob.x, knob.y));

@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public static void Step(float dt)
         {
-            Time.frameCount++;
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.realtimeSinceStartup += dt;

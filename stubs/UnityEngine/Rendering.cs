@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Renderer, SpriteRenderer, TextMesh, Animator, ParticleSystem and Camera.
-// Nothing is drawn: each keeps the state the game sets, so the player stand-in can print it.
+// Nothing is drawn or animated: Renderer, SpriteRenderer, TextMesh and Camera keep the state the game sets, so the
+// player stand-in can print it; Animator and ParticleSystem keep nothing.
 namespace UnityEngine
 {
     public partial class Renderer : Component
@@ -21,19 +22,13 @@ namespace UnityEngine
 
     public partial class Animator : Behaviour
     {
-        // The last state played and the last trigger set.
-        internal string m_state;
-        internal string m_trigger;
-
-        public void Play(string stateName) { m_state = stateName; }
-        public void SetTrigger(string name) { m_trigger = name; }
+        public void Play(string stateName) { }
+        public void SetTrigger(string name) { }
     }
 
     public partial class ParticleSystem : Component
     {
-        internal bool m_playing;
-
-        public void Play() { m_playing = true; }
+        public void Play() { }
     }
 
     public partial class Camera : Behaviour

@@ -9,7 +9,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
-        public static int frameCount { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         // The speed of game time: deltaTime and time (and so physics, tweens and game-time waits) move at
         // timeScale times the frame's length; realtimeSinceStartup moves at 1. 0 stops the game.
