@@ -38,24 +38,26 @@ public class MonsterFightTests
 
                 // Walk with the joystick toward the nearest monster's place on the mini-map (4 map units a unit). The
                 // monsters are dropped anywhere on the map, so the area is left and opened again until the nearest
-                // starts 10 or more units away, out of its chase reach (8). A second passes at home, as the fight's
-                // "进入战斗" shows for a second and the frame is shown again as it was.
-                Func<Vector2> nearest = () =>
+                // starts 10 or more units away, out of its chase reach (8), and the others 9 units further, out of
+                // reach of the player's way (a second one joining the fight can kill the player). A second passes
+                // at home, as the fight's "进入战斗" shows for a second and the frame is shown again as it was.
+                Func<List<Vector2>> places = () =>
                 {
                     var map = game.Send("tree " + Fight + "@minimap");
                     var start = Position(map.First(l => l.Contains("@minimap/@player ")));
-                    return map.Where(l => l.Contains("beatMonster_miniMapM")).Select(l => (Position(l) - start) * 0.25f).OrderBy(p => p.magnitude).First();
+                    return map.Where(l => l.Contains("beatMonster_miniMapM")).Select(l => (Position(l) - start) * 0.25f).OrderBy(p => p.magnitude).ToList();
                 };
-                var target = nearest();
-                for (int i = 0; i < 30 && target.magnitude < 10; ++i)
+                var monsters = places();
+                for (int i = 0; i < 30 && (monsters[0].magnitude < 10 || monsters[1].magnitude < monsters[0].magnitude + 9); ++i)
                 {
                     game.Send("click " + Fight + "@outBtn");
                     game.Send("click " + Fight + "@HintUI/@jumpHome");
                     game.Send("wait 1.1");
                     game.Send("click HomePageFrame/@ShowUI/@JumpBeat");
                     game.Send("click " + area);
-                    target = nearest();
+                    monsters = places();
                 }
+                var target = monsters[0];
                 var knob = new Vector2(300, 300) + target.normalized * 50;
                 game.Send("down 300 300");
                 game.Send(string.Format(CultureInfo.InvariantCulture, "move {0} {1}", knob.x, knob.y));
