@@ -240,12 +240,14 @@ public class UtilTests
         log.Add("end");
     }
 
-    [Fact]
-    public void CoroutineRunsNestedAndWaitingWhenPumped()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void CoroutineRunsNestedAndWaitingWhenPumped(bool gameTimer)
     {
-        // As the game's timer does: a plain yielded value (null here) is done after one frame.
+        // As the game's timer does, and with no handler set: a plain yielded value (null here) is done after one frame.
         var old = Coroutine.custom;
-        Coroutine.custom = e => true;
+        Coroutine.custom = gameTimer ? e => true : (Coroutine.CustomDone)null;
         try
         {
             var log = new List<string>();
@@ -265,7 +267,10 @@ public class UtilTests
             Coroutine.manager.Update();
             Assert.True(finished);
             Assert.Equal("end", log[log.Count - 1]);
-            Coroutine.manager.Update();
+            Assert.False(owner.HasRunning());
+            owner.StartCoroutine(Steps(log, "d", 3));
+            Assert.True(owner.HasRunning());
+            owner.StopAll();
             Assert.False(owner.HasRunning());
         }
         finally
@@ -307,6 +312,7 @@ public class UtilTests
         page.Push(new XMLNode("other"));
         Assert.Equal(2, page.Push(root));
         Assert.Same(root, doc.SelectSingleNode("PAGE/root"));
+        Assert.Same(root, doc.SelectSingleNode("/PAGE/root"));
         Assert.Null(doc.SelectSingleNode("PAGE/none"));
         Assert.Equal("7", doc.SelectSingleNode("PAGE/root").GetAttribute("id"));
         Assert.Null(root.GetAttribute("name"));

@@ -117,7 +117,7 @@ namespace Util
 
                 for (var node = m_runers.First; node != null; node = node.Next)
                 {
-                    if (node.Value.m_owner == ow) c++;
+                    if (node.Value.m_owner == ow && node.Value.state != State.Killed && node.Value.state != State.Done) c++;
                 }
 
                 return c;
@@ -198,7 +198,7 @@ namespace Util
                 return true;
             }
 
-            return false;
+            return e.MoveNext();
         }
 
         private void Iterate()

@@ -50,7 +50,7 @@ namespace Util
         public XMLNode SelectSingleNode(string path)
         {
             // Segments are matched level by level, starting with this node's children.
-            string[] splits = path.Split('/');
+            string[] splits = path.TrimStart('/').Split('/');
             return GetNode(splits, 0);
         }
 
