@@ -59,7 +59,7 @@ namespace Util
             catch (Exception e)
             {
                 Logger.Instance.Error(e.Message, e);
-                return src;
+                return null;
             }
         }
 
@@ -81,7 +81,7 @@ namespace Util
             catch (Exception e)
             {
                 Logger.Instance.Error(e.Message, e);
-                return src;
+                return null;
             }
         }
 

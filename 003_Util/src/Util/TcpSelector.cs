@@ -38,14 +38,14 @@ namespace Util
             m_listenSockets = new List<Socket>();
 
             var listenSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            m_listenSockets.Add(listenSocket);
             listenSocket.Bind(new IPEndPoint(IPAddress.Any, port));
             listenSocket.Listen(10);
-            m_listenSockets.Add(listenSocket);
 
             var listenSocketV6 = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
+            m_listenSockets.Add(listenSocketV6);
             listenSocketV6.Bind(new IPEndPoint(IPAddress.IPv6Any, port));
             listenSocketV6.Listen(10);
-            m_listenSockets.Add(listenSocketV6);
 
             m_uniqueId = 0;
         }
