@@ -92,15 +92,15 @@ public struct FEQuaternion {
     }
 
     public static FEQuaternion operator -(FEQuaternion p) {
-        return new FEQuaternion(-p.w, -p.x, -p.y, -p.z);
+        return new FEQuaternion() { w = -p.w, x = -p.x, y = -p.y, z = -p.z };
     }
 
     public static FEQuaternion operator *(FEQuaternion p, Fixed rhs) {
-        return new FEQuaternion(p.w * rhs, p.x * rhs, p.y * rhs, p.z * rhs);
+        return new FEQuaternion() { w = p.w * rhs, x = p.x * rhs, y = p.y * rhs, z = p.z * rhs };
     }
 
     public FEQuaternion Conj() {
-        return new FEQuaternion(w, -x, -y, -z);
+        return new FEQuaternion() { w = w, x = -x, y = -y, z = -z };
     }
 
     /// <summary>

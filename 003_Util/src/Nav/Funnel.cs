@@ -129,10 +129,9 @@ namespace Nav
                 // (squared) from the apex. Otherwise the next edge is tried.
                 if (v1.sqrMagnitude > LIMIT && v2.sqrMagnitude > LIMIT)
                 {
-                    cur.leftIdx = edge.idx1;
-                    cur.righIdx = edge.idx2;
-
                     bool isLeft = FEVector2D.Det(v1, v2) > 0;
+                    cur.leftIdx = isLeft ? edge.idx1 : edge.idx2;
+                    cur.righIdx = isLeft ? edge.idx2 : edge.idx1;
                     cur.leftVex = isLeft ? p1 : p2;
                     cur.righVex = isLeft ? p2 : p1;
                 }
