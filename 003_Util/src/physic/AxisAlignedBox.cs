@@ -63,7 +63,7 @@ namespace physic
 
 		private List<Line> lines{
 			get{
-				if (!m_init) {
+				if (!m_init && m_lines.Count == 0) {
 					m_init = true;
 
 					FEVector2D tl = new FEVector2D (center.x - halfExtent.x, center.y - halfExtent.y);

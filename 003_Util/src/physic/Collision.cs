@@ -232,6 +232,8 @@ namespace physic
 
 			Fixed ratio2 = FEVector2D.Det (dir1, line1To2);
 			Fixed t2 = ratio2 / ratio;
+			if (t < 0 || t > 1 || t2 < 0 || t2 > 1)
+				return default(RayResult);
 
 			FEVector2D point = FEVector2D.Lerp (line1.start, line1.end, t);
 

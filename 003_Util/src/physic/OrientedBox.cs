@@ -44,7 +44,7 @@ namespace physic
 			d.x = Fixed.Clamp (d.x, -halfExtent.x, halfExtent.x);
 			d.y = Fixed.Clamp (d.y, -halfExtent.y, halfExtent.y);
 			if (t == d) {
-				return center;
+				return position;
 			}
 			return dir.RotateS (d) + center;
 		}
@@ -82,13 +82,13 @@ namespace physic
 
 		private List<Line> lines{
 			get{
-				if (!m_init) {
+				if (!m_init && m_lines.Count == 0) {
 					m_init = true;
 
-					FEVector2D tl = dir.RotateS(new FEVector2D (center.x - halfExtent.x, center.y - halfExtent.y));
-					FEVector2D tr = dir.RotateS(new FEVector2D (center.x + halfExtent.x, center.y - halfExtent.y));
-					FEVector2D br = dir.RotateS(new FEVector2D (center.x + halfExtent.x, center.y + halfExtent.y));
-					FEVector2D bl = dir.RotateS(new FEVector2D (center.x - halfExtent.x, center.y + halfExtent.y));
+					FEVector2D tl = dir.RotateS(new FEVector2D (-halfExtent.x, -halfExtent.y)) + center;
+					FEVector2D tr = dir.RotateS(new FEVector2D (halfExtent.x, -halfExtent.y)) + center;
+					FEVector2D br = dir.RotateS(new FEVector2D (halfExtent.x, halfExtent.y)) + center;
+					FEVector2D bl = dir.RotateS(new FEVector2D (-halfExtent.x, halfExtent.y)) + center;
 
 					m_lines.Add (new Line (tl, tr));
 					m_lines.Add (new Line (tr, br));

@@ -55,12 +55,12 @@ namespace physic
 				return false;
 			while (start < end) {
 				int mid = (start + end + 1) >> 1;
-				if (FEVector2D.Det (points [mid] - points [0], targetVec) <= 0)
+				if (FEVector2D.Det (points [mid] - points [0], targetVec) > 0)
 					start = mid;
 				else
 					end = mid - 1;
 			}
-			return FEVector2D.Det (points [start + 1] - points [start], point - points [start]) < 0;
+			return FEVector2D.Det (points [start + 1] - points [start], point - points [start]) > 0;
 		}
 	}
 }
