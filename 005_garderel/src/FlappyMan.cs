@@ -94,8 +94,9 @@ namespace garderel{
         Transform m_back_2;
 
         /// <summary>
-        /// A single sequence shared by all rotation tweens, so the tilts play one after another and
-        /// never overlap.
+        /// The sequence of the current tilt, so its rotation tweens play one after another. A sequence
+        /// takes no tweens once it plays, so each tilt kills the last one and starts a new sequence:
+        /// tilts never overlap.
         /// </summary>
         DG.Tweening.Sequence m_dotweenSe = DG.Tweening.DOTween.Sequence();
 
@@ -267,6 +268,8 @@ namespace garderel{
                 // player was falling.
                 m_playerRb.AddForce(new Vector2(0 , 310000));
 
+                m_dotweenSe.Kill();
+                m_dotweenSe = DG.Tweening.DOTween.Sequence();
                 // This reads a quaternion component, not an angle; below zero means a nose-down
                 // tilt, which is snapped back to level before the climb tilt.
                 if (m_player.rotation.z < 0) {
@@ -284,6 +287,8 @@ namespace garderel{
             // When the climb stops, forces a fall at 5 units per second and tilts the nose down.
             if (m_playerRb.velocity.y <= 1) {
                 m_playerRb.velocity = UnityEngine.Vector2.down * 5 ;
+                m_dotweenSe.Kill();
+                m_dotweenSe = DG.Tweening.DOTween.Sequence();
                 m_dotweenSe.Append(m_player.DORotate(new Vector3(0,0,0),0.2f));
                 m_dotweenSe.AppendInterval(0.1f);
                 m_dotweenSe.Append(m_player.DORotate(new Vector3(0,0,-60f),0.5f));
@@ -298,6 +303,8 @@ namespace garderel{
             // Ceiling at y 13: forces a fall the same way as CheckForce does.
             if (m_player.position.y >= 13) {
                  m_playerRb.velocity = UnityEngine.Vector2.down * 5 ;
+                m_dotweenSe.Kill();
+                m_dotweenSe = DG.Tweening.DOTween.Sequence();
                 m_dotweenSe.Append(m_player.DORotate(new Vector3(0,0,0),0.2f));
                 m_dotweenSe.AppendInterval(0.1f);
                 m_dotweenSe.Append(m_player.DORotate(new Vector3(0,0,-60f),0.5f));

@@ -62,7 +62,8 @@ namespace garderel
     private System.Action m_stopGame;
 
     /// <summary>
-    /// One sequence per scene instance; the death spins are appended to it.
+    /// The death spin's sequence, made at the death (a sequence takes no tweens once it plays) and
+    /// killed with the game.
     /// </summary>
     private Sequence m_dotweenSe = DOTween.Sequence();
 
@@ -244,6 +245,7 @@ namespace garderel
         m_ways[i].Destroy();
       }
       m_ways.Clear();
+      m_dotweenSe.Kill();
       Singleton<GameObjPool>.Inst().DestroyObj(m_player.gameObject);
       Singleton<GameObjPool>.Inst().DestroyObj(m_floor.gameObject);
       Singleton<GameObjPool>.Inst().DestroyObj(m_sceneGo);
@@ -268,6 +270,7 @@ namespace garderel
       m_playerDead.Find("@vfx_deadDust").GetComponent<ParticleSystem>().Play();
       UnityHelper.Hide(m_playerAlive, true);
       UnityHelper.Show(m_playerDead, true);
+      m_dotweenSe = DOTween.Sequence();
       m_dotweenSe.Append(
         m_player.DOLocalRotate(new Vector3(0,0,360),0.5f,RotateMode.FastBeyond360).SetLoops(3));
     }

@@ -126,7 +126,7 @@ namespace garderel.LSharpScript
         public override void OnHide()
         {
             m_swerve.UnInitialize();
-            PopUI.DOKill();
+            PopUI.transform.DOKill();
             api.coroutineHelper.StopAll();
 	        base.OnHide();
         }
