@@ -122,7 +122,7 @@ namespace garderel.LSharpScript
             clip_viewport_content_activity.SetValues(CSingleton<garderel.tab.activity>.Inst().RecordList.ToArray());
             garderel.HttpNetwork.http.StartGame(GamePath.debug.rankURL,(Net.ReasonType reason, int code) =>
             {
-                
+                CloseWhenExcept(reason, code);
             });
             clip_viewport_content_thePlayer.Find("dynamic_art_PathManager/pather").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(()=>
             {
@@ -319,9 +319,8 @@ namespace garderel.LSharpScript
             System.DateTime nowTime = System.DateTime.Now;
             UnityHelper.Show(advertisingPop_ddd, false);
             advertisingPop_ddd.onClick.RemoveAllListeners();
-            // Only the day of the year is compared, not the year. A last reward on the same day
-            // number of an earlier year counts as today.
-            if(nowTime.DayOfYear != HSingleton<PlayerModule>.Inst().pfAd.DayOfYear)
+            // The dates are compared, year included.
+            if(nowTime.Date != HSingleton<PlayerModule>.Inst().pfAd.Date)
             {
                 advertisingPop_ddd.onClick.AddListener(()=>
                 {

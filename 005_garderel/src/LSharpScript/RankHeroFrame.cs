@@ -71,9 +71,8 @@ namespace garderel.LSharpScript
             prise.onClick.AddListener(() =>
             {
                 var now = System.DateTime.Now;
-                // Only the day of the year is compared, so the same date one year later counts as
-                // already claimed.
-                if (now.DayOfYear != PlayerModule.Inst().rankHero.DayOfYear)
+                // The dates are compared, year included.
+                if (now.Date != PlayerModule.Inst().rankHero.Date)
                 {
                     PlayerModule.Inst().coin += PriseCoin;
                     // Storing the claim time is what blocks a second claim on the same day; it
@@ -90,7 +89,7 @@ namespace garderel.LSharpScript
             
             // The prize button is visible only while today's prize is still unclaimed, using the
             // same day check as the click handler.
-            prise.ShowHide(System.DateTime.Now.DayOfYear != PlayerModule.Inst().rankHero.DayOfYear, false);
+            prise.ShowHide(System.DateTime.Now.Date != PlayerModule.Inst().rankHero.Date, false);
             m_rankHero.Initialize("rankHero");
             
             var maps = tab.map.Inst().RecordList;
