@@ -69,8 +69,8 @@ namespace garderel.LSharpScript
         void OnTop99Sync(PlayerModule.Rank rank)
         {
             // A cached rank may be null before the first reply arrives, so it is checked before
-            // the map id is compared.
-            if (rank != null && rank.mId == m_map.id)
+            // the rank type and map id are compared.
+            if (rank != null && rank.type == pps.ProtoRankType.Target && rank.mId == m_map.id)
             {
                 clip_list.SetValues(rank.players.ToArray());
             }

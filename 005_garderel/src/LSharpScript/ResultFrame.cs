@@ -169,11 +169,11 @@ namespace garderel.LSharpScript
         
         void OnTop99Sync(PlayerModule.Rank rank)
         {
-            // Replies for other maps are ignored, so a late answer cannot overwrite this map's
-            // list.
+            // Replies for other maps or rank types are ignored, so a late answer cannot overwrite
+            // this map's list.
             if (rank == null) return;
             var map = m_map.id;
-            if (rank.mId == map)
+            if (rank.type == ProtoRankType.Pve && rank.mId == map)
             {
                 HideNoHttpUI();
                 bgart_rank_clip_list.SetValues(rank.players.ToArray());
