@@ -811,7 +811,7 @@ namespace garderel
                             // link.
                             var value = 8;
                             monster.BeAttacked(value);
-                            ShowHurtBubble(Color.white, "-" + value.ToString(), playerObj.transform.position + new Vector3(0f, 1f, 0f));
+                            ShowHurtBubble(Color.red, value.ToString(), monster.ThisGo.transform.position + new Vector3(0f, 2f, 0f));
                             Singleton<MusicManager>.Inst().PlaySound(fireMusic, 1f);
                         }
                         ChangeCdValue(0);

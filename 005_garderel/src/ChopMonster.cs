@@ -543,7 +543,7 @@ namespace garderel
                 boss_life = boss.Find("life");
                 for (int i = 0; i < bossChildCount; i++)
                 {
-                    boss_dead.GetChild(i).localPosition = new Vector3(UnityEngine.Random.Range(-1,1),
+                    boss_dead.GetChild(i).localPosition = new Vector3(UnityEngine.Random.Range(-1f,1f),
                         UnityEngine.Random.Range(-1.5f, 1.5f), 0);
                 }
                 boss_alive.Show(false);

@@ -355,10 +355,8 @@ namespace garderel
 
                 m_animator.Play(idle);
 
-                // This visibility is immediately overridden by the Hide on the next line.
                 m_talkHp.ShowHide(m_coinTotal.max > ShouldTalkCoin);
                 m_succeed.Hide();
-                m_talkHp.Hide();
                 m_holy.Show();
 
                 Reset();

@@ -22,12 +22,12 @@ namespace garderel
 
         public IEnumerator OpenNumMusic(int score)
         {
-            if (score <= 10)
+            if (score > 0 && score <= 10)
             {
                 Singleton<MusicManager>.Inst().PlaySound(TheMusicOfNumber[score - 1]);
                 yield break;
             }
-            else if (score >= 100)
+            else if (score <= 0 || score >= 100)
             {
                 yield break;
             }

@@ -33,9 +33,9 @@ public class TDGAWrapper {
 	public static void OnButtonClick(MonoBehaviour button, MonoBehaviour frame) {
 		try {
 			sb.Clear();
-			Transform current = button.transform.parent;
-			// Walks up from the button's parent, excluding the button itself and the frame,
-			// prepending each name. For frame F > Panel > Row > button the path is "/Panel/Row".
+			Transform current = button.transform;
+			// Walks up from the button, excluding the frame, prepending each name. For frame
+			// F > Panel > Row > button the path is "/Panel/Row/button".
 			// If frame is not an ancestor, the walk runs to the scene root.
 			while (current != frame.transform && current != null) {
 				sb.Insert(0, current.name);

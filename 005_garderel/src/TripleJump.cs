@@ -277,9 +277,9 @@ namespace garderel {
             private bool m_touched;
 
             public override void Create(UnityEngine.Transform root, float x) {
-                // m_touched is set at creation, so Destroy takes the DestroyGameObjectNoUnInit
-                // branch unless it is cleared elsewhere.
-                m_touched = true;
+                // m_touched is cleared at creation: an untouched roof goes back to the pool in
+                // Destroy, a touched one is destroyed.
+                m_touched = false;
                 DoCreate(roadBase, root, x);
                 roof = GameObjPool.Inst().CreateObjSync(roadRoof);
                 Util.UnityHelper.OnlyAttach(roof.transform, root);
