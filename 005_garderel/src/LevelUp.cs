@@ -355,6 +355,7 @@ namespace garderel
 
                 m_animator.Play(idle);
 
+                m_talkHp.Hide();
                 m_talkHp.ShowHide(m_coinTotal.max > ShouldTalkCoin);
                 m_succeed.Hide();
                 m_holy.Show();
