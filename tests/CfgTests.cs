@@ -120,5 +120,7 @@ public class CfgTests
         Assert.Equal(987835, random.Next(1 << 20));
         Assert.Equal(0.27707849007413665, random.NextDouble());
         Assert.Equal(6, random.Next(7));
+        // The seed read after the draws replays the run from its start.
+        Assert.Equal(-1170105035, new JavaRandom(random.persudoSeed).Next());
     }
 }

@@ -341,5 +341,7 @@ public class UtilTests
         Assert.Equal(-0.8890108504574524, r.NextGaussian(), 15);
         // Next(bound) folds Next() into [0, bound): Math.floorMod(nextInt(), 10) in Java.
         Assert.Equal(new[] { 8, 3 }, new[] { r.Next(10), r.Next(10) });
+        // The seed read after the draws replays the run from its start.
+        Assert.Equal(-1170105035, new FastRandom(r.persudoSeed).Next());
     }
 }

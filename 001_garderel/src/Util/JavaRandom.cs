@@ -24,10 +24,11 @@ namespace Util
 
         #region field
         private long m_seed;
+        private long m_startSeed;
         private bool m_haveNextNextGaussian = false;
         private double m_nextNextGaussian;
 
-        public override long persudoSeed { get { return m_seed; } }
+        public override long persudoSeed { get { return m_startSeed; } }
         #endregion
 
         #region API
@@ -50,8 +51,9 @@ namespace Util
         #region private function
         private void SetSeed(long seed)
         {
-            // Scrambles the seed and keeps only the low 48 bits. It also drops any cached Gaussian
-            // so the new sequence starts clean.
+            // Keeps the seed as given for persudoSeed, then scrambles it and keeps only the low 48
+            // bits. It also drops any cached Gaussian so the new sequence starts clean.
+            m_startSeed = seed;
             m_seed = (seed ^ MULTIPLIER) & MASK;
             m_haveNextNextGaussian = false;
         }

@@ -20,10 +20,11 @@ namespace Util
         private static long m_seedUniquifier = 8682522807148012L;
 
         private long m_seed = 0;
+        private long m_startSeed;
         private double m_nextNextGaussian;
         private bool m_haveNextNextGaussian = false;
 
-        public override long persudoSeed { get { return m_seed; } }
+        public override long persudoSeed { get { return m_startSeed; } }
 
         /**
          * A default constructor.
@@ -49,6 +50,7 @@ namespace Util
 
         private void SetSeed(long seed)
         {
+            m_startSeed = seed;
             m_seed = (seed ^ MULTIPLIER) & MASK;
             m_haveNextNextGaussian = false;
         }
