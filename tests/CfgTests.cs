@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using config;
 using garderel;
@@ -18,6 +19,55 @@ public class CfgTests
         public int pvalue;
         public string txt;
     }
+
+    public class Row
+    {
+        public int id;
+        public float rate;
+        public string note;
+        public Dictionary<int, string> texts;
+    }
+
+    // Runs a case where the current culture writes decimals with a comma, as on a German device.
+    static void UnderCommaDecimals(Action test)
+    {
+        var culture = CultureInfo.CurrentCulture;
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        try
+        {
+            CultureInfo.CurrentCulture = comma;
+            test();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public void ParserReadsDictionaryAndDotDecimalCells() => UnderCommaDecimals(() =>
+    {
+        var rows = UserDefineFormatParser.CsvUnmarsh<Row>(new List<List<string>> {
+            new List<string> { "id", "rate", "note", "texts" },
+            new List<string> { "1", "1.5", "a", "3|three;4|four" },
+            new List<string> { "2", "0.25", "", "" } }, 1);
+        Assert.Equal(1.5f, rows[0].rate);
+        Assert.Equal("four", rows[0].texts[4]);
+        Assert.Equal(0.25f, rows[1].rate);
+        Assert.Empty(rows[1].texts);
+        // An entry without '|' is a key with a blank value.
+        Assert.Equal("", ((Dictionary<int, string>)UserDefineFormatParser.ConvertToDict(typeof(Dictionary<int, string>), "5"))[5]);
+    });
+
+    [Fact]
+    public void CsvMarshWritesUnsetFieldsBlankAndDecimalsWithADot() => UnderCommaDecimals(() =>
+    {
+        var os = new StringWriter { NewLine = "\n" };
+        UserDefineFormatParser.CsvMarsh(new List<Row> { new Row { id = 2, rate = 0.25f } }, os);
+        Assert.Equal("id\trate\tnote\ttexts\n2\t0.25\t\t\n", os.ToString());
+    });
 
     static byte[] BuiltTableZip()
     {

@@ -3,6 +3,7 @@ using System;
 using System.Reflection;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.IO;
 
@@ -122,8 +123,8 @@ namespace config
 
 
         /// <summary>
-        /// Every branch consumes exactly one cell. Blank cells give zero, false, an empty array or
-        /// list, or a default instance. A bool is true only for "1", and any other integer gives
+        /// Every branch consumes exactly one cell. Blank cells give zero, false, an empty array,
+        /// list or dictionary, or a default instance. A bool is true only for "1", and any other integer gives
         /// false.
         /// </summary>
         public static object ConvertToType(Type type, IList<string> lines, ref int column)
@@ -159,14 +160,14 @@ namespace config
                 string str = lines[column++];
                 if (string.IsNullOrEmpty(str))
                     return 0.0f;
-                return float.Parse(str);
+                return float.Parse(str, CultureInfo.InvariantCulture);
             }
             else if (type == typeof(double))
             {
                 string str = lines[column++];
                 if (string.IsNullOrEmpty(str))
                     return 0.0d;
-                return double.Parse(str);
+                return double.Parse(str, CultureInfo.InvariantCulture);
             }
             else if (type == typeof(bool))
             {
@@ -207,8 +208,8 @@ namespace config
             else if (type.IsClass
                 || type.IsValueType/*IsStruct*/)
             {
-                // Generic types implementing IList<> are split as lists. Other types are read as
-                // one cell holding comma-separated fields.
+                // Generic types implementing IList<> are split as lists, and IDictionary<,> as
+                // dictionaries. Other types are read as one cell holding comma-separated fields.
                 if (type.IsGenericType)
                 {
                     Type genericType = type.GetGenericTypeDefinition();
@@ -216,6 +217,11 @@ namespace config
                     {
                         string str = lines[column++];
                         return ConvertToList(type, str);
+                    }
+                    if (Helper.HasImplementedRawGeneric(genericType, typeof(IDictionary<,>)))
+                    {
+                        string str = lines[column++];
+                        return ConvertToDict(type, str);
                     }
 
                     if (type.IsClass || type.IsValueType)
@@ -328,17 +334,20 @@ namespace config
         }
         /// <summary>
         /// Entries are separated by ';' and key from value by '|', whatever the nesting depth. A
+        /// blank cell gives an empty dictionary, and an entry without '|' a blank value. A
         /// duplicate key throws from Add.
         /// </summary>
         public static object ConvertToDict(Type type, string elementStr)
         {
+            if (string.IsNullOrEmpty(elementStr))
+                return Activator.CreateInstance(type);
             var subStrs = elementStr.Split(';');
             IDictionary insDict = (IDictionary)Activator.CreateInstance(type);
             Type[] paramsTypes = type.GetGenericArguments();
 
             for (int i = 0; i < subStrs.Length; i++)
             {
-                var elements = subStrs[i].Split('|');
+                var elements = (subStrs[i] + "|").Split('|');
                 int column1 = 0, column2 = 1;
                 object key = ConvertToType(paramsTypes[0], elements, ref column1);
                 object value = ConvertToType(paramsTypes[1], elements, ref column2);
@@ -393,7 +402,7 @@ namespace config
                     {
                         if (c > 0)
                             line.Append(FieldSplit);
-                        line.Append((fi[j].GetValue(record)).ToString());
+                        line.Append(Convert.ToString(fi[j].GetValue(record), CultureInfo.InvariantCulture));
                         ++c;
                     }
                     os.WriteLine(line.ToString());
