@@ -181,6 +181,40 @@ public class MonsterFightTests
     }
 
     [Fact]
+    public void TheTargetIsTheNearestLiveMonsterWhenADeadOneBeforeItIsCleared()
+    {
+        var timer = Timer();
+        var type = typeof(Monster).Assembly.GetType("garderel.BeatMonsterFightTwice");
+        var fight = Activator.CreateInstance(type, true);
+        var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+        var player = new Player("beatmonster_player", new BeatValues(1, 1, 10, 100, 0, 1));
+        Func<float, Monster> monster = y => new Monster("beatmonster_monster", new BeatValues(1, 1, 10, 100, 0, 0), "m", 0, new Vector3(0, y, 0));
+        var dead = monster(30);
+        var monsters = (List<Monster>)type.GetField("m_monsters", flags).GetValue(fight);
+        try
+        {
+            dead.GetPlayer(player);
+            dead.BeAttack(new BeAddEffect(-10));
+            timer.Update();
+            timer.Update();
+            Assert.Equal(State.Die, dead.GameState);
+            // Out of chase reach (8): the dead one first, then the nearer and the farther live ones.
+            monsters.AddRange(new[] { dead, monster(20), monster(40) });
+            type.GetField("m_player", flags).SetValue(fight, player);
+            type.GetField("DestoryMiniMapMonster", flags).SetValue(fight, (Action<int>)(id => { }));
+            var near = monsters[1];
+            Assert.Same(near, type.GetMethod("Check", flags).Invoke(fight, null));
+            Assert.Equal(2, monsters.Count);
+        }
+        finally
+        {
+            // Check destroys the dead one as it clears it.
+            foreach (var m in monsters.Count == 0 ? new List<Monster> { dead } : monsters) m.Destory();
+            player.Destory();
+        }
+    }
+
+    [Fact]
     public void MonsterNamesUseEveryFirstAndLastName()
     {
         var type = typeof(Monster).Assembly.GetType("garderel.BeatMonsterFightTwice");

@@ -217,6 +217,7 @@ namespace garderel
                         MiniMapDestoryOne(monster.m_mapId);
                         CreateMonsterDied(monster.ThisGo.transform.position);
                         m_monsters.RemoveAt(i);
+                        if (num > i) num--;
                         monster.DestoryMonster();
                         killMonster++;
                         KillMonsterShow();
@@ -236,8 +237,8 @@ namespace garderel
                     }
                 }
                 // The index was taken before later removals in the same pass. Because the loop
-                // runs backwards, removals come at lower indexes and can shift it, so the count is
-                // checked again before use.
+                // runs backwards, removals come at lower indexes and move it down with them; the
+                // count is checked again before use.
                 if (num >= 0)
                 {
                     if (m_monsters.Count > num)

@@ -164,8 +164,9 @@ namespace garderel
 
         /// <summary>
         /// Returns the closest live monster and, in the same pass, removes dead ones, leaving a
-        /// blood mark and dropping their minimap entry. Iterating backwards keeps earlier indices
-        /// valid across RemoveAt.
+        /// blood mark and dropping their minimap entry. Iterating backwards keeps the indices still
+        /// to visit valid across RemoveAt; the closest index found so far lies above a removed one
+        /// and moves down with it.
         /// </summary>
         private Monster Check()
         {
@@ -188,14 +189,14 @@ namespace garderel
                 else if (m_monsters[i].GameState == State.Die) {
                     Monster monsterDie = m_monsters[i];
                     m_monsters.RemoveAt(i);
+                    if (distance > i) distance--;
                     DestoryMiniMapMonster(monsterDie.MiniMapId);
                     CreateMonsterDied(monsterDie.go.transform.position);
                     monsterDie.Destory();
                 }
             }
-            // Indices already recorded are below every removed index, because removal happens at
-            // the current i and the loop moves downward; the Count check is an extra bound before
-            // indexing.
+            // The recorded index was moved down with each removal below it; the Count check is an
+            // extra bound before indexing.
             if (distance >= 0&&m_monsters.Count>distance)
             {
                 return m_monsters[distance];
