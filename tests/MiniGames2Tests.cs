@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using garderel;
+using UnityEngine;
+using Util;
 using Xunit;
 using static GamePlayer;
 
@@ -248,6 +252,13 @@ public class MiniGames2Tests
             player.Send("wait 1");
             player.Send("up " + Left);
             Assert.Contains(player.Send("tree LevelUp/dynamic/@start/@player"), l => l.Contains("@player (-5, "));
+            // A finger lifted on the slider (its 100 px square sits around the screen's bottom left corner) stops too.
+            Func<string> x = () => player.Send("tree LevelUp/dynamic/@start/@player")[0].Split('(', ',')[1];
+            player.Send("down " + Right);
+            player.Send("up 10 10");
+            var released = x();
+            player.Send("wait 1");
+            Assert.Equal(released, x());
             player.Send("wait 30");
             var screens = player.Send("screens");
             Assert.Equal("400", Text(screens, "LevelUpFrame/@high"));
@@ -272,5 +283,33 @@ public class MiniGames2Tests
             player.Send("click LevelUpFrame/@failed");
             Assert.Equal(won.Replace(coins, left), passport());
         });
+    }
+}
+
+/// <summary>
+/// CutTree's stack, built natively (the hot code is referenced as an assembly) on the stand-in's objects, so that
+/// its Rate setting can be set.
+/// </summary>
+[Collection("Util statics")]
+public class CutTreeStackTests
+{
+    [Fact]
+    public void ATrunkPastTwoInARowIsForcedToABranch()
+    {
+        if (Singleton<GameObjPool>.Inst() == null) new GameObjPool();
+        // A branch is rolled 1 in 2^31: the forced branches alone shape the stack, two trunks before each.
+        var cutTree = new CutTree { Rate = int.MaxValue };
+        cutTree.Initialize("CutTree", null);
+        try
+        {
+            var scene = (GameObject)typeof(CutTree).GetField("m_go", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cutTree);
+            var start = scene.transform.Find("dynamic/@start");
+            var stack = string.Concat(Enumerable.Range(0, start.childCount).Select(i => start.GetChild(i).name.StartsWith("branch_") ? "B" : "T"));
+            Assert.Equal("TTBTTBTTBT", stack);
+        }
+        finally
+        {
+            cutTree.UnInitialize();
+        }
     }
 }

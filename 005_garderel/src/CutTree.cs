@@ -46,8 +46,8 @@ namespace garderel {
         FXSpriteAnim player;
 
         /// <summary>
-        /// Counts trunks in a row since the last branch; when it reaches the max of 2 a branch is
-        /// forced.
+        /// Counts trunks in a row since the last branch; a trunk past the max of 2 is forced to a
+        /// branch.
         /// </summary>
         RangeValue m_reserveCounter = new RangeValue(0, 2);
         bool m_reserveDir;
@@ -140,7 +140,7 @@ namespace garderel {
 
             // Only a trunk roll can get here, since a branch resets the counter to 0; every third
             // trunk in a row becomes a branch whose side alternates.
-            if (m_reserveCounter.current >= m_reserveCounter.max) {
+            if (m_reserveCounter.current > m_reserveCounter.max) {
                 reserve = true;
                 m_reserveCounter.current = 0;
                 btype = BType.Branch;

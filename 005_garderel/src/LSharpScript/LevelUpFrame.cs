@@ -154,8 +154,9 @@ namespace garderel.LSharpScript
         protected override void OnFingerHandler(FingerEvent eventData)
         {
             Vector2 point;
-            // Touches on the slider are ignored, so dragging it does not also steer the player.
-            if (Framework.IsScreenInRectangle(eventData.Position, m_sliderRc))
+            // Touches on the slider are ignored, so dragging it does not also steer the player;
+            // a finger lifted there still stops the steering.
+            if (eventData.GetType() != typeof(FingerUpEvent) && Framework.IsScreenInRectangle(eventData.Position, m_sliderRc))
             {
                 return;
             }
