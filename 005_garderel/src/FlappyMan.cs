@@ -369,6 +369,10 @@ namespace garderel{
             var passCheck = marker.__userDefineData as PassCircleObj;
             switch ( passCheck.type ) {
                 case PassCircleObj.Type.Mountain: {
+                    // One crash ends the run once, whatever the falling player touches after it.
+                    if (m_isDead) {
+                        return;
+                    }
                     CoroutineEnd(false);
                     m_isDead = true;
                 }

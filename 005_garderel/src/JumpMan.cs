@@ -214,13 +214,13 @@ namespace garderel {
 
         public void UseOffsetUpdate()
         {
-            // Axes that are enabled follow the player and the rest keep the spawn point's own
-            // value, then the offset is added each call.
-            float x = m_enableX ? m_player.position.x : m_createBearCube.position.x;
-            float y = m_enableY ? m_player.position.y : m_createBearCube.position.y;
-            float z = m_enableZ ? m_player.position.z : m_createBearCube.position.z;
+            // Axes that are enabled follow the player at the offset and the rest keep the spawn
+            // point's own value.
+            float x = m_enableX ? m_player.position.x + m_offset.x : m_createBearCube.position.x;
+            float y = m_enableY ? m_player.position.y + m_offset.y : m_createBearCube.position.y;
+            float z = m_enableZ ? m_player.position.z + m_offset.z : m_createBearCube.position.z;
 
-            m_createBearCube.position = new Vector3(x, y, z) + m_offset;
+            m_createBearCube.position = new Vector3(x, y, z);
         }
         public DemoJump GetDemoJump()
         {

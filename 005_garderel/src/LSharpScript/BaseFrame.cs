@@ -121,9 +121,13 @@ T.AsUI<HomePageFrame>().ChangePlayerName();
 else
 {
 // On rejection the error panel is shown and the typed given name is replaced with a random
-// suggestion, so the player sees a valid example rather than the rejected text.
+// suggestion, so the player sees a valid example rather than the rejected text. With a saved
+// profile there are no suggestions (see below) and the typed name stays.
 UnityHelper.Show((wrong),true);
+if(m_lasts.Count>0)
+{
 name.text=m_lasts[UnityEngine.Random.Range(0,m_lasts.Count)];
+}
 }
             });
 // The suggestion lists are filled only when no full name exists when the frame initialises. With a
