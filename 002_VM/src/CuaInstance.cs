@@ -38,7 +38,7 @@ namespace VM
         private static readonly CuaFieldValue[] NullFields = new CuaFieldValue[0];
         CuaFieldValue[] m_fields = NullFields;
 
-        Dictionary<IMethod, Delegate> m_delegates = new Dictionary<IMethod, Delegate>();
+        Dictionary<(IMethod, System.Type), Delegate> m_delegates = new Dictionary<(IMethod, System.Type), Delegate>();
 
         CuaInstance()
         {
@@ -151,12 +151,12 @@ namespace VM
         internal Delegate GetDelegate(System.Type deleType, IMethod method)
         {
             Delegate dele = null;
-            if (!m_delegates.TryGetValue(method, out dele))
+            if (!m_delegates.TryGetValue((method, deleType), out dele))
             {
-                // Cached per method only, so the delegate type used on the first request decides
-                // what later calls return, whatever deleType they pass.
+                // Cached per method and delegate type, so a method made into a delegate again
+                // gives the same delegate (removing a handler finds the one added).
                 dele = DelegateBridge.MakeDelegate(deleType, this, method);
-                m_delegates[method] = dele;
+                m_delegates[(method, deleType)] = dele;
             }
 
             return dele;

@@ -14,7 +14,7 @@ namespace VM
             var bridge = Env.GetBridge(deletype);
             if (bridge != null)
             {
-                return bridge.Create(deletype, method.declareType.env, self, method);
+                return bridge.Create(deletype, method.declareType.env, method.isStatic ? null : self, method);
             }
 
             var invokeInfo = deletype.GetMethod("Invoke");

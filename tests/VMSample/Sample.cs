@@ -181,6 +181,13 @@ namespace VMSample
             s_later();
             return sum + twice(5) + list.FindAll(odd).Count * 100000;
         }
+        static int Triple(int x) { return x * 3; }
+        public static int TwoDelegateTypes()
+        {
+            Func<int, int> f = Triple;
+            Converter<int, int> c = Triple;
+            return f(1) + c(2) * 10;
+        }
     }
 
     public static class Switches
