@@ -174,4 +174,20 @@ public class VMTests
         Assert.Throws<MissingMethodException>(() => env.Call(errors.GetMethod("CallsMissing"), null, -4));
         Assert.Equal("", env.RetriveAndDumpStackTrace(new LinkedList<string>(), null));
     }
+
+    /// <summary>Two assemblies on the reference path that reference each other at a version other than
+    /// their own: each is walked once.</summary>
+    [Fact]
+    public void ReferenceCycleOfOtherVersions()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        foreach (var pair in new[] { new[] { "VMCycleA", "VMCycleB" }, new[] { "VMCycleB", "VMCycleA" } })
+        {
+            var asm = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition(pair[0], new Version(1, 0)), pair[0], ModuleKind.Dll);
+            asm.MainModule.AssemblyReferences.Add(new AssemblyNameReference(pair[1], new Version(2, 0)));
+            asm.Write(Path.Combine(dir, pair[0] + ".dll"));
+        }
+        Assert.True(new Env(Util.Logger.Instance, dir).LoadAssembly("VMCycleA", new Version(1, 0)));
+        Directory.Delete(dir, true);
+    }
 }

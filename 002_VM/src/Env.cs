@@ -162,6 +162,7 @@ namespace VM
             voidType = m_sysTypes.GetType(this, typeof(void));
         }
         private string m_refAssemblyPath;
+        private HashSet<Assembly> m_walked = new HashSet<Assembly>();
         /// <summary>
         /// Reads each patch module with pdb symbols if present, else mdb. The module is registered
         /// under both its file name and its name without extension, and a duplicate name throws.
@@ -286,6 +287,10 @@ namespace VM
         }
         private void LoadRefAssembly(Assembly assembly)
         {
+            // Each assembly is walked once: a reference bound at another version than asked for
+            // is met again, and references can form a cycle.
+            if (!m_walked.Add(assembly))
+                return;
             var assemblyRefs = assembly.GetReferencedAssemblies();
             for (int i = 0; i < assemblyRefs.Length; i++)
             {
