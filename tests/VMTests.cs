@@ -119,6 +119,8 @@ public class VMTests
         Same("Game", "TypeKeys");
         Same("Game", "FieldsFound");
         Same("Game", "KeyField");
+        Same("Game", "DefaultFlags");
+        Same("Game", "HostAttributes");
         Same("Game", "MemberCompare");
         Same("Game", "ElementType");
         Same("Game", "BoxedEnumerator");

@@ -213,8 +213,7 @@ namespace VM
                 case "ToString":
                     return type.ToString();
                 case "Equals":
-                    // Equals always reports false, even for the same member.
-                    return false;
+                    return type.Equals(args[0]);
                 case "op_Equality":
                     return args[0] == args[1];
                 case "op_Inequality":
@@ -253,13 +252,13 @@ namespace VM
                     // would compare unequal.
                     return args[0] == args[1];
                 case "GetField":
-                    // When no flags are given, the default is Public | Instance, the same default
-                    // System.Type uses.
+                    // When no flags are given, the default is Public | Instance | Static, the same
+                    // default System.Type uses.
                     return type.GetField(args[0] as string,
-                        (BindingFlags)(args.Length > 1 ? (BindingFlags)args[1] : (BindingFlags.Public | BindingFlags.Instance)));
+                        (BindingFlags)(args.Length > 1 ? (BindingFlags)args[1] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)));
                 case "GetFields":
                     return type.GetFields(
-                        (BindingFlags)(args.Length != 0 ? (BindingFlags)args[0] : (BindingFlags.Public | BindingFlags.Instance)));
+                        (BindingFlags)(args.Length != 0 ? (BindingFlags)args[0] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)));
                 case "GetMethod":
                     if (args.Length == 1)
                     {
@@ -273,10 +272,10 @@ namespace VM
                     return type.GetMethods();
                 case "GetProperty":
                     return type.GetProperty(args[0] as string,
-                        (BindingFlags)(args.Length > 1 ? (BindingFlags)args[1] : (BindingFlags.Public | BindingFlags.Instance)));
+                        (BindingFlags)(args.Length > 1 ? (BindingFlags)args[1] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)));
                 case "GetProperties":
                     return type.GetProperties(
-                        (BindingFlags)(args.Length != 0 ? (BindingFlags)args[0] : (BindingFlags.Public | BindingFlags.Instance)));
+                        (BindingFlags)(args.Length != 0 ? (BindingFlags)args[0] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)));
                 case "IsSubclassOf":
                     return type.IsSubclassOf(args[0] as IType);
                 case "IsAssignableFrom":

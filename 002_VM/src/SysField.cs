@@ -100,20 +100,12 @@ namespace VM
 
         public object[] GetCustomAttributes(IType type, bool inherit)
         {
-            // A non-inherited lookup only runs when the requested type equals the declaring type.
-            // Otherwise it returns the empty result.
-            if (inherit || type == declareType)
-                return m_def.GetCustomAttributes(type.type, inherit);
-            else
-                return Helper.NullObjs;
+            return m_def.GetCustomAttributes(type.type, inherit);
         }
 
         public bool IsDefined(IType type, bool inherit)
         {
-            if (inherit || type == declareType)
-                return m_def.IsDefined(type.type, inherit);
-            else
-                return false;
+            return m_def.IsDefined(type.type, inherit);
         }
     }
 }

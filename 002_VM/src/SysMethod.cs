@@ -222,18 +222,12 @@ namespace VM
 
         public object[] GetCustomAttributes(IType type, bool inherit)
         {
-            if (inherit || type == m_declareType)
-                return m_def.GetCustomAttributes(type.type, inherit);
-            else
-                return Helper.NullObjs;
+            return m_def.GetCustomAttributes(type.type, inherit);
         }
 
         public bool IsDefined(IType type, bool inherit)
         {
-            if (inherit || type == m_declareType)
-                return m_def.IsDefined(type.type, inherit);
-            else
-                return false;
+            return m_def.IsDefined(type.type, inherit);
         }
     }
 }

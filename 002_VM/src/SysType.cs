@@ -142,13 +142,12 @@ namespace VM
         }
 
         /// <summary>
-        /// The SysField is built even when reflection finds no field, so a missing name yields a
-        /// wrapper around null rather than a null result.
+        /// A missing name gives null, as reflection does.
         /// </summary>
         public IField GetField(string name, BindingFlags flags)
         {
             FieldInfo f = m_def.GetField(name, flags);
-            return new SysField(env, f);
+            return f == null ? null : new SysField(env, f);
         }
 
         public IField[] GetFields(BindingFlags flags)
@@ -164,7 +163,8 @@ namespace VM
 
         public IProperty GetProperty(string name, BindingFlags flags)
         {
-            return new SysProperty(env, m_def.GetProperty(name, flags));
+            PropertyInfo p = m_def.GetProperty(name, flags);
+            return p == null ? null : new SysProperty(env, p);
         }
 
         public IProperty[] GetProperties(BindingFlags flags)
@@ -178,32 +178,14 @@ namespace VM
             return lst.ToArray();
         }
 
-        /// <summary>
-        /// With inherit false, attributes are only returned when the attribute type asked for is
-        /// this same wrapper; otherwise the result is empty.
-        /// </summary>
         public object[] GetCustomAttributes(IType type, bool inherit)
         {
-            if (inherit || (object)type == this)
-            {
-                return m_def.GetCustomAttributes(type.type, inherit);
-            }
-            else
-            {
-                return Helper.NullObjs;
-            }
+            return m_def.GetCustomAttributes(type.type, inherit);
         }
 
         public bool IsDefined(IType type, bool inherit)
         {
-            if (inherit || (object)type == this)
-            {
-                return m_def.IsDefined(type.type, inherit);
-            }
-            else
-            {
-                return false;
-            }
+            return m_def.IsDefined(type.type, inherit);
         }
 
         public bool IsSubclassOf(IType parent)

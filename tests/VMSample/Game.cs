@@ -139,6 +139,19 @@ namespace VMSample
             return key.Name + key.GetValue(new Keyed()) + typeof(Keyed).GetFields(BindingFlags.Public | BindingFlags.Instance).Length
                 + typeof(Keyed).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Length + typeof(Keyed).GetFields(BindingFlags.Public | BindingFlags.Static).Length;
         }
+        public static string DefaultFlags()
+        {
+            return typeof(string).GetField("Empty").Name + typeof(Math).GetFields().Length + typeof(Keyed).GetFields().Length
+                + typeof(Environment).GetProperty("NewLine").Name + typeof(Environment).GetProperties().Length + (typeof(string).GetField("None") == null) + (typeof(string).GetProperty("None") == null);
+        }
+        public static string HostAttributes()
+        {
+            var zero = typeof(decimal).GetField("Zero", BindingFlags.Public | BindingFlags.Static);
+            var copy = typeof(string).GetMethod("Copy");
+            var handle = typeof(System.Threading.WaitHandle).GetProperty("Handle");
+            return zero.IsDefined(typeof(System.Runtime.CompilerServices.DecimalConstantAttribute), false) + "," + copy.GetCustomAttributes(typeof(ObsoleteAttribute), false).Length
+                + "," + handle.IsDefined(typeof(ObsoleteAttribute), false) + "," + typeof(ObsoleteAttribute).IsDefined(typeof(AttributeUsageAttribute), false);
+        }
         public static int MemberCompare()
         {
             var tag = typeof(Item).GetField("tag");
