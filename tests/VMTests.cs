@@ -101,6 +101,7 @@ public class VMTests
         Same("Generics", "MakersApart");
         Same("Lambdas", "Closures", new[] { typeof(int) }, 3);
         Same("Lambdas", "TwoDelegateTypes");
+        Same("Generics", "ArrayOfSpecified");
         foreach (var n in new[] { 0, 3, 5, 7, -1 })
             Same("Switches", "Int", new[] { typeof(int) }, n);
         foreach (var s in new[] { "alpha", "delta", "eta", "omega" })

@@ -239,14 +239,14 @@ namespace VM
         }
 
         /// <summary>
-        /// Built once and cached; the argument is not used, and the array type's element type is
-        /// this wrapper.
+        /// Built once and cached: it wraps sysType, the host array type, and the array type's
+        /// element type is this wrapper.
         /// </summary>
         SysTypeSpecify IArrayTypeMake.GetSysTypeArray(ISysType sysType)
         {
             if (m_sysTypeArray == null)
             {
-                m_sysTypeArray = new SysTypeSpecify(this, Helper.NullTypes, this);
+                m_sysTypeArray = new SysTypeSpecify(sysType, Helper.NullTypes, this);
             }
 
             return m_sysTypeArray;

@@ -165,6 +165,13 @@ namespace VMSample
         public static T First<T>(List<T> list) { return list[0]; }
         static T Def<T>() { return default(T); }
         public static int Defaults() { return Def<string>() == null && Def<Item>() == null && Def<int>() == 0 ? 1 : 0; }
+        public static string ArrayOfSpecified()
+        {
+            object o = new List<Item>[2];
+            var arr = (List<Item>[])o;
+            var t = typeof(List<Item>[]);
+            return arr.Length + "," + t.IsArray + "," + t.Name + "," + t.GetElementType().Name;
+        }
     }
 
     public static class Lambdas
