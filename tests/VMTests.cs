@@ -70,6 +70,7 @@ public class VMTests
         Same("Calc", "UnsignedLess", new[] { typeof(uint), typeof(uint) }, 1u, 0x80000000u);
         Same("Calc", "Widen", new[] { typeof(uint) }, uint.MaxValue);
         Same("Calc", "WidenToDouble", new[] { typeof(uint) }, uint.MaxValue);
+        Same("Calc", "ULongToDouble", new[] { typeof(ulong) }, 0x8000000000001000UL);
         Same("Calc", "LongBit", new[] { typeof(long) }, 1L << 32);
         Same("Calc", "LongBit", new[] { typeof(long) }, 1L);
     }

@@ -83,7 +83,7 @@ namespace VM
         }
         /// <summary>
         /// The scope is an assembly simple name. It is ignored in CUA mode, and in the other modes
-        /// an unknown scope makes the Find return null before GetType is called on it.
+        /// an unknown scope gives null.
         /// </summary>
         public static object GetType(string fullName, string scope=null)
         {
@@ -94,10 +94,10 @@ namespace VM
                     return m_env.GetType(fullName);
                 case AssemblyType.Dll:
                     var assembly = m_assembly.Find(it => it.GetName().Name == scope);
-                    return assembly.GetType(fullName);
+                    return assembly == null ? null : assembly.GetType(fullName);
                 default:
                     var defaultAssembly = Array.Find(m_domainAssemblies, it => it.GetName().Name == scope);
-                    return defaultAssembly.GetType(fullName);
+                    return defaultAssembly == null ? null : defaultAssembly.GetType(fullName);
             }
         }
         /// <summary>

@@ -1171,15 +1171,17 @@ namespace VM
         }
         public void Ckfinite()
         {
-            var A = stack.Pop();
+            // The value stays on the stack; NaN or an infinity throws.
+            var A = stack.Peek();
             switch (A.VT)
             {
                 case StackObject.ValueType.Single:
-                    // The result is a 1 or 0 flag.
-                    stack.Push(float.IsInfinity(A.F) || float.IsNaN(A.F) ? 1 : 0);
+                    if (float.IsInfinity(A.F) || float.IsNaN(A.F))
+                        throw new ArithmeticException();
                     break;
                 case StackObject.ValueType.Double:
-                    stack.Push(double.IsInfinity(A.D) || double.IsNaN(A.D) ? 1 : 0);
+                    if (double.IsInfinity(A.D) || double.IsNaN(A.D))
+                        throw new ArithmeticException();
                     break;
                 default:
                     throw new NotImplementedException();

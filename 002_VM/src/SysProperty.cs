@@ -45,8 +45,8 @@ namespace VM
             var cua = self as CuaInstance;
             if (cua != null)
                 self = cua.sysObj;
-            // Ints and longs are converted to the property type, floats and doubles are set as
-            // they are. Any other VT does nothing.
+            // Numbers are converted to the property type (a double to a float property). Any other
+            // VT does nothing.
             switch (value.VT)
             {
                 case ValueTypes.Int:
@@ -56,10 +56,10 @@ namespace VM
                     m_def.SetValue(self, Helper.ToSystemObj(m_declareType.env, value.L, m_def.PropertyType));
                     break;
                 case ValueTypes.Float:
-                    m_def.SetValue(self, value.F);
+                    m_def.SetValue(self, Helper.ToSystemObj(m_declareType.env, value.F, m_def.PropertyType));
                     break;
                 case ValueTypes.Double:
-                    m_def.SetValue(self, value.D);
+                    m_def.SetValue(self, Helper.ToSystemObj(m_declareType.env, value.D, m_def.PropertyType));
                     break;
                 case ValueTypes.Object:
                     var obj = Helper.ToSystemObj(m_declareType.env, value.GetValue(false), m_def.PropertyType);

@@ -419,7 +419,7 @@ namespace VM
         MethodTypes Args(MethodBase m, IType[] gargs)
         {
             MethodTypes mtypes = default(MethodTypes);
-            mtypes.returnType = m.Name == ".ctor" ? env.voidType : env.GetType((m as MethodInfo).ReturnType);
+            mtypes.returnType = m.IsConstructor ? env.voidType : env.GetType((m as MethodInfo).ReturnType);
             mtypes.args = Helper.NullTypes;
             mtypes.gargs = gargs;
 

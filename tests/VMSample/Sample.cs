@@ -20,6 +20,7 @@ namespace VMSample
         public static int UnsignedLess(uint a, uint b) { return a < b ? 1 : 0; }
         public static long Widen(uint u) { return u; }
         public static double WidenToDouble(uint u) { return u; }
+        public static double ULongToDouble(ulong u) { return u; }
         public static int LongBit(long x) { return (x & 1L << 32) != 0 ? 1 : 0; }
     }
 
