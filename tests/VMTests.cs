@@ -70,6 +70,7 @@ public class VMTests
         Same("Calc", "UnsignedLess", new[] { typeof(uint), typeof(uint) }, 1u, 0x80000000u);
         Same("Calc", "Widen", new[] { typeof(uint) }, uint.MaxValue);
         Same("Calc", "WidenToDouble", new[] { typeof(uint) }, uint.MaxValue);
+        Same("Calc", "ULongToDouble", new[] { typeof(ulong) }, 0x8000000000001000UL);
         Same("Calc", "LongBit", new[] { typeof(long) }, 1L << 32);
         Same("Calc", "LongBit", new[] { typeof(long) }, 1L);
     }
@@ -100,6 +101,8 @@ public class VMTests
         Same("Generics", "NewOfParameter");
         Same("Generics", "MakersApart");
         Same("Lambdas", "Closures", new[] { typeof(int) }, 3);
+        Same("Lambdas", "TwoDelegateTypes");
+        Same("Generics", "ArrayOfSpecified");
         foreach (var n in new[] { 0, 3, 5, 7, -1 })
             Same("Switches", "Int", new[] { typeof(int) }, n);
         foreach (var s in new[] { "alpha", "delta", "eta", "omega" })
@@ -118,6 +121,8 @@ public class VMTests
         Same("Game", "TypeKeys");
         Same("Game", "FieldsFound");
         Same("Game", "KeyField");
+        Same("Game", "DefaultFlags");
+        Same("Game", "HostAttributes");
         Same("Game", "MemberCompare");
         Same("Game", "ElementType");
         Same("Game", "BoxedEnumerator");
@@ -172,5 +177,21 @@ public class VMTests
         Assert.Equal(1, env.Call(errors.GetMethod("CatchInCallee"), null));
         Assert.Throws<MissingMethodException>(() => env.Call(errors.GetMethod("CallsMissing"), null, -4));
         Assert.Equal("", env.RetriveAndDumpStackTrace(new LinkedList<string>(), null));
+    }
+
+    /// <summary>Two assemblies on the reference path that reference each other at a version other than
+    /// their own: each is walked once.</summary>
+    [Fact]
+    public void ReferenceCycleOfOtherVersions()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        foreach (var pair in new[] { new[] { "VMCycleA", "VMCycleB" }, new[] { "VMCycleB", "VMCycleA" } })
+        {
+            var asm = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition(pair[0], new Version(1, 0)), pair[0], ModuleKind.Dll);
+            asm.MainModule.AssemblyReferences.Add(new AssemblyNameReference(pair[1], new Version(2, 0)));
+            asm.Write(Path.Combine(dir, pair[0] + ".dll"));
+        }
+        Assert.True(new Env(Util.Logger.Instance, dir).LoadAssembly("VMCycleA", new Version(1, 0)));
+        Directory.Delete(dir, true);
     }
 }

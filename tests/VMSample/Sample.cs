@@ -20,6 +20,7 @@ namespace VMSample
         public static int UnsignedLess(uint a, uint b) { return a < b ? 1 : 0; }
         public static long Widen(uint u) { return u; }
         public static double WidenToDouble(uint u) { return u; }
+        public static double ULongToDouble(ulong u) { return u; }
         public static int LongBit(long x) { return (x & 1L << 32) != 0 ? 1 : 0; }
     }
 
@@ -165,6 +166,13 @@ namespace VMSample
         public static T First<T>(List<T> list) { return list[0]; }
         static T Def<T>() { return default(T); }
         public static int Defaults() { return Def<string>() == null && Def<Item>() == null && Def<int>() == 0 ? 1 : 0; }
+        public static string ArrayOfSpecified()
+        {
+            object o = new List<Item>[2];
+            var arr = (List<Item>[])o;
+            var t = typeof(List<Item>[]);
+            return arr.Length + "," + t.IsArray + "," + t.Name + "," + t.GetElementType().Name;
+        }
     }
 
     public static class Lambdas
@@ -180,6 +188,13 @@ namespace VMSample
             s_later = () => sum += 1000;
             s_later();
             return sum + twice(5) + list.FindAll(odd).Count * 100000;
+        }
+        static int Triple(int x) { return x * 3; }
+        public static int TwoDelegateTypes()
+        {
+            Func<int, int> f = Triple;
+            Converter<int, int> c = Triple;
+            return f(1) + c(2) * 10;
         }
     }
 
