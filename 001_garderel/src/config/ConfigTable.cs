@@ -32,14 +32,14 @@ namespace config
 
             // The key is the first public field with PrimaryKeyAttribute. Without one, RecordDict
             // stays empty. Duplicate keys throw from Add.
-            FieldInfo FindPrimaryKey = Array.Find(typeof(TValue).GetFields(BindingFlags.Instance | BindingFlags.Public), it => it.IsDefined(typeof(PrimaryKeyAttribute)));
+            FieldInfo primaryKey = Array.Find(typeof(TValue).GetFields(BindingFlags.Instance | BindingFlags.Public), it => it.IsDefined(typeof(PrimaryKeyAttribute)));
             m_lists = UserDefineFormatParser.CsvUnmarsh<TValue>(lines, headerline);
-            m_dicts = new Dictionary<TKey, TValue>(RecordList.Count); ;
+            m_dicts = new Dictionary<TKey, TValue>(RecordList.Count);
             for (int i = 0; i < RecordList.Count; ++i)
             {
                 TValue d = RecordList[i];
-                if (FindPrimaryKey != null)
-                    RecordDict.Add((TKey)FindPrimaryKey.GetValue(d), d);
+                if (primaryKey != null)
+                    RecordDict.Add((TKey)primaryKey.GetValue(d), d);
             }
         }
     }
@@ -142,15 +142,15 @@ namespace config
                 int count = m_os.ReadInt32();
                 m_lists = new List<TValue>(count);
                 m_dicts = new Dictionary<TKey, TValue>(count);
-                FieldInfo FindPrimaryKey = Array.Find(typeof(TValue).GetFields(BindingFlags.Instance | BindingFlags.Public), it => it.IsDefined(typeof(PrimaryKeyAttribute)));
+                FieldInfo primaryKey = Array.Find(typeof(TValue).GetFields(BindingFlags.Instance | BindingFlags.Public), it => it.IsDefined(typeof(PrimaryKeyAttribute)));
                 for (int i = 0; i < count; i++)
                 {
                     TValue d = new TValue();
                     (d as ISerializable).Read(m_os);
                     RecordList.Add(d);
-                    if (FindPrimaryKey != null)
+                    if (primaryKey != null)
                     {
-                        object key = FindPrimaryKey.GetValue(d);
+                        object key = primaryKey.GetValue(d);
                         RecordDict.Add((TKey)key, d);
                     }
                 }

@@ -131,8 +131,7 @@ namespace config
         {
             if (type == typeof(string))
             {
-                string str = lines[column++];
-                return str;
+                return lines[column++];
             }
             else if (type == typeof(char))
             {
@@ -174,7 +173,7 @@ namespace config
                 string str = lines[column++];
                 if (string.IsNullOrEmpty(str))
                     return false;
-                return int.Parse(str) == 1 ? true : false;
+                return int.Parse(str) == 1;
             }
             else if (type == typeof(Fixed))
             {
@@ -370,7 +369,7 @@ namespace config
         /// Writes a header row of field names once, then one tab-joined row per record. An empty
         /// list writes nothing, not even the header.
         /// </summary>
-        public static void CsvMarsh<TValue>(System.Collections.Generic.List<TValue> RecordArray, TextWriter os)
+        public static void CsvMarsh<TValue>(List<TValue> RecordArray, TextWriter os)
         {
             int col = 0;
             for(int i = 0; i < RecordArray.Count; ++i)
@@ -379,9 +378,9 @@ namespace config
                 if (0 == col)
                 {
                     Type type = typeof(TValue);
-                    System.Reflection.FieldInfo[] fi = type.GetFields();
+                    FieldInfo[] fi = type.GetFields();
                     int c = 0;
-                    System.Text.StringBuilder line = new System.Text.StringBuilder();
+                    StringBuilder line = new StringBuilder();
                     for(int j = 0; j < fi.Length; ++j)
                     {
                         if (c > 0)
@@ -395,9 +394,9 @@ namespace config
 
                 {
                     Type type = typeof(TValue);
-                    System.Reflection.FieldInfo[] fi = type.GetFields();
+                    FieldInfo[] fi = type.GetFields();
                     int c = 0;
-                    System.Text.StringBuilder line = new System.Text.StringBuilder();
+                    StringBuilder line = new StringBuilder();
                     for (int j = 0; j < fi.Length; ++j)
                     {
                         if (c > 0)
@@ -454,20 +453,19 @@ namespace config
             // Rows before headers are skipped.
             for (int i = headers; i < lines.Count; ++i)
             {
-                System.Collections.Generic.List<string> line = lines[i];
+                List<string> line = lines[i];
                 {
-                    // isempty becomes true as soon as a cell is non-empty. Rows whose first
-                    // validcols cells are all blank are dropped.
-                    bool isempty = false;
+                    // Rows whose first validcols cells are all blank are dropped.
+                    bool hasValue = false;
                     for(int j = 0; j < line.Count && j < validcols; ++j)
                     {
                         if (!string.IsNullOrEmpty(line[j]))
                         {
-                            isempty = true;
+                            hasValue = true;
                             break;
                         }
                     }
-                    if (isempty)
+                    if (hasValue)
                     {
                         TValue lastValue = RecordArray.Count > 0 ? RecordArray[RecordArray.Count - 1] : default(TValue);
                         TValue value = (TValue)DeserializeO(typeof(TValue), line, lastValue);
