@@ -3,7 +3,6 @@ using System.IO;
 using Util;
 
 using Config = config;
-using R2 = garderel;
 
 namespace garderel.tab
 {
@@ -17,16 +16,16 @@ namespace garderel.tab
 		public List<Config::ITableBase> tables = new List<Config::ITableBase>();
 		public CSVTableManager()
 		{
-			tables.Add(new R2::tab.map());
-			tables.Add(new R2::tab.activity());
-			tables.Add(new R2::tab.messageTip());
-			tables.Add(new R2::tab.name());
-			tables.Add(new R2::tab.item());
-			tables.Add(new R2::tab.lvl());
+			tables.Add(new map());
+			tables.Add(new activity());
+			tables.Add(new messageTip());
+			tables.Add(new name());
+			tables.Add(new item());
+			tables.Add(new lvl());
 		}
 
 		//保存为zip压缩后的二进制文件
-		public void SaveBinaryZipFile(string path, ICfgSerializer tos)
+		public void SaveBinaryZipFile(string path, ICfgSerializer ser)
 		{
 			using (var stream = System.IO.File.Open(path, System.IO.FileMode.OpenOrCreate))
 			{
@@ -43,8 +42,7 @@ namespace garderel.tab
 						if (table.count <= 0)
 							continue;
 						MemoryStream cache = new MemoryStream();
-						RawStream tos_x = new RawStream(cache);
-						table.Write(tos_x,tos);
+						table.Write(new RawStream(cache), ser);
 						var entry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(tables[i].GetType().Name);
 						entry.DateTime = System.DateTime.Now;
 						entry.Size = cache.Length;
@@ -60,7 +58,7 @@ namespace garderel.tab
 			}
 		}
 
-		public void LoadBinaryZipFile(byte[] bytes, ICfgSerializer tos, bool sync = true)
+		public void LoadBinaryZipFile(byte[] bytes, ICfgSerializer ser, bool sync = true)
 		{
 			MemoryStream stream = new MemoryStream(bytes);
 			using (var zipStream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(stream))
@@ -75,18 +73,18 @@ namespace garderel.tab
 						continue;
 					int cachelen = Zip.InflateNotSafe(zipStream);
 					MemoryStream cache = new MemoryStream(cachelen);
-					cache.Write(Zip.dangers_4M, 0, (int)cachelen);
+					cache.Write(Zip.dangers_4M, 0, cachelen);
 					cache.Seek(0, SeekOrigin.Begin);
-					table.Read(new RawStream(cache), tos, sync);
+					table.Read(new RawStream(cache), ser, sync);
 				}
 			}
 		}
 		public Config::ITableBase GetTable(string name)
 		{
 			// Drops the extension, e.g. "lvl.bytes" becomes "lvl".
-			string tmp = name.Split('.')[0];
+			string tableName = name.Split('.')[0];
 
-			var id = tables.FindIndex(it => it.GetType().Name == tmp);
+			var id = tables.FindIndex(it => it.GetType().Name == tableName);
 			if (id >= 0)
 				return tables[id];
 			return null;
