@@ -73,9 +73,8 @@ namespace Util
         {
             if (pos != 0)
             {
-                long mask = (long.MaxValue);
                 value >>= 1;
-                value &= mask;
+                value &= long.MaxValue;
                 value >>= (pos - 1);
             }
             return value;
@@ -158,7 +157,6 @@ namespace Util
             else
             {
                 double v1, v2, v3;
-                bool bloop;
                 do
                 {
                     v1 = 2 * NextDouble() - 1;
@@ -166,8 +164,7 @@ namespace Util
                     v3 = v1 * v1 + v2 * v2;
                     // Points outside the unit circle or at the origin are rejected. Log(0) would
                     // make the multiplier infinite.
-                    bloop = (v3 >= (1) || v3 == 0);
-                } while (bloop);
+                } while (v3 >= 1 || v3 == 0);
 
                 double multiplier = Math.Sqrt(-2 * Math.Log(v3) / v3);
                 m_nextNextGaussian = v2 * multiplier;
