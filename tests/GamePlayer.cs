@@ -106,10 +106,10 @@ public sealed class GamePlayer : IDisposable
         return Path.Combine(RepoRoot(), "stubs", name, "bin", config, "net10.0", name + ".dll");
     }
 
-    /// <summary>The rows of a shipped table (001_garderel/data/<table>.txt): no header, no blank lines, cells split on tabs.</summary>
+    /// <summary>The rows of a shipped table (garderel/data/<table>.txt): no header, no blank lines, cells split on tabs.</summary>
     public static string[][] Rows(string table)
     {
-        return File.ReadAllLines(Path.Combine(RepoRoot(), "001_garderel", "data", table + ".txt"))
+        return File.ReadAllLines(Path.Combine(RepoRoot(), "garderel", "data", table + ".txt"))
             .Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split('\t')).ToArray();
     }
 
