@@ -29,13 +29,12 @@ namespace garderel
             UnityHelper.Show(content, false);
             Vector2 pos;
             Framework.ScreenToRectangleLocal(eventData.position, out pos, m_parent);
-            Vector2 retPos = pos;
             // Clamps to the pad circle; with width 200, (300,0) becomes (100,0).
-            if (retPos.magnitude > mRadius)
+            if (pos.magnitude > mRadius)
             {
-                retPos = retPos.normalized * mRadius;
+                pos = pos.normalized * mRadius;
             }
-            content.anchoredPosition = retPos;
+            content.anchoredPosition = pos;
             // Skipped when y is exactly 0, which also keeps Abs(y) from being zero, so a purely
             // horizontal drag keeps the previous rotation.
             if (content.anchoredPosition.y != 0)
