@@ -144,7 +144,6 @@ namespace VM
 
         public bool IsDefined(IType type, bool inherit)
         {
-            var list = new List<object>();
             for (int i = 0; i < m_def.CustomAttributes.Count; i++)
             {
                 var attribute = m_def.CustomAttributes[i];

@@ -775,7 +775,6 @@ namespace VM
         }
 
         public bool IsDefined(IType type, bool inherit) {
-            System.Collections.Generic.List<object> _list = new System.Collections.Generic.List<object>();
             for (int i = 0; i < m_def.CustomAttributes.Count; i++) {
                 var a = m_def.CustomAttributes[i];
                 if (type == m_declareType.env.GetType(a.AttributeType)) {
@@ -905,7 +904,6 @@ namespace VM
         }
 
         public bool IsDefined(IType type, bool inherit) {
-            System.Collections.Generic.List<object> _list = new System.Collections.Generic.List<object>();
             for (int i = 0; i < m_def.CustomAttributes.Count; i++) {
                 var a = m_def.CustomAttributes[i];
                 if (type == m_declareType.env.GetType(a.AttributeType)) {
