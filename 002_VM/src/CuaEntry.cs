@@ -112,11 +112,7 @@ namespace VM
             {
                 object ret = cuaType.InitObj();
                 var ctor = cuaType.GetMethod(".ctor");
-                var env = m_env;
-                var method = ctor;
-                var self = ret;
-                var args = Helper.NullTypes;
-                env.Main(method, self, args);
+                m_env.Main(ctor, ret, Helper.NullTypes);
                 return ret;
             }
 

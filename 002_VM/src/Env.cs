@@ -472,8 +472,7 @@ namespace VM
                 ret.args = new IType[mRef.Parameters.Count];
                 for (int i = 0; i < mRef.Parameters.Count; i++)
                 {
-                    var at = mRef.Parameters[i].ParameterType;
-                    ret.args[i] = this.GetType(at, declareType.gargs, ret.gargs);
+                    ret.args[i] = this.GetType(mRef.Parameters[i].ParameterType, declareType.gargs, ret.gargs);
                 }
             }
             else

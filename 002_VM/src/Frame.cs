@@ -938,8 +938,7 @@ namespace VM
             // value has the enum type rather than its underlying integer type.
             if (type.type.IsEnum)
             {
-                var v = Enum.ToObject(type.type, obj.I);
-                stack.PushBoxedValue(v);
+                stack.PushBoxedValue(Enum.ToObject(type.type, obj.I));
             }
             // A script enum is held as an int; the box keeps its script type.
             else if (type is CuaType && type.IsEnum)
@@ -1900,8 +1899,7 @@ namespace VM
             }
             else
             {
-                var r = (method as SysMethod).Invoke(env, null, objs);
-                stack.PushValue(r);
+                stack.PushValue((method as SysMethod).Invoke(env, null, objs));
             }
         }
         private void Call(IMethod method, bool virt)
@@ -2056,13 +2054,11 @@ namespace VM
         {
             if (token is FieldReference)
             {
-                var field = env.context.GetField(token as FieldReference, caller);
-                stack.PushValue(field);
+                stack.PushValue(env.context.GetField(token as FieldReference, caller));
             }
             else if (token is TypeReference)
             {
-                var t = env.DynamicType(token as TypeReference, caller);
-                stack.PushValue(t);
+                stack.PushValue(env.DynamicType(token as TypeReference, caller));
             }
             else
                 throw new NotImplementedException("不可处理的token" + token.GetType().ToString());

@@ -493,13 +493,11 @@ namespace VM
         }
 
         internal static object ActivatorCreateInstance(Type type) {
-            var obj = Activator.CreateInstance(type);
-            return obj;
+            return Activator.CreateInstance(type);
         }
 
         internal static object ActivatorCreateInstance(Type type, params object[] args) {
-            var obj = Activator.CreateInstance(type, args);
-            return obj;
+            return Activator.CreateInstance(type, args);
         }
 
         /// <summary>

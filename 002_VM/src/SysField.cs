@@ -82,8 +82,7 @@ namespace VM
                     m_def.SetValue(self, value.D);
                     break;
                 case ValueTypes.Object:
-                    var obj = Helper.ToSystemObj(declareType.env, value.GetValue(false), m_def.FieldType);
-                    m_def.SetValue(self, obj);
+                    m_def.SetValue(self, Helper.ToSystemObj(declareType.env, value.GetValue(false), m_def.FieldType));
                     break;
             }
         }

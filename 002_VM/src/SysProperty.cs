@@ -62,8 +62,7 @@ namespace VM
                     m_def.SetValue(self, Helper.ToSystemObj(m_declareType.env, value.D, m_def.PropertyType));
                     break;
                 case ValueTypes.Object:
-                    var obj = Helper.ToSystemObj(m_declareType.env, value.GetValue(false), m_def.PropertyType);
-                    m_def.SetValue(self, obj);
+                    m_def.SetValue(self, Helper.ToSystemObj(m_declareType.env, value.GetValue(false), m_def.PropertyType));
                     break;
             }
         }

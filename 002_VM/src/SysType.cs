@@ -429,8 +429,7 @@ namespace VM
                 mtypes.args = new IType[ps.Length];
                 for (int j = 0; j < ps.Length; j++)
                 {
-                    var t = ps[j].ParameterType;
-                    mtypes.args[j] = env.GetType(t);
+                    mtypes.args[j] = env.GetType(ps[j].ParameterType);
                 }
             }
 
