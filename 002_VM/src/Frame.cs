@@ -112,13 +112,13 @@ namespace VM
                             break;
                         case MetadataType.Int16:
                             // Int16 is pushed as an int zero, not as a short.
-                            stack.Push((int)0);
+                            stack.Push(0);
                             break;
                         case MetadataType.UInt32:
                             stack.Push((uint)0);
                             break;
                         case MetadataType.Int32:
-                            stack.Push((int)0);
+                            stack.Push(0);
                             break;
                         case MetadataType.UInt64:
                             stack.Push((ulong)0);

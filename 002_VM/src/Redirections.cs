@@ -255,10 +255,10 @@ namespace VM
                     // When no flags are given, the default is Public | Instance | Static, the same
                     // default System.Type uses.
                     return type.GetField(args[0] as string,
-                        (BindingFlags)(args.Length > 1 ? (BindingFlags)args[1] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)));
+                        args.Length > 1 ? (BindingFlags)args[1] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static));
                 case "GetFields":
                     return type.GetFields(
-                        (BindingFlags)(args.Length != 0 ? (BindingFlags)args[0] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)));
+                        args.Length != 0 ? (BindingFlags)args[0] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static));
                 case "GetMethod":
                     if (args.Length == 1)
                     {
@@ -272,10 +272,10 @@ namespace VM
                     return type.GetMethods();
                 case "GetProperty":
                     return type.GetProperty(args[0] as string,
-                        (BindingFlags)(args.Length > 1 ? (BindingFlags)args[1] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)));
+                        args.Length > 1 ? (BindingFlags)args[1] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static));
                 case "GetProperties":
                     return type.GetProperties(
-                        (BindingFlags)(args.Length != 0 ? (BindingFlags)args[0] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)));
+                        args.Length != 0 ? (BindingFlags)args[0] : (BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static));
                 case "IsSubclassOf":
                     return type.IsSubclassOf(args[0] as IType);
                 case "IsAssignableFrom":
