@@ -187,8 +187,7 @@ namespace VM
 	/// </summary>
 	public static class Helper {
         /// <summary>
-        /// Primitive codes as returned by GetPrimitiveCode. ToSystemObj switches on these same
-        /// numbers, so a renumbering must be made in both places.
+        /// Primitive codes as returned by GetPrimitiveCode. ToSystemObj switches on these codes.
         /// </summary>
         public const uint _Unknown = 0;
         public const uint _Boolean = 1;
@@ -335,33 +334,33 @@ namespace VM
             if (to.IsPrimitive) {
                 switch (Helper.GetPrimitiveCode(to)) {
                     // Only an exact value of 1 gives true. For example, 2 converts to false.
-                    case 1:
+                    case _Boolean:
                         return Convert.ToInt32(obj) == 1;
-                    case 3:
+                    case _SByte:
                         return Convert.ToSByte(obj);
-                    case 2:
+                    case _Byte:
                         return Convert.ToByte(obj);
-                    case 4:
+                    case _Char:
                         return Convert.ToChar(obj);
-                    case 5:
+                    case _Int16:
                         return Convert.ToInt16(obj);
-                    case 6:
+                    case _UInt16:
                         // Narrowed through Int32, so the top bits are dropped: 70000 becomes 4464.
                         return (UInt16)Convert.ToInt32(obj);
-                    case 7:
+                    case _Int32:
                         return Convert.ToInt32(obj);
-                    case 8:
+                    case _UInt32:
                         // Goes through a signed Int32, so -1 becomes 4294967295. A source value
                         // above Int32.MaxValue makes Convert throw.
                         return (UInt32)Convert.ToInt32(obj);
-                    case 9:
+                    case _Int64:
                         return Convert.ToInt64(obj);
-                    case 10:
+                    case _UInt64:
                         // Goes through a signed Int64, so -1 becomes 18446744073709551615.
                         return (UInt64)Convert.ToInt64(obj);
-                    case 11:
+                    case _Single:
                         return Convert.ToSingle(obj);
-                    case 12:
+                    case _Double:
                         return Convert.ToDouble(obj);
                     default:
                         return obj;

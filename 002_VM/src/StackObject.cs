@@ -133,7 +133,7 @@ namespace VM
                 case StackObject.Double:
                     return D;
                 case StackObject.Object:
-                    if (asRef || lower == 15u)
+                    if (asRef || lower == Helper._BoxValueType)
                         return O;
                     return Helper.PerformMemberwiseClone(O);
             }
@@ -154,40 +154,40 @@ namespace VM
             {
                 switch (Helper.GetPrimitiveCode(t.type))
                 {
-                    case 1:
+                    case Constant.BooleanCode:
                         SetIV(false);
                         break;
-                    case 2:
+                    case Constant.ByteCode:
                         SetIV((byte)0);
                         break;
-                    case 3:
+                    case Constant.SByteCode:
                         SetIV((sbyte)0);
                         break;
-                    case 5:
+                    case Constant.Int16Code:
                         SetIV((short)0);
                         break;
-                    case 6:
+                    case Constant.UInt16Code:
                         SetIV((ushort)0);
                         break;
-                    case 4:
+                    case Constant.CharCode:
                         SetIV((char)0);
                         break;
-                    case 7:
+                    case Constant.Int32Code:
                         SetIV(0);
                         break;
-                    case 8:
+                    case Constant.UInt32Code:
                         SetIV(0u);
                         break;
-                    case 9:
+                    case Constant.Int64Code:
                         SetLV((long)0);
                         break;
-                    case 10:
+                    case Constant.UInt64Code:
                         SetLV((ulong)0);
                         break;
-                    case 11:
+                    case Constant.SingleCode:
                         SetFV((float)0);
                         break;
-                    case 12:
+                    case Constant.DoubleCode:
                         SetDV((double)0);
                         break;
                     default:
@@ -310,40 +310,40 @@ namespace VM
                 {
                     switch (Helper.GetPrimitiveCode(t))
                     {
-                        case 1:
+                        case Constant.BooleanCode:
                             SetIV((bool)value);
                             break;
-                        case 2:
+                        case Constant.ByteCode:
                             SetIV((byte)value);
                             break;
-                        case 3:
+                        case Constant.SByteCode:
                             SetIV((sbyte)value);
                             break;
-                        case 5:
+                        case Constant.Int16Code:
                             SetIV((short)value);
                             break;
-                        case 6:
+                        case Constant.UInt16Code:
                             SetIV((ushort)value);
                             break;
-                        case 4:
+                        case Constant.CharCode:
                             SetIV((char)value);
                             break;
-                        case 7:
+                        case Constant.Int32Code:
                             SetIV((int)value);
                             break;
-                        case 8:
+                        case Constant.UInt32Code:
                             SetIV((uint)value);
                             break;
-                        case 9:
+                        case Constant.Int64Code:
                             SetLV((long)value);
                             break;
-                        case 10:
+                        case Constant.UInt64Code:
                             SetLV((ulong)value);
                             break;
-                        case 11:
+                        case Constant.SingleCode:
                             SetFV((float)value);
                             break;
-                        case 12:
+                        case Constant.DoubleCode:
                             SetDV((double)value);
                             break;
                         default:
@@ -395,7 +395,7 @@ namespace VM
         public void SetBoxedValue(object value)
         {
             O = value;
-            m_valueType = StackObject.Object | 15u;
+            m_valueType = StackObject.Object | Helper._BoxValueType;
         }
 
         /// <summary>
