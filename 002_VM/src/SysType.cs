@@ -402,9 +402,8 @@ namespace VM
 
         public IMethod GetMethod(MethodReference methodRef, CuaMethod caller)
         {
-            MetadataToken token = MetadataToken.Zero;
-            MethodTypes mtypes = env.GetMethodTypes((methodRef as MethodReference), this, caller);
-            return Find(methodRef.Name, string.Empty, mtypes, false, token);
+            MethodTypes mtypes = env.GetMethodTypes(methodRef, this, caller);
+            return Find(methodRef.Name, string.Empty, mtypes, false, MetadataToken.Zero);
         }
 
         IMethod ISysType.FindMethod(string name, string fullName, MethodTypes mtypes, bool virt, MetadataToken token)
