@@ -16,12 +16,12 @@ namespace VM
             Dll,
             UnityPlugin,
         }
-        private static AssemblyType m_useCua;
-        public static AssemblyType useCua
+        private static AssemblyType m_mode;
+        public static AssemblyType mode
         {
             get
             {
-                return m_useCua;
+                return m_mode;
             }
         }
         private static List<Assembly> m_assembly = new List<Assembly>();
@@ -31,9 +31,9 @@ namespace VM
         /// codes. In Dll mode it loads each code as a real assembly. Any other mode loads nothing
         /// and works only on the assemblies already in the domain.
         /// </summary>
-        public static void StartUp(AssemblyType useCua, IList<RawCode> codes, Util.Logger logger, string refAssemblyPath=null)
+        public static void StartUp(AssemblyType mode, IList<RawCode> codes, Util.Logger logger, string refAssemblyPath=null)
         {
-            switch(m_useCua = useCua)
+            switch(m_mode = mode)
             {
                 case AssemblyType.CUA:
                     m_env = new Env(logger, refAssemblyPath);
@@ -58,7 +58,7 @@ namespace VM
         /// </summary>
         public static object GetType(string fullName)
         {
-            switch(useCua)
+            switch(mode)
             {
                 case AssemblyType.CUA:
                     return m_env.GetType(fullName);
@@ -88,7 +88,7 @@ namespace VM
         public static object GetType(string fullName, string scope=null)
         {
             if (string.IsNullOrEmpty(scope)) return GetType(fullName);
-            switch(useCua)
+            switch(mode)
             {
                 case AssemblyType.CUA:
                     return m_env.GetType(fullName);
@@ -124,7 +124,7 @@ namespace VM
         /// </summary>
         public static object GetMethod(object type, string methodName, params Type[] types)
         {
-            if (useCua == AssemblyType.CUA)
+            if (mode == AssemblyType.CUA)
             {
                 if (types.Length > 0)
                 {
@@ -138,8 +138,8 @@ namespace VM
             }
             else
             {
-                var flag = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-                return (type as Type).GetMethod(methodName, flag, null, types, null);
+                var flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+                return (type as Type).GetMethod(methodName, flags, null, types, null);
             }
         }
         /// <summary>
@@ -156,7 +156,7 @@ namespace VM
         /// </summary>
         public static object Invoke(object method, object self, params object[] objs)
         {
-            if (useCua == AssemblyType.CUA)
+            if (mode == AssemblyType.CUA)
             {
                 return m_env.Main((IMethod)method, self, objs);
             }
@@ -172,15 +172,15 @@ namespace VM
         /// </summary>
         public static object CarefullyCall(object type, string methodName, object self, params object[] objs)
         {
-            if (useCua == AssemblyType.CUA)
+            if (mode == AssemblyType.CUA)
             {
                 IMethod cuaMethod = objs.Length == 0 ? (IMethod)GetMethod(type, methodName) : (type as CuaType).GetMethod(methodName);
                 return cuaMethod == null ? null : m_env.Main(cuaMethod, self, objs);
             }
             else
             {
-                var flag = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-                var method = (type as Type).GetMethod(methodName, flag);
+                var flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+                var method = (type as Type).GetMethod(methodName, flags);
                 return method == null ? null : method.Invoke(self, objs);
             }
         }
