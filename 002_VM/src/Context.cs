@@ -101,8 +101,8 @@ namespace VM
                 traces.AddFirst(message);
             }
             DumpStackTrace(this.m_frames.ToArray(), traces);
-            this.env.tmp.Length = 0;
-            StringBuilder builder = this.env.tmp;
+            this.env.scratchBuilder.Length = 0;
+            StringBuilder builder = this.env.scratchBuilder;
             foreach (string str in traces)
             {
                 builder.AppendLine(str);

@@ -152,7 +152,7 @@ namespace VM
         /// <summary>
         /// Shared scratch builder used for type names and stack dumps. It is not thread safe.
         /// </summary>
-        internal StringBuilder tmp = new StringBuilder(256);
+        internal StringBuilder scratchBuilder = new StringBuilder(256);
         public Env(Util.Logger loger, string refAssemblyPath)
         {
             context = new Context(this);
@@ -395,9 +395,9 @@ namespace VM
                 // The CuaType is built first only to compute the instantiated name. A type already
                 // registered under that name is returned instead.
                 CuaType ret = new CuaType(env, git, gargs);
-                var cia = env.GetType(ret.fullName);
-                if (cia != null)
-                    return cia;
+                var existing = env.GetType(ret.fullName);
+                if (existing != null)
+                    return existing;
                 env.Add(ret);
                 ret.Init();
                 return ret;
@@ -532,7 +532,7 @@ namespace VM
         #endregion
         internal string GetTypeName(string fullName, IList<IType> gargs)
         {
-            return Helper.GetTypeName(tmp, fullName, gargs);
+            return Helper.GetTypeName(scratchBuilder, fullName, gargs);
         }
         /// <summary>
         /// Main logs failures and returns a default value, while Call rethrows the error.

@@ -50,9 +50,9 @@ namespace VM
 
         internal string StackInwind()
         {
-            env.tmp.Length = 0;
-            StackInwind(env.tmp);
-            return env.tmp.ToString();
+            env.scratchBuilder.Length = 0;
+            StackInwind(env.scratchBuilder);
+            return env.scratchBuilder.ToString();
         }
 
         /// <summary>
@@ -2340,11 +2340,11 @@ namespace VM
 
         }
 
-        public void Castclass(IType _type)
+        public void Castclass(IType type)
         {
             var obj = stack.Peek();
-            if (obj.VT == StackObject.Object && obj.O != null && !_type.IsInst(obj.O))
-                throw new InvalidCastException("Unable to cast object of type '" + obj.O + "' to type '" + _type.fullName + "'.");
+            if (obj.VT == StackObject.Object && obj.O != null && !type.IsInst(obj.O))
+                throw new InvalidCastException("Unable to cast object of type '" + obj.O + "' to type '" + type.fullName + "'.");
         }
 
         public void Throw(object obj)
@@ -2379,11 +2379,11 @@ namespace VM
         public void Volatile()
         {
         }
-        public void Initobj(IType _type)
+        public void Initobj(IType type)
         {
             var r = stack.PopValue() as Ref;
             // The address target is overwritten with the type's default value.
-            r.SetValue(stack, new StackObject(_type.IsValueType ? _type.InitObj() : null));
+            r.SetValue(stack, new StackObject(type.IsValueType ? type.InitObj() : null));
         }
 
         public void Ldobj()
