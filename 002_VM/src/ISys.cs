@@ -70,7 +70,7 @@ namespace VM
         /// Builds the base object for a CuaInstance from the given constructor arguments.
         /// </summary>
         object CreateBaseObj(CuaInstance cua, params object[] args);
-        Delegate CreateDelegate(Type deletype, object self, SysMethod _method);
+        Delegate CreateDelegate(Type deletype, object self, SysMethod method);
     }
 
     public interface IType : IMemberInfo

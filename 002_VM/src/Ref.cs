@@ -254,9 +254,9 @@ namespace VM
         /// default.
         /// </summary>
         public static uint GetPrimitiveCode(Type t) {
-            uint _c = 0U;
-            m_primitiveCaches.TryGetValue(t, out _c);
-            return _c;
+            uint code = 0U;
+            m_primitiveCaches.TryGetValue(t, out code);
+            return code;
         }
 
         /// <summary>
@@ -587,7 +587,7 @@ namespace VM
                 return "IL_" + addr.ToString("X04") + " " + code;
             }
 
-            public void InitToken(Context context, CuaMethod body, object _p) {
+            public void InitToken(Context context, CuaMethod body, object operand) {
                 switch (code) {
                     case Mono.Cecil.Cil.Code.Br:
                     case Mono.Cecil.Cil.Code.Br_S:
@@ -619,7 +619,7 @@ namespace VM
                     case Mono.Cecil.Cil.Code.Bne_Un_S:
                         // Branch targets are stored as indices into opCodes, not as byte offsets,
                         // so this needs the full addr map built first.
-                        TokenInteger = body.addr[((Mono.Cecil.Cil.Instruction)_p).Offset];
+                        TokenInteger = body.addr[((Mono.Cecil.Cil.Instruction)operand).Offset];
                         break;
                     case Mono.Cecil.Cil.Code.Constrained:
                     case Mono.Cecil.Cil.Code.Box:
@@ -631,7 +631,7 @@ namespace VM
                     case Mono.Cecil.Cil.Code.Stobj:
                     case Mono.Cecil.Cil.Code.Unbox:
                     case Mono.Cecil.Cil.Code.Unbox_Any:
-                        TokenType = context.env.DynamicType(_p as Mono.Cecil.TypeReference, body);
+                        TokenType = context.env.DynamicType(operand as Mono.Cecil.TypeReference, body);
                         break;
                     case Mono.Cecil.Cil.Code.Stfld:
                     case Mono.Cecil.Cil.Code.Ldflda:
@@ -639,22 +639,22 @@ namespace VM
                     case Mono.Cecil.Cil.Code.Stsfld:
                     case Mono.Cecil.Cil.Code.Ldsfld:
                     case Mono.Cecil.Cil.Code.Ldsflda:
-                        TokenField = (IFieldDirectVisit)context.GetField(_p as Mono.Cecil.FieldReference, body);
+                        TokenField = (IFieldDirectVisit)context.GetField(operand as Mono.Cecil.FieldReference, body);
                         break;
                     case Mono.Cecil.Cil.Code.Call:
                     case Mono.Cecil.Cil.Code.Callvirt:
                     case Mono.Cecil.Cil.Code.Newobj:
                     case Mono.Cecil.Cil.Code.Ldftn:
                     case Mono.Cecil.Cil.Code.Ldvirtftn:
-                        TokenMethod = context.GetMethod(_p as Mono.Cecil.MethodReference, body);
+                        TokenMethod = context.GetMethod(operand as Mono.Cecil.MethodReference, body);
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_I4:
-                        TokenInteger = (int)_p;
+                        TokenInteger = (int)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_I4_S:
                         // The short form carries a signed byte, so it is sign-extended: 0xFF loads
                         // -1.
-                        TokenInteger = (sbyte)_p;
+                        TokenInteger = (sbyte)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_I4_M1:
                         TokenInteger = -1;
@@ -687,16 +687,16 @@ namespace VM
                         TokenInteger = 8;
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_I8:
-                        TokenLong = (long)_p;
+                        TokenLong = (long)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_R4:
-                        TokenSingle = (float)_p;
+                        TokenSingle = (float)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_R8:
-                        TokenDouble = (double)_p;
+                        TokenDouble = (double)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldstr:
-                        TokenStr = (string)_p;
+                        TokenStr = (string)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldloc_0:
                         TokenInteger = 0;
@@ -716,7 +716,7 @@ namespace VM
                     case Mono.Cecil.Cil.Code.Ldloca_S:
                     case Mono.Cecil.Cil.Code.Stloc:
                     case Mono.Cecil.Cil.Code.Stloc_S:
-                        TokenInteger = (_p as Mono.Cecil.Cil.VariableDefinition).Index;
+                        TokenInteger = (operand as Mono.Cecil.Cil.VariableDefinition).Index;
                         break;
                     case Mono.Cecil.Cil.Code.Ldarg:
                     case Mono.Cecil.Cil.Code.Ldarg_S:
@@ -724,10 +724,10 @@ namespace VM
                     case Mono.Cecil.Cil.Code.Ldarga_S:
                     case Mono.Cecil.Cil.Code.Starg:
                     case Mono.Cecil.Cil.Code.Starg_S:
-                        TokenInteger = (_p as Mono.Cecil.ParameterDefinition).Index;
+                        TokenInteger = (operand as Mono.Cecil.ParameterDefinition).Index;
                         break;
                     case Mono.Cecil.Cil.Code.Switch:
-                        Mono.Cecil.Cil.Instruction[] ins = _p as Mono.Cecil.Cil.Instruction[];
+                        Mono.Cecil.Cil.Instruction[] ins = operand as Mono.Cecil.Cil.Instruction[];
                         TokenSwitchAddr = new int[ins.Length];
                         for (int i = 0; i < ins.Length; i++) {
                             TokenSwitchAddr[i] = body.addr[ins[i].Offset];
@@ -736,7 +736,7 @@ namespace VM
                     // Ldtoken operands are left as the raw Cecil object in TokenUnknown.
                     case Mono.Cecil.Cil.Code.Ldtoken:
                     default:
-                        TokenUnknown = _p;
+                        TokenUnknown = operand;
                         break;
                 }
             }

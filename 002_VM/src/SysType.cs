@@ -468,9 +468,9 @@ namespace VM
             return m_def.IsInstanceOfType(obj) || Helper.ScriptSide(m_def).IsInstanceOfType(obj);
         }
 
-        public Delegate CreateDelegate(Type deletype, object self, SysMethod _method)
+        public Delegate CreateDelegate(Type deletype, object self, SysMethod method)
         {
-            return Delegate.CreateDelegate(deletype, self, _method.def as MethodInfo);
+            return Delegate.CreateDelegate(deletype, self, method.def as MethodInfo);
         }
     }
 }

@@ -233,9 +233,9 @@ namespace VM
             return m_clrType.IsInst(obj);
         }
 
-        public Delegate CreateDelegate(Type deletype, object self, SysMethod _method)
+        public Delegate CreateDelegate(Type deletype, object self, SysMethod method)
         {
-            return m_clrType.CreateDelegate(deletype, self, _method);
+            return m_clrType.CreateDelegate(deletype, self, method);
         }
 
         /// <summary>
