@@ -50,9 +50,9 @@ namespace VM
 
         internal string StackInwind()
         {
-            env.tmp.Length = 0;
-            StackInwind(env.tmp);
-            return env.tmp.ToString();
+            env.scratchBuilder.Length = 0;
+            StackInwind(env.scratchBuilder);
+            return env.scratchBuilder.ToString();
         }
 
         /// <summary>
@@ -112,13 +112,13 @@ namespace VM
                             break;
                         case MetadataType.Int16:
                             // Int16 is pushed as an int zero, not as a short.
-                            stack.Push((int)0);
+                            stack.Push(0);
                             break;
                         case MetadataType.UInt32:
                             stack.Push((uint)0);
                             break;
                         case MetadataType.Int32:
-                            stack.Push((int)0);
+                            stack.Push(0);
                             break;
                         case MetadataType.UInt64:
                             stack.Push((ulong)0);
@@ -938,8 +938,7 @@ namespace VM
             // value has the enum type rather than its underlying integer type.
             if (type.type.IsEnum)
             {
-                var v = Enum.ToObject(type.type, obj.I);
-                stack.PushBoxedValue(v);
+                stack.PushBoxedValue(Enum.ToObject(type.type, obj.I));
             }
             // A script enum is held as an int; the box keeps its script type.
             else if (type is CuaType && type.IsEnum)
@@ -1900,8 +1899,7 @@ namespace VM
             }
             else
             {
-                var r = (method as SysMethod).Invoke(env, null, objs);
-                stack.PushValue(r);
+                stack.PushValue((method as SysMethod).Invoke(env, null, objs));
             }
         }
         private void Call(IMethod method, bool virt)
@@ -2056,13 +2054,11 @@ namespace VM
         {
             if (token is FieldReference)
             {
-                var field = env.context.GetField(token as FieldReference, caller);
-                stack.PushValue(field);
+                stack.PushValue(env.context.GetField(token as FieldReference, caller));
             }
             else if (token is TypeReference)
             {
-                var t = env.DynamicType(token as TypeReference, caller);
-                stack.PushValue(t);
+                stack.PushValue(env.DynamicType(token as TypeReference, caller));
             }
             else
                 throw new NotImplementedException("不可处理的token" + token.GetType().ToString());
@@ -2344,11 +2340,11 @@ namespace VM
 
         }
 
-        public void Castclass(IType _type)
+        public void Castclass(IType type)
         {
             var obj = stack.Peek();
-            if (obj.VT == StackObject.Object && obj.O != null && !_type.IsInst(obj.O))
-                throw new InvalidCastException("Unable to cast object of type '" + obj.O + "' to type '" + _type.fullName + "'.");
+            if (obj.VT == StackObject.Object && obj.O != null && !type.IsInst(obj.O))
+                throw new InvalidCastException("Unable to cast object of type '" + obj.O + "' to type '" + type.fullName + "'.");
         }
 
         public void Throw(object obj)
@@ -2383,11 +2379,11 @@ namespace VM
         public void Volatile()
         {
         }
-        public void Initobj(IType _type)
+        public void Initobj(IType type)
         {
             var r = stack.PopValue() as Ref;
             // The address target is overwritten with the type's default value.
-            r.SetValue(stack, new StackObject(_type.IsValueType ? _type.InitObj() : null));
+            r.SetValue(stack, new StackObject(type.IsValueType ? type.InitObj() : null));
         }
 
         public void Ldobj()

@@ -187,8 +187,7 @@ namespace VM
 	/// </summary>
 	public static class Helper {
         /// <summary>
-        /// Primitive codes as returned by GetPrimitiveCode. ToSystemObj switches on these same
-        /// numbers, so a renumbering must be made in both places.
+        /// Primitive codes as returned by GetPrimitiveCode. ToSystemObj switches on these codes.
         /// </summary>
         public const uint _Unknown = 0;
         public const uint _Boolean = 1;
@@ -255,9 +254,9 @@ namespace VM
         /// default.
         /// </summary>
         public static uint GetPrimitiveCode(Type t) {
-            uint _c = 0U;
-            m_primitiveCaches.TryGetValue(t, out _c);
-            return _c;
+            uint code = 0U;
+            m_primitiveCaches.TryGetValue(t, out code);
+            return code;
         }
 
         /// <summary>
@@ -335,33 +334,33 @@ namespace VM
             if (to.IsPrimitive) {
                 switch (Helper.GetPrimitiveCode(to)) {
                     // Only an exact value of 1 gives true. For example, 2 converts to false.
-                    case 1:
+                    case _Boolean:
                         return Convert.ToInt32(obj) == 1;
-                    case 3:
+                    case _SByte:
                         return Convert.ToSByte(obj);
-                    case 2:
+                    case _Byte:
                         return Convert.ToByte(obj);
-                    case 4:
+                    case _Char:
                         return Convert.ToChar(obj);
-                    case 5:
+                    case _Int16:
                         return Convert.ToInt16(obj);
-                    case 6:
+                    case _UInt16:
                         // Narrowed through Int32, so the top bits are dropped: 70000 becomes 4464.
                         return (UInt16)Convert.ToInt32(obj);
-                    case 7:
+                    case _Int32:
                         return Convert.ToInt32(obj);
-                    case 8:
+                    case _UInt32:
                         // Goes through a signed Int32, so -1 becomes 4294967295. A source value
                         // above Int32.MaxValue makes Convert throw.
                         return (UInt32)Convert.ToInt32(obj);
-                    case 9:
+                    case _Int64:
                         return Convert.ToInt64(obj);
-                    case 10:
+                    case _UInt64:
                         // Goes through a signed Int64, so -1 becomes 18446744073709551615.
                         return (UInt64)Convert.ToInt64(obj);
-                    case 11:
+                    case _Single:
                         return Convert.ToSingle(obj);
-                    case 12:
+                    case _Double:
                         return Convert.ToDouble(obj);
                     default:
                         return obj;
@@ -493,13 +492,11 @@ namespace VM
         }
 
         internal static object ActivatorCreateInstance(Type type) {
-            var obj = Activator.CreateInstance(type);
-            return obj;
+            return Activator.CreateInstance(type);
         }
 
         internal static object ActivatorCreateInstance(Type type, params object[] args) {
-            var obj = Activator.CreateInstance(type, args);
-            return obj;
+            return Activator.CreateInstance(type, args);
         }
 
         /// <summary>
@@ -590,7 +587,7 @@ namespace VM
                 return "IL_" + addr.ToString("X04") + " " + code;
             }
 
-            public void InitToken(Context context, CuaMethod body, object _p) {
+            public void InitToken(Context context, CuaMethod body, object operand) {
                 switch (code) {
                     case Mono.Cecil.Cil.Code.Br:
                     case Mono.Cecil.Cil.Code.Br_S:
@@ -622,7 +619,7 @@ namespace VM
                     case Mono.Cecil.Cil.Code.Bne_Un_S:
                         // Branch targets are stored as indices into opCodes, not as byte offsets,
                         // so this needs the full addr map built first.
-                        TokenInteger = body.addr[((Mono.Cecil.Cil.Instruction)_p).Offset];
+                        TokenInteger = body.addr[((Mono.Cecil.Cil.Instruction)operand).Offset];
                         break;
                     case Mono.Cecil.Cil.Code.Constrained:
                     case Mono.Cecil.Cil.Code.Box:
@@ -634,7 +631,7 @@ namespace VM
                     case Mono.Cecil.Cil.Code.Stobj:
                     case Mono.Cecil.Cil.Code.Unbox:
                     case Mono.Cecil.Cil.Code.Unbox_Any:
-                        TokenType = context.env.DynamicType(_p as Mono.Cecil.TypeReference, body);
+                        TokenType = context.env.DynamicType(operand as Mono.Cecil.TypeReference, body);
                         break;
                     case Mono.Cecil.Cil.Code.Stfld:
                     case Mono.Cecil.Cil.Code.Ldflda:
@@ -642,22 +639,22 @@ namespace VM
                     case Mono.Cecil.Cil.Code.Stsfld:
                     case Mono.Cecil.Cil.Code.Ldsfld:
                     case Mono.Cecil.Cil.Code.Ldsflda:
-                        TokenField = (IFieldDirectVisit)context.GetField(_p as Mono.Cecil.FieldReference, body);
+                        TokenField = (IFieldDirectVisit)context.GetField(operand as Mono.Cecil.FieldReference, body);
                         break;
                     case Mono.Cecil.Cil.Code.Call:
                     case Mono.Cecil.Cil.Code.Callvirt:
                     case Mono.Cecil.Cil.Code.Newobj:
                     case Mono.Cecil.Cil.Code.Ldftn:
                     case Mono.Cecil.Cil.Code.Ldvirtftn:
-                        TokenMethod = context.GetMethod(_p as Mono.Cecil.MethodReference, body);
+                        TokenMethod = context.GetMethod(operand as Mono.Cecil.MethodReference, body);
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_I4:
-                        TokenInteger = (int)_p;
+                        TokenInteger = (int)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_I4_S:
                         // The short form carries a signed byte, so it is sign-extended: 0xFF loads
                         // -1.
-                        TokenInteger = (sbyte)_p;
+                        TokenInteger = (sbyte)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_I4_M1:
                         TokenInteger = -1;
@@ -690,16 +687,16 @@ namespace VM
                         TokenInteger = 8;
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_I8:
-                        TokenLong = (long)_p;
+                        TokenLong = (long)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_R4:
-                        TokenSingle = (float)_p;
+                        TokenSingle = (float)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldc_R8:
-                        TokenDouble = (double)_p;
+                        TokenDouble = (double)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldstr:
-                        TokenStr = (string)_p;
+                        TokenStr = (string)operand;
                         break;
                     case Mono.Cecil.Cil.Code.Ldloc_0:
                         TokenInteger = 0;
@@ -719,7 +716,7 @@ namespace VM
                     case Mono.Cecil.Cil.Code.Ldloca_S:
                     case Mono.Cecil.Cil.Code.Stloc:
                     case Mono.Cecil.Cil.Code.Stloc_S:
-                        TokenInteger = (_p as Mono.Cecil.Cil.VariableDefinition).Index;
+                        TokenInteger = (operand as Mono.Cecil.Cil.VariableDefinition).Index;
                         break;
                     case Mono.Cecil.Cil.Code.Ldarg:
                     case Mono.Cecil.Cil.Code.Ldarg_S:
@@ -727,10 +724,10 @@ namespace VM
                     case Mono.Cecil.Cil.Code.Ldarga_S:
                     case Mono.Cecil.Cil.Code.Starg:
                     case Mono.Cecil.Cil.Code.Starg_S:
-                        TokenInteger = (_p as Mono.Cecil.ParameterDefinition).Index;
+                        TokenInteger = (operand as Mono.Cecil.ParameterDefinition).Index;
                         break;
                     case Mono.Cecil.Cil.Code.Switch:
-                        Mono.Cecil.Cil.Instruction[] ins = _p as Mono.Cecil.Cil.Instruction[];
+                        Mono.Cecil.Cil.Instruction[] ins = operand as Mono.Cecil.Cil.Instruction[];
                         TokenSwitchAddr = new int[ins.Length];
                         for (int i = 0; i < ins.Length; i++) {
                             TokenSwitchAddr[i] = body.addr[ins[i].Offset];
@@ -739,7 +736,7 @@ namespace VM
                     // Ldtoken operands are left as the raw Cecil object in TokenUnknown.
                     case Mono.Cecil.Cil.Code.Ldtoken:
                     default:
-                        TokenUnknown = _p;
+                        TokenUnknown = operand;
                         break;
                 }
             }
@@ -775,7 +772,6 @@ namespace VM
         }
 
         public bool IsDefined(IType type, bool inherit) {
-            System.Collections.Generic.List<object> _list = new System.Collections.Generic.List<object>();
             for (int i = 0; i < m_def.CustomAttributes.Count; i++) {
                 var a = m_def.CustomAttributes[i];
                 if (type == m_declareType.env.GetType(a.AttributeType)) {
@@ -905,7 +901,6 @@ namespace VM
         }
 
         public bool IsDefined(IType type, bool inherit) {
-            System.Collections.Generic.List<object> _list = new System.Collections.Generic.List<object>();
             for (int i = 0; i < m_def.CustomAttributes.Count; i++) {
                 var a = m_def.CustomAttributes[i];
                 if (type == m_declareType.env.GetType(a.AttributeType)) {

@@ -402,9 +402,8 @@ namespace VM
 
         public IMethod GetMethod(MethodReference methodRef, CuaMethod caller)
         {
-            MetadataToken token = MetadataToken.Zero;
-            MethodTypes mtypes = env.GetMethodTypes((methodRef as MethodReference), this, caller);
-            return Find(methodRef.Name, string.Empty, mtypes, false, token);
+            MethodTypes mtypes = env.GetMethodTypes(methodRef, this, caller);
+            return Find(methodRef.Name, string.Empty, mtypes, false, MetadataToken.Zero);
         }
 
         IMethod ISysType.FindMethod(string name, string fullName, MethodTypes mtypes, bool virt, MetadataToken token)
@@ -429,8 +428,7 @@ namespace VM
                 mtypes.args = new IType[ps.Length];
                 for (int j = 0; j < ps.Length; j++)
                 {
-                    var t = ps[j].ParameterType;
-                    mtypes.args[j] = env.GetType(t);
+                    mtypes.args[j] = env.GetType(ps[j].ParameterType);
                 }
             }
 
@@ -470,9 +468,9 @@ namespace VM
             return m_def.IsInstanceOfType(obj) || Helper.ScriptSide(m_def).IsInstanceOfType(obj);
         }
 
-        public Delegate CreateDelegate(Type deletype, object self, SysMethod _method)
+        public Delegate CreateDelegate(Type deletype, object self, SysMethod method)
         {
-            return Delegate.CreateDelegate(deletype, self, _method.def as MethodInfo);
+            return Delegate.CreateDelegate(deletype, self, method.def as MethodInfo);
         }
     }
 }
