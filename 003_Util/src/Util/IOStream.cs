@@ -11,7 +11,7 @@ namespace Util
     public class IOStream : IDisposable
     {
         protected Stream m_os;
-        protected byte[] m_tmp = new byte[8];
+        protected byte[] m_scratch = new byte[8];
         protected Encoding m_encoding = new UTF8Encoding(false);
 
         public IOStream(Stream os)
@@ -27,8 +27,8 @@ namespace Util
         void WriteRaw(ulong value, int count)
         {
             for (int i = 0; i < count; ++i)
-                m_tmp[i] = (byte)(value >> (i * 8));
-            m_os.Write(m_tmp, 0, count);
+                m_scratch[i] = (byte)(value >> (i * 8));
+            m_os.Write(m_scratch, 0, count);
         }
 
         ulong ReadRaw(int count)
@@ -36,14 +36,14 @@ namespace Util
             int n = 0;
             while (n < count)
             {
-                int r = m_os.Read(m_tmp, n, count - n);
+                int r = m_os.Read(m_scratch, n, count - n);
                 if (r <= 0)
                     throw new EndOfStreamException();
                 n += r;
             }
             ulong value = 0;
             for (int i = 0; i < count; ++i)
-                value |= (ulong)m_tmp[i] << (i * 8);
+                value |= (ulong)m_scratch[i] << (i * 8);
             return value;
         }
 

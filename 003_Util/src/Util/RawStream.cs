@@ -18,19 +18,19 @@ namespace Util
         }
 
         /// <summary>
-        /// Writes the low count bytes of value through m_tmp, so count must fit in m_tmp. Higher
+        /// Writes the low count bytes of value through m_scratch, so count must fit in m_scratch. Higher
         /// bytes are dropped. For example, 0x1234 with count 2 and big-endian gives 0x12 then 0x34.
         /// </summary>
-        private void _Primivate(ulong value, int count, bool liitleEdian = true)
+        private void WriteEndian(ulong value, int count, bool liitleEdian = true)
         {
             for (int i = 0; i < count; ++i)
             {
                 // Little-endian takes byte i from shift i*8. Big-endian takes it from the mirrored
                 // position, so the top byte comes first.
                 int j = (liitleEdian ? i : count - 1 - i) * 8;
-                m_tmp[i] = (byte)((value >> j) & 0xff);
+                m_scratch[i] = (byte)((value >> j) & 0xff);
             }
-            Write(m_tmp, 0, count);
+            Write(m_scratch, 0, count);
         }
 
         public void WriteChar(char value)
@@ -69,17 +69,17 @@ namespace Util
 
         public void WriteU16BigEdian(ushort value)
         {
-            _Primivate((ulong)value, 2, false);
+            WriteEndian((ulong)value, 2, false);
         }
 
         public void WriteU32BigEdian(uint value)
         {
-            _Primivate((ulong)value, 4, false);
+            WriteEndian((ulong)value, 4, false);
         }
 
         public void WriteU64BigEdian(ulong value)
         {
-            _Primivate(value, 8, false);
+            WriteEndian(value, 8, false);
         }
 
         public void WriteSingle(float value)
@@ -201,17 +201,17 @@ namespace Util
         }
 
         /// <summary>
-        /// Inverse of the writer with the same name. Byte i lands at the shift chosen by the same
+        /// Inverse of WriteEndian. Byte i lands at the shift chosen by the same
         /// endian rule.
         /// </summary>
-        private ulong _Primivate(int count, bool littleEdian = true)
+        private ulong ReadEndian(int count, bool littleEdian = true)
         {
-            m_os.Read(m_tmp, 0, count);
+            m_os.Read(m_scratch, 0, count);
             ulong value = 0;
             for (int i = 0; i < count; ++i)
             {
                 int j = (littleEdian ? i : count - 1 - i) * 8;
-                value |= ((ulong)m_tmp[i]) << j;
+                value |= ((ulong)m_scratch[i]) << j;
             }
             return value;
         }
@@ -253,30 +253,30 @@ namespace Util
 
         public ushort ReadU16BigEdian()
         {
-            return (ushort)_Primivate(2, false);
+            return (ushort)ReadEndian(2, false);
         }
 
         public uint ReadU32BigEdian()
         {
-            return (uint)_Primivate(4, false);
+            return (uint)ReadEndian(4, false);
         }
 
         public ulong ReadU64BigEdian()
         {
-            return _Primivate(8, false);
+            return ReadEndian(8, false);
         }
 
         public float ReadSingle()
         {
-            int n = m_os.Read(m_tmp, 0, 4);
-            float value = BitConverter.ToSingle(m_tmp, 0);
+            int n = m_os.Read(m_scratch, 0, 4);
+            float value = BitConverter.ToSingle(m_scratch, 0);
             return value;
         }
 
         public double ReadDouble()
         {
-            int n = m_os.Read(m_tmp, 0, 8);
-            double value = BitConverter.ToDouble(m_tmp, 0);
+            int n = m_os.Read(m_scratch, 0, 8);
+            double value = BitConverter.ToDouble(m_scratch, 0);
             return value;
         }
 
