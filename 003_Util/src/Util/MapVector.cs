@@ -170,9 +170,9 @@ namespace Util
             var node = First;
             while (node != null)
             {
-                var v = node;
+                var current = node;
                 node = node.Next;
-                act(v);
+                act(current);
             }
         }
 
@@ -181,9 +181,9 @@ namespace Util
             var node = First;
             while (node != null)
             {
-                var v = node;
+                var current = node;
                 node = node.Next;
-                if (pred(v.Value)) return v.Value;
+                if (pred(current.Value)) return current.Value;
             }
             return default(V);
         }
@@ -193,11 +193,11 @@ namespace Util
             var node = First;
             while (node != null)
             {
-                var v = node;
+                var current = node;
                 node = node.Next;
-                if (pred(v.Value))
+                if (pred(current.Value))
                 {
-                    rslt.Add(v.Value);
+                    rslt.Add(current.Value);
                 }
             }
             return rslt;

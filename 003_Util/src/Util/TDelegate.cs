@@ -68,16 +68,16 @@ namespace Util
 
             while (node != null)
             {
-                var next = node;
+                var current = node;
                 node = node.Next;
 
-                if (next.Value.deprecated)
+                if (current.Value.deprecated)
                 {
-                    m_delegators.Remove(next);
+                    m_delegators.Remove(current);
                 }
                 else
                 {
-                    next.Value.act();
+                    current.Value.act();
                 }
             }
         }
@@ -91,16 +91,16 @@ namespace Util
 
             while (node != null)
             {
-                var next = node;
+                var current = node;
                 node = node.Next;
 
-                if (next.Value.deprecated)
+                if (current.Value.deprecated)
                 {
-                    m_delegators.Remove(next);
+                    m_delegators.Remove(current);
                 }
                 else
                 {
-                    next.Value.act(sender);
+                    current.Value.act(sender);
                 }
             }
         }
@@ -114,16 +114,16 @@ namespace Util
 
             while (node != null)
             {
-                var next = node;
+                var current = node;
                 node = node.Next;
 
-                if (next.Value.deprecated)
+                if (current.Value.deprecated)
                 {
-                    m_delegators.Remove(next);
+                    m_delegators.Remove(current);
                 }
                 else
                 {
-                    next.Value.act(sender, args);
+                    current.Value.act(sender, args);
                 }
             }
         }
@@ -137,16 +137,16 @@ namespace Util
 
             while (node != null)
             {
-                var next = node;
+                var current = node;
                 node = node.Next;
 
-                if (next.Value.deprecated)
+                if (current.Value.deprecated)
                 {
-                    m_delegators.Remove(next);
+                    m_delegators.Remove(current);
                 }
                 else
                 {
-                    next.Value.act(sender, arg0, arg1);
+                    current.Value.act(sender, arg0, arg1);
                 }
             }
         }
@@ -177,10 +177,10 @@ namespace Util
 
             while (node != null)
             {
-                var next = node;
+                var current = node;
                 node = node.Next;
 
-                fa(next.Value);
+                fa(current.Value);
             }
         }
     }
