@@ -58,17 +58,17 @@ namespace Util
                 var node = m_runers.First;
                 while (node != null)
                 {
-                    var next = node;
+                    var current = node;
                     node = node.Next;
 
-                    if (next.Value.state == State.Killed
-                        || next.Value.state == State.Done)
+                    if (current.Value.state == State.Killed
+                        || current.Value.state == State.Done)
                     {
-                        m_runers.Remove(next);
+                        m_runers.Remove(current);
                     }
-                    else if (next.Value.state == State.Norm)
+                    else if (current.Value.state == State.Norm)
                     {
-                        next.Value.Iterate();
+                        current.Value.Iterate();
                     }
                 }
             }
@@ -80,12 +80,12 @@ namespace Util
                     var node = m_runers.First;
                     while (node != null)
                     {
-                        var next = node;
+                        var current = node;
                         node = node.Next;
 
-                        if (next.Value.m_owner == ow)
+                        if (current.Value.m_owner == ow)
                         {
-                            next.Value.Kill();
+                            current.Value.Kill();
                         }
                     }
                 }
@@ -98,17 +98,17 @@ namespace Util
 
             public Coroutine StartCoroutine(object ow, IEnumerator e, bool executeImmediate, Action onFinish)
             {
-                var head = m_caches.Count > 0 ? m_caches.Dequeue() : new Coroutine();
-                head.m_cm = this;
-                head.m_id = ++id;
-                head.m_e = e;
-                head.m_owner = ow;
-                head.m_onFinish = onFinish;
-                head.m_state = State.Norm;
+                var coroutine = m_caches.Count > 0 ? m_caches.Dequeue() : new Coroutine();
+                coroutine.m_cm = this;
+                coroutine.m_id = ++id;
+                coroutine.m_e = e;
+                coroutine.m_owner = ow;
+                coroutine.m_onFinish = onFinish;
+                coroutine.m_state = State.Norm;
 
-                Add(head, executeImmediate);
+                Add(coroutine, executeImmediate);
 
-                return head;
+                return coroutine;
             }
 
             public int Count(object ow)
@@ -159,33 +159,33 @@ namespace Util
                 return false;
             }
 
-            var array = e.Current as LinkedList<IEnumerator>;
-            if (array != null)
+            var list = e.Current as LinkedList<IEnumerator>;
+            if (list != null)
             {
-                var node = array.First;
+                var node = list.First;
                 while (node != null)
                 {
-                    var next = node;
+                    var current = node;
                     node = node.Next;
 
-                    if (!Iterate(next.Value))
+                    if (!Iterate(current.Value))
                     {
-                        array.Remove(next);
+                        list.Remove(current);
                     }
                 }
-                return array.Count > 0 || e.MoveNext();
+                return list.Count > 0 || e.MoveNext();
             }
 
-            var f = e.Current as IEnumerator;
-            if (f != null)
+            var inner = e.Current as IEnumerator;
+            if (inner != null)
             {
-                return Iterate(f) || e.MoveNext();
+                return Iterate(inner) || e.MoveNext();
             }
 
-            var y = e.Current as IYieldInstruction;
-            if (y != null)
+            var instruction = e.Current as IYieldInstruction;
+            if (instruction != null)
             {
-                if (!y.done)
+                if (!instruction.done)
                     return true;
                 return e.MoveNext();
             }
@@ -236,7 +236,7 @@ namespace Util
             Coroutine.manager.StopAllWithOwner(this);
         }
 
-        private void PauseFlagAll(bool flag)
+        private void PauseFlagAll(bool paused)
         {
         }
 
