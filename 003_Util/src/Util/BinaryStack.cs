@@ -49,17 +49,17 @@ namespace Util
 
         public int count { get { return m_count; } }
 
-        public void Add(T no)
+        public void Add(T item)
         {
             int index = m_count++;
             // Doubles the array once count reaches its length, so one slot always stays free.
             if (m_count >= m_nodes.Length)
             {
-                T[] newdata = m_nodes;
+                T[] oldNodes = m_nodes;
                 m_nodes = new T[m_nodes.Length << 1];
-                Array.Copy(newdata, 0, m_nodes, 0, newdata.Length);
+                Array.Copy(oldNodes, 0, m_nodes, 0, oldNodes.Length);
             }
-            m_nodes[index] = no;
+            m_nodes[index] = item;
             FilterUp(index);
         }
 
@@ -162,9 +162,9 @@ namespace Util
             {
                 if (m_comp.Compare(m_nodes[index], m_nodes[j]) < 0)
                 {
-                    T jn = m_nodes[index];
+                    T t = m_nodes[index];
                     m_nodes[index] = m_nodes[j];
-                    m_nodes[j] = jn;
+                    m_nodes[j] = t;
                     FilterUp(j);
                 }
             }
@@ -195,9 +195,9 @@ namespace Util
             {
                 if (m_comp.Compare(m_nodes[cur], m_nodes[index]) < 0)
                 {
-                    T deep = m_nodes[index];
+                    T t = m_nodes[index];
                     m_nodes[index] = m_nodes[cur];
-                    m_nodes[cur] = deep;
+                    m_nodes[cur] = t;
                     FilterDown(cur);
                 }
             }

@@ -109,12 +109,12 @@ namespace Util
                 {
                     try
                     {
-                        int data = dataSocket.Receive(m_readBuffer);
+                        int received = dataSocket.Receive(m_readBuffer);
                         // A zero-byte read means the peer closed the connection in an orderly way.
-                        if (data > 0)
+                        if (received > 0)
                         {
-                            var newdata = new byte[data];
-                            Array.Copy(m_readBuffer, newdata, data);
+                            var newdata = new byte[received];
+                            Array.Copy(m_readBuffer, newdata, received);
                             // Events carry the session id rather than the socket; a socket no
                             // longer tracked is skipped.
                             var session = m_sessions.Find(it => it.socket == dataSocket);
@@ -143,12 +143,12 @@ namespace Util
         /// </summary>
         void Disconnect(Socket dataSocket)
         {
-            var session = m_sessions.FindIndex(it => it.socket == dataSocket);
-            if (session >= 0)
+            var index = m_sessions.FindIndex(it => it.socket == dataSocket);
+            if (index >= 0)
             {
-                Session newsession = m_sessions[session];
-                m_sessions.RemoveAt(session);
-                onDisconnect.Fire(newsession.uniqueId);
+                Session session = m_sessions[index];
+                m_sessions.RemoveAt(index);
+                onDisconnect.Fire(session.uniqueId);
             }
             dataSocket.Close();
         }
@@ -173,10 +173,10 @@ namespace Util
         /// </summary>
         public void Send(int session, byte[] data)
         {
-            var socket = m_sessions.FindIndex(it => it.uniqueId == session);
-            if (socket >= 0)
+            var index = m_sessions.FindIndex(it => it.uniqueId == session);
+            if (index >= 0)
             {
-                m_sessions[socket].socket.Send(data);
+                m_sessions[index].socket.Send(data);
             }
         }
 
