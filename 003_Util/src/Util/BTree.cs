@@ -167,10 +167,10 @@ namespace Util
         {
             if (m_root != null)
             {
-                VALUE node;
-                if (m_root.Find(pred, out node))
+                VALUE value;
+                if (m_root.Find(pred, out value))
                 {
-                    return node;
+                    return value;
                 }
             }
             return default(VALUE);
@@ -686,12 +686,12 @@ namespace Util
                     }
                     else
                     {
-                        // Redistribution: this node gets the first rightcount children and the
-                        // sibling keeps the last leftcount. With 4 children, this is 2 and 2.
-                        int leftcount = (right.children.Count + 1) / ORDER;
-                        int rightcount = right.children.Count - leftcount;
+                        // Redistribution: this node gets the first leftcount children and the
+                        // sibling keeps the last rightcount. With 4 children, this is 2 and 2.
+                        int rightcount = (right.children.Count + 1) / ORDER;
+                        int leftcount = right.children.Count - rightcount;
 
-                        this.children = right.children.GetRange(0, rightcount);
+                        this.children = right.children.GetRange(0, leftcount);
                         kvp = this.children[this.children.Count - 1].kvp;
 
                         for (int i = 0; i < children.Count; i++)
@@ -699,7 +699,7 @@ namespace Util
                             children[i].parent = this;
                         }
 
-                        right.children = right.children.GetRange(rightcount, leftcount);
+                        right.children = right.children.GetRange(leftcount, rightcount);
                     }
                 }
             }

@@ -55,7 +55,7 @@ namespace Util
             /// The leaf's own entry in tree.leaves. It lets range scans and splits walk to
             /// neighbours without searching the list.
             /// </summary>
-            public System.Collections.Generic.LinkedListNode<Leaf> no { get; set; }
+            public LinkedListNode<Leaf> listNode { get; set; }
             public List<KeyValuePair<KEY, VALUE>> kvps = new List<KeyValuePair<KEY, VALUE>>();
 
             public void SetParent(Branch parent) { this.parent = parent; }
@@ -116,8 +116,8 @@ namespace Util
                     // The parent may split in turn when it receives the new leaf. The leaf list is
                     // updated afterwards so the new leaf sits just before this one.
                     parent.ActualInsert(left);
-                    tree.leaves.AddBefore(no, left);
-                    left.no = no.Previous;
+                    tree.leaves.AddBefore(listNode, left);
+                    left.listNode = listNode.Previous;
                 }
             }
             public bool Update(KEY key, VALUE value)
@@ -185,7 +185,7 @@ namespace Util
                     // old largest key because kvps itself was not cleared.
                     if (right.kvps.Count < NODECOUNT)
                     {
-                        tree.leaves.Remove(no);
+                        tree.leaves.Remove(listNode);
                         parent.ActualRemove(Key);
                     }
                     else
@@ -280,7 +280,7 @@ namespace Util
                     leaf.Insert(kvp);
                     children.Add(leaf);
                     tree.leaves.AddLast(leaf);
-                    leaf.no = tree.leaves.First;
+                    leaf.listNode = tree.leaves.First;
                 }
             }
             public bool Update(KEY key, VALUE value)
@@ -583,7 +583,7 @@ namespace Util
             var node = m_root.FirstGreaterLeaf(from);
             if(node == null) return rslt;
 
-            for (var l = node.no; l != null; l = l.Next)
+            for (var l = node.listNode; l != null; l = l.Next)
             {
                 for (var i = 0; i < l.Value.kvps.Count; ++i)
                 {
@@ -613,14 +613,14 @@ namespace Util
             get
             {
                 if (index >= m_count) throw new IndexOutOfRangeException();
-                int _index = 0;
+                int start = 0;
                 for (var node = leaves.First; node != null; node = node.Next)
                 {
-                    if (_index + node.Value.kvps.Count > index)
+                    if (start + node.Value.kvps.Count > index)
                     {
-                        return node.Value.kvps[index - _index];
+                        return node.Value.kvps[index - start];
                     }
-                    _index += node.Value.kvps.Count;
+                    start += node.Value.kvps.Count;
                 }
                 return default(KeyValuePair<KEY, VALUE>);
             }
