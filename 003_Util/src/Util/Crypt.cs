@@ -13,7 +13,7 @@ namespace Util
     public class Crypt : IEncrypt
     {
         private const int DESKEYLEN = 8;
-        private byte[] m_keys = new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
+        private byte[] m_iv = new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
         private byte[] m_rgbKey = new byte[] { 0x08, 0x07, 0x06, 0x05, 0x04, 0x03, 0x02, 0x01 };
 
         //入口同步密钥 Key,要求为8位
@@ -26,10 +26,10 @@ namespace Util
             set
             {
                 m_rgbKey = value;
-                m_keys = new byte[DESKEYLEN];
+                m_iv = new byte[DESKEYLEN];
                 for (int i = 0; i < DESKEYLEN; i++)
                 {
-                    m_keys[i] = m_rgbKey[DESKEYLEN - 1 - i];
+                    m_iv[i] = m_rgbKey[DESKEYLEN - 1 - i];
                 }
             }
         }
@@ -46,7 +46,7 @@ namespace Util
         {
             try
             {
-                System.Security.Cryptography.ICryptoTransform ct = new System.Security.Cryptography.DESCryptoServiceProvider().CreateEncryptor(m_rgbKey, m_keys);
+                ICryptoTransform ct = new DESCryptoServiceProvider().CreateEncryptor(m_rgbKey, m_iv);
                 //使用输出 Stream 流创建一个使用更改(使用计算 hash 的任意对称算法的 Transform)链接流数据的 CryptoStreamMode。如果为此 Stream 所使用的算法支持加密操作，则将其设置为写入
                 MemoryStream mStream = new MemoryStream();
                 System.Security.Cryptography.CryptoStream cs = new System.Security.Cryptography.CryptoStream(mStream, ct, System.Security.Cryptography.CryptoStreamMode.Write);
@@ -68,7 +68,7 @@ namespace Util
         {
             try
             {
-                System.Security.Cryptography.ICryptoTransform ct = new System.Security.Cryptography.DESCryptoServiceProvider().CreateDecryptor(m_rgbKey, m_keys);
+                ICryptoTransform ct = new DESCryptoServiceProvider().CreateDecryptor(m_rgbKey, m_iv);
                 //使用输出 Stream 流创建一个使用更改(使用计算 hash 的任意对称算法的 Transform)链接流数据的 CryptoStreamMode。如果为此 Stream 所使用的算法支持加密操作，则将其设置为写入
                 MemoryStream mStream = new MemoryStream();
                 System.Security.Cryptography.CryptoStream cs = new System.Security.Cryptography.CryptoStream(mStream, ct, System.Security.Cryptography.CryptoStreamMode.Write);
@@ -110,9 +110,9 @@ namespace Util
         public static string GetMd5_16(string ConvertString)
         {
             MD5 md5 = MD5.Create();
-            string t2 = BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(ConvertString)), 4, 8);
-            t2 = t2.Replace("-", "");
-            return t2;
+            string hex = BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(ConvertString)), 4, 8);
+            hex = hex.Replace("-", "");
+            return hex;
         }
     }
 }
