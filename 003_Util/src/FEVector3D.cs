@@ -61,11 +61,11 @@ public struct FEVector3D {
         }
     }
     public void Normalize () {
-        Fixed num = this.sqrMagnitude;
+        Fixed sqrMag = this.sqrMagnitude;
         // A zero vector is left as is, with no division.
-        if (num.IsZero) {
+        if (sqrMag.IsZero) {
             } else {
-            var f = (Fixed) 1 / num.Sqrt ();
+            var f = (Fixed) 1 / sqrMag.Sqrt ();
             x *= f;
             y *= f;
             z *= f;
@@ -100,29 +100,29 @@ public struct FEVector3D {
     }
 
     public FEQuaternion GetRotationTo (FEVector3D dest, FEVector3D fallbackAxis) {
-        // num is |this|·|dest|. It plus the dot product is the w of an unnormalized half-angle
+        // lenProduct is |this|·|dest|. It plus the dot product is the w of an unnormalized half-angle
         // quaternion. For (1,0,0) to (0,1,0): w 1, axis (0,0,1), which normalizes to 90 degrees
         // about z.
-        Fixed num = (this.sqrMagnitude * dest.sqrMagnitude).Sqrt ();
-        Fixed num2 = num + Dot (dest);
-        FEVector3D fevector;
+        Fixed lenProduct = (this.sqrMagnitude * dest.sqrMagnitude).Sqrt ();
+        Fixed w = lenProduct + Dot (dest);
+        FEVector3D axis;
         // A sum near zero means the vectors point opposite ways and their cross product is near
         // zero. So w becomes zero, a half-turn, about an axis perpendicular to this.
-        if (num2 < Fixed.Epsilon * num) {
-            num2 = Fixed.Zero;
+        if (w < Fixed.Epsilon * lenProduct) {
+            w = Fixed.Zero;
             if (fallbackAxis != FEVector3D.zero)
-                fevector = fallbackAxis;
+                axis = fallbackAxis;
             else if (Fixed.Abs (this.x) > Fixed.Abs (this.z))
-                fevector = new FEVector3D (-this.y, this.x, Fixed.Zero);
+                axis = new FEVector3D (-this.y, this.x, Fixed.Zero);
             else
-                fevector = new FEVector3D (Fixed.Zero, -this.z, this.y);
+                axis = new FEVector3D (Fixed.Zero, -this.z, this.y);
 
         } else
-            fevector = Cross (dest);
+            axis = Cross (dest);
 
-        FEQuaternion fequaternion = new FEQuaternion (num2, fevector.x, fevector.y, fevector.z);
-        fequaternion.Normalize ();
-        return fequaternion;
+        FEQuaternion rotation = new FEQuaternion (w, axis.x, axis.y, axis.z);
+        rotation.Normalize ();
+        return rotation;
     }
 
     public override bool Equals (object obj) {

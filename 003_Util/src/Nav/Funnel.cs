@@ -45,13 +45,13 @@ namespace Nav
         void VisitEdge(NavMesh.Edge edge)
         {
             // Both sides are -1 until the funnel opens. idx is the edge vertex already on a funnel
-            // side, and xxx is the new vertex.
+            // side, and newIdx is the new vertex.
             if (cur.leftIdx >= 0 && cur.righIdx >= 0)
             {
-                int xxx = cur.Contains(edge.idx1) ? edge.idx2 : edge.idx1;
+                int newIdx = cur.Contains(edge.idx1) ? edge.idx2 : edge.idx1;
                 int idx = cur.Contains(edge.idx1) ? edge.idx1 : edge.idx2;
 
-                var oth = m_nav.GetPos(xxx);
+                var oth = m_nav.GetPos(newIdx);
                 var oov = m_nav.GetPos(idx);
 
                 // p1 and p2 share a sign, or one is zero, when oth lies between the left and right
@@ -65,12 +65,12 @@ namespace Nav
                     // to the new vertex.
                     if (edge.Contains(cur.leftIdx))
                     { // 说明是右边界，重复更新
-                        cur.righIdx = xxx;
+                        cur.righIdx = newIdx;
                         cur.righVex = oth;
                     }
                     else
                     { // 说明是左边界，重复更新
-                        cur.leftIdx = xxx;
+                        cur.leftIdx = newIdx;
                         cur.leftVex = oth;
                     }
                 }
@@ -82,14 +82,14 @@ namespace Nav
                     { // edge右夹角在外部
                         if (cur.righIdx == idx)
                         {
-                            cur.leftIdx = xxx;
+                            cur.leftIdx = newIdx;
                         }
                         else
                         {
                             // 更新位置
                             cur.oo = cur.leftVex;
 
-                            cur.righIdx = xxx;
+                            cur.righIdx = newIdx;
                             cur.righVex = oth;
                             
                             cur.leftVex = m_nav.GetPos(cur.leftIdx);
@@ -101,7 +101,7 @@ namespace Nav
                     { // edge左夹角在外部
                         if (cur.leftIdx == idx)
                         {
-                            cur.righIdx = xxx;
+                            cur.righIdx = newIdx;
                         }
                         else
                         {
@@ -110,7 +110,7 @@ namespace Nav
 
 
                             cur.leftVex = oth;
-                            cur.leftIdx = xxx;
+                            cur.leftIdx = newIdx;
 
                             cur.righVex = m_nav.GetPos(cur.righIdx);
 

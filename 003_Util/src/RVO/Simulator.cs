@@ -117,11 +117,11 @@ namespace RVO
          */
         public void DoStep(Fixed timeStep_)
         {
-            LinkedListNode<Agent> temp = agents_.First;
+            LinkedListNode<Agent> node = agents_.First;
 
-            while (temp != null) {
-                Agent agent = temp.Value;
-                temp = temp.Next;
+            while (node != null) {
+                Agent agent = node.Value;
+                node = node.Next;
                 // Agents with zero maxSpeed get no neighbour search and no new velocity this step.
                 if (agent.maxSpeed == Fixed.Zero) {
                     continue;
@@ -142,11 +142,11 @@ namespace RVO
         */
         internal void computeAgentNeighbors(Agent agent, ref Fixed rangeSq)
         {
-            LinkedListNode<Agent> temp = agents_.First;
+            LinkedListNode<Agent> node = agents_.First;
 
-            while (temp != null) {
-                Agent other = temp.Value;
-                temp = temp.Next;
+            while (node != null) {
+                Agent other = node.Value;
+                node = node.Next;
                 // Only agents sharing at least one layerMask bit are candidates. rangeSq is passed
                 // by ref, so insertAgentNeighbor can tighten it for the remaining agents.
                 if (other != agent && (other.layerMask & agent.layerMask) != 0 &&
