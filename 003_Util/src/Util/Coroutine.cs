@@ -192,8 +192,7 @@ namespace Util
 
             if (custom != null)
             {
-                var result = custom.Invoke(e);
-                if (result)
+                if (custom.Invoke(e))
                     return e.MoveNext();
                 return true;
             }

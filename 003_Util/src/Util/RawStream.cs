@@ -69,12 +69,12 @@ namespace Util
 
         public void WriteU16BigEdian(ushort value)
         {
-            WriteEndian((ulong)value, 2, false);
+            WriteEndian(value, 2, false);
         }
 
         public void WriteU32BigEdian(uint value)
         {
-            WriteEndian((ulong)value, 4, false);
+            WriteEndian(value, 4, false);
         }
 
         public void WriteU64BigEdian(ulong value)
@@ -268,16 +268,14 @@ namespace Util
 
         public float ReadSingle()
         {
-            int n = m_os.Read(m_scratch, 0, 4);
-            float value = BitConverter.ToSingle(m_scratch, 0);
-            return value;
+            m_os.Read(m_scratch, 0, 4);
+            return BitConverter.ToSingle(m_scratch, 0);
         }
 
         public double ReadDouble()
         {
-            int n = m_os.Read(m_scratch, 0, 8);
-            double value = BitConverter.ToDouble(m_scratch, 0);
-            return value;
+            m_os.Read(m_scratch, 0, 8);
+            return BitConverter.ToDouble(m_scratch, 0);
         }
 
         public string ReadString()
