@@ -540,7 +540,7 @@ namespace garderel
                 //设置cd的ui表现
                 ChangeCdValue(0);
                 //设置攻击警戒圈
-                m_check = float.Parse(CodeStr.StrValue(20606));
+                m_check = float.Parse(CodeStr.StrValue(ClientErrorCode.BeatMonster_playerCheckNum));
                 Util.UnityHelper.Hide(playerCdValueShow);
                 Util.UnityHelper.Hide(playerAtk_Show);
                 Util.UnityHelper.Hide(playerCharge);
@@ -1070,7 +1070,7 @@ namespace garderel
                 // Config 20605 must hold at least three '|'-separated floats. Index 0 is the aggro
                 // and hit radius around the spawn or monster, index 1 is the stop-and-attack
                 // distance, and index 2 is the leash radius from the spawn.
-                string[] str = CodeStr.StrValue(20605).Split('|');
+                string[] str = CodeStr.StrValue(ClientErrorCode.BeatMonster_monsterCheckNum).Split('|');
                 for (int i = 0; i < str.Length; i++)
                 {
                     m_ckeck.Add(float.Parse(str[i]));

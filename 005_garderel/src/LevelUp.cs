@@ -344,7 +344,7 @@ namespace garderel
                 m_holy = root.Find("@holy");
                 m_talkHp = root.Find("@talkHp");
                 m_talkTxt = m_talkHp.GetComponentInChildren<TextMesh>(true);
-                m_hpValues = (TV[])UserDefineFormatParser.ConvertToArray(typeof(TV[]), CodeStr.StrValue(20301));
+                m_hpValues = (TV[])UserDefineFormatParser.ConvertToArray(typeof(TV[]), CodeStr.StrValue(ClientErrorCode.LevelUp_TalkHp));
 
                 m_sprites = root.GetComponentsInChildren<SpriteRenderer>(true);
                 m_defaultColors = new UnityEngine.Color[m_sprites.Length];

@@ -1,6 +1,6 @@
 namespace garderel {
 	public class LoginState : IActionState {
-		public int type { get { return 65536; } }
+		public int type { get { return StateType.Login; } }
 		public void Enter() {
 			ModuleManager.Instance.Login ();
 			MusicManager.Instance.ReplaceMusic (GamePath.music.login, 0.3f);

@@ -6,7 +6,7 @@ namespace garderel {
 
     public class MainState : IActionState {
 		static public bool first = true;
-		public int type { get { return 262144; } }
+		public int type { get { return StateType.Main; } }
 		public void Enter() {
 			ModuleManager.Inst().MainEnter ();
 			GuiManager.Inst().Initialize ();

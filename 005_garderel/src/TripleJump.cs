@@ -224,11 +224,11 @@ namespace garderel {
 
             m_sceneArt.position = new UnityEngine.Vector3(x, -8.46f, 0);
 
-            var pos = new UnityEngine.Vector3(UnityEngine.Time.deltaTime * -1, 0, 0);
+            var pos = new UnityEngine.Vector3(UnityEngine.Time.deltaTime * -backSpeed, 0, 0);
             m_back_1.localPosition += pos;
             m_back_2.localPosition += pos;
 
-            pos = new UnityEngine.Vector3(UnityEngine.Time.deltaTime * -3, 0, 0);
+            pos = new UnityEngine.Vector3(UnityEngine.Time.deltaTime * -frontSpeed, 0, 0);
             m_front_1.localPosition += pos;
             m_front_2.localPosition += pos;
         }
@@ -386,7 +386,7 @@ namespace garderel {
             public void Jump() {
                 // Up to three jumps are allowed before landing; each one zeroes the velocity, so
                 // every jump gives the same upward impulse and a backward spin.
-                if (m_counter < 3) {
+                if (m_counter < TRIPLE) {
                     m_counter += 1;
                     m_rigidbody2D.velocity = UnityEngine.Vector2.zero;
                     m_rigidbody2D.AddForce(new UnityEngine.Vector2(0, yPlayerVelocity), UnityEngine.ForceMode2D.Impulse);
