@@ -224,10 +224,10 @@ namespace garderel {
 
             public Way(int num) {
 
-                var go = Singleton<GameObjPool>.Inst().CreateObjSync( StreetWayPrefab ).transform;
-                go.position = WaysPlace;
-                go.SetParent( m_dynamic );
-                ways.Add( go );
+                var topStrip = Singleton<GameObjPool>.Inst().CreateObjSync( StreetWayPrefab ).transform;
+                topStrip.position = WaysPlace;
+                topStrip.SetParent( m_dynamic );
+                ways.Add( topStrip );
 
                 for (int i = 0; i < num; i++) {
 
@@ -235,10 +235,10 @@ namespace garderel {
                     // bottom strip of this block.
                     WaysPlace.y -= WayWeight;
 
-                    var go2 = Singleton<GameObjPool>.Inst().CreateObjSync(StreetWayPrefab).transform;
-                    go2.position = WaysPlace;
-                    go2.SetParent(m_dynamic);
-                    ways.Add(go2);
+                    var strip = Singleton<GameObjPool>.Inst().CreateObjSync(StreetWayPrefab).transform;
+                    strip.position = WaysPlace;
+                    strip.SetParent(m_dynamic);
+                    ways.Add(strip);
 
                     var car = new Car( UnityEngine.Random.Range(SpeedSection.x , SpeedSection.y) ,
                                        WaysPlace.y + WayWeight / 2,
@@ -248,7 +248,7 @@ namespace garderel {
                     // With num 0 WayTran would stay null and MoveScene would fail on it; CreateWay
                     // always passes at least 2.
                     if (i == num - 1) {
-                        WayTran = go2;
+                        WayTran = strip;
                     }
 
                 }

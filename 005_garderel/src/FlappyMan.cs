@@ -50,7 +50,7 @@ namespace garderel{
             /// Sets the world position before parenting, so the tower keeps its world place under
             /// the parent.
             /// </summary>
-            public Tower(Transform go , Vector2 vec) {
+            public Tower(Transform parent , Vector2 vec) {
                 tower = Singleton<GameObjPool>.Inst().CreateObjSync(towerPrefab).transform;
                 passCheck = Singleton<GameObjPool>.Inst().CreateObjSync(passColliderPrefab).transform;
                 passCheck.SetParent(tower);
@@ -69,7 +69,7 @@ namespace garderel{
                 };
 
                 tower.position = vec;
-                tower.SetParent(go);
+                tower.SetParent(parent);
             }
 
             public void Destory() {

@@ -103,11 +103,11 @@ namespace garderel
                 // spent.
                 yield return new WaitUntil(GetDistance);
                 m_openClick = false;
-                Transform temp = m_heads[0];
+                Transform head = m_heads[0];
                 // The front head is always index 0, so removing it shifts the rest up one slot,
                 // and each of them also moves up by HeadSpace below.
                 m_heads.RemoveAt(0);
-                Singleton<GameObjPool>.Inst().DestroyObj(temp.gameObject);
+                Singleton<GameObjPool>.Inst().DestroyObj(head.gameObject);
                 for (int i = 0; i < m_heads.Count; i++)
                 {
                     m_heads[i].DOMoveY(m_heads[i].position.y + HeadSpace, HalfOfMoveTime);
@@ -175,11 +175,11 @@ namespace garderel
         {
             if (m_heads.Count <= 0)
                 return false;
-            Transform temp = m_heads[0];
-            temp.position = temp.position + new Vector3(0, HeadAddDistance * Time.deltaTime, 0);
+            Transform head = m_heads[0];
+            head.position = head.position + new Vector3(0, HeadAddDistance * Time.deltaTime, 0);
             // Hit when the circle's centre is no more than FlyCutLength above the head, e.g.
             // circle at 5 means the head stops at 0.65 or higher.
-            if (m_rotationCirlce.m_rotation.position.y <= temp.position.y + FlyCutLength)
+            if (m_rotationCirlce.m_rotation.position.y <= head.position.y + FlyCutLength)
                 return true;
             else return false;
         }
@@ -188,13 +188,13 @@ namespace garderel
         {
             for (int i = 0; i < num; i++)
             {
-                Transform temp = Singleton<GameObjPool>.Inst().CreateObjSync(flyCutHeadPrefab, true).transform; 
+                Transform head = Singleton<GameObjPool>.Inst().CreateObjSync(flyCutHeadPrefab, true).transform; 
                 // Heads are stacked downward HeadSpace apart from vec, then tweened to the
                 // matching slot below vec_HeadStartPlace. From vec_HeadNextPlace they slide up 4.5
                 // units into view.
-                temp.position = vec - new Vector3(0, i * HeadSpace, 0);
-                temp.DOMoveY(vec_HeadStartPlace.y - i * HeadSpace, FlyCutDistanceMin);
-                m_heads.Add(temp);
+                head.position = vec - new Vector3(0, i * HeadSpace, 0);
+                head.DOMoveY(vec_HeadStartPlace.y - i * HeadSpace, FlyCutDistanceMin);
+                m_heads.Add(head);
             }
         }
 
@@ -228,13 +228,13 @@ namespace garderel
                     // Turns the circle before each blade is attached, so blades spawned at the
                     // same world point land at different angles: i*60 degrees, 0, 60, ... 300.
                     m_rotation.rotation = Quaternion.Euler(new Vector3(0, 0, i * StartCutsNum * 10));
-                    Transform temp = Singleton<GameObjPool>.Inst().CreateObjSync(flyCutPrefab, true).transform;
-                    temp.rotation = Quaternion.Euler(new Vector3(0, 0, 270));
-                    temp.position = vec;
+                    Transform blade = Singleton<GameObjPool>.Inst().CreateObjSync(flyCutPrefab, true).transform;
+                    blade.rotation = Quaternion.Euler(new Vector3(0, 0, 270));
+                    blade.position = vec;
                     // Blades are parented after being placed, so they keep their world pose and
                     // then turn with the circle.
-                    temp.SetParent(m_rotation);
-                    m_FlyCuts.Add(temp.gameObject);
+                    blade.SetParent(m_rotation);
+                    m_FlyCuts.Add(blade.gameObject);
                 }
             }
 
@@ -273,25 +273,25 @@ namespace garderel
 
             public void AddCut(Vector3 vec, Action<Transform, GameObject> action)
             {
-                Transform temp = Singleton<GameObjPool>.Inst().CreateObjSync(flyCutPrefab, true).transform;
-                temp.rotation = Quaternion.Euler(new Vector3(0, 0, 270));
-                temp.position = vec;
+                Transform blade = Singleton<GameObjPool>.Inst().CreateObjSync(flyCutPrefab, true).transform;
+                blade.rotation = Quaternion.Euler(new Vector3(0, 0, 270));
+                blade.position = vec;
                 // Tests the new blade at the launch point against every blade already there; a
                 // distance within FlyCutDistanceMin counts as touching, and only the first hit is
                 // reported.
                 for (int i = 0; i < m_FlyCuts.Count; i++)
                 {
-                    Vector3 Distance = temp.position - m_FlyCuts[i].transform.position;
+                    Vector3 Distance = blade.position - m_FlyCuts[i].transform.position;
                     if (Distance.magnitude <= FlyCutDistanceMin)
                     {
-                        action(temp, m_FlyCuts[i]);
+                        action(blade, m_FlyCuts[i]);
                         break;
                     }
 
                 }
                 // The blade is attached even after a hit, so DestoryAll still releases it.
-                temp.SetParent(m_rotation);
-                m_FlyCuts.Add(temp.gameObject);
+                blade.SetParent(m_rotation);
+                m_FlyCuts.Add(blade.gameObject);
             }
 
             public void DoMoveOfRotation(Vector3 vec_rotationTo, Vector3 vec_CreateFlyCut, Action CreateHead, Action action)

@@ -286,9 +286,9 @@ namespace garderel
         /// <summary>
         /// Projectile position under gravity 10 along a fixed launch direction (1, 2.5) normalized.
         /// </summary>
-        public UnityEngine.Vector2 GetPos(UnityEngine.Vector2 poscc, float t, float force)
+        public UnityEngine.Vector2 GetPos(UnityEngine.Vector2 start, float t, float force)
         {
-            return poscc + TheForceDirection * force * t - new UnityEngine.Vector2(0, 10) * 0.5f * t * t;
+            return start + TheForceDirection * force * t - new UnityEngine.Vector2(0, 10) * 0.5f * t * t;
         }
 
         public void CreateApple(float startTime, float nowTime)
@@ -297,14 +297,14 @@ namespace garderel
             {
                 // Force is based on charge time, so successive apples show the arc for longer and
                 // longer holds.
-                var appleT = new Apple(GetForce(nowTime - startTime), nowTime);
-                var wrapper = appleT.appleTran.GetComponent<CollisionWrapper>();
+                var apple = new Apple(GetForce(nowTime - startTime), nowTime);
+                var wrapper = apple.appleTran.GetComponent<CollisionWrapper>();
                 if (wrapper == null)
                 {
-                    wrapper = appleT.appleTran.gameObject.AddComponent<CollisionWrapper>();
+                    wrapper = apple.appleTran.gameObject.AddComponent<CollisionWrapper>();
                 }
                 wrapper.onEnter.Add(AppleOnTriggerEnter2D);
-                m_apples.Add(appleT);
+                m_apples.Add(apple);
                 m_lastCreateTime = nowTime;
             }
         }
@@ -378,8 +378,8 @@ namespace garderel
         Vector2 PeekPlace()
         {
             var force = GetForce(UnityEngine.Random.Range(numOfMinApple, numOfMaxApple));
-            var vec = TheForceDirection * force;
-            return GetPos(m_vecPlayerBegin, vec.y / 10, force);
+            var velocity = TheForceDirection * force;
+            return GetPos(m_vecPlayerBegin, velocity.y / 10, force);
         }
 
         public void DestoryListApple()
@@ -425,12 +425,12 @@ namespace garderel
         {
             // The old scene is destroyed only after the swap, so m_sceneNow always points at a
             // live scene.
-            var changeScene = m_sceneNow;
+            var oldScene = m_sceneNow;
             m_sceneNow = m_sceneNext;
             m_sceneNext = new Scene(UnityEngine.Random.Range(minIntervalHigh, maxIntervalHigh),
                 PeekPlace());
             m_sceneNext.sceneTran.position = new Vector2(28f, 0f);
-            changeScene.Destroy();
+            oldScene.Destroy();
         }
 
         public void EndGame()

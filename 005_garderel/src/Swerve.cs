@@ -55,7 +55,7 @@ namespace garderel
     private float m_lastWayWide;
     private float m_nowWayWide;
     private float m_nextWayWide;
-    private float m_getLength;
+    private float m_turnDistance;
 
     private System.Action<bool> m_deadCallBack;
     private System.Action m_endDes;
@@ -67,7 +67,7 @@ namespace garderel
     /// </summary>
     private Sequence m_dotweenSe = DOTween.Sequence();
 
-    private CollisionWrapper script;
+    private CollisionWrapper m_playerColl;
     public override void Initialize(string mapRes, System.Action<bool> callbackEnd) {
       m_sceneGo = Singleton<GameObjPool>.Inst().CreateObjSync(mapRes,true);
       m_dynamic = m_sceneGo.transform.Find("dynamic");
@@ -86,13 +86,13 @@ namespace garderel
       m_floor.localPosition = new Vector3(0, 0, 0);
 
       m_playerRb = m_player.GetComponent<Rigidbody2D>();
-      script = m_player.GetComponent<CollisionWrapper>();
-      if(script == null) {
-        script = m_player.gameObject.AddComponent<CollisionWrapper>();
+      m_playerColl = m_player.GetComponent<CollisionWrapper>();
+      if(m_playerColl == null) {
+        m_playerColl = m_player.gameObject.AddComponent<CollisionWrapper>();
       }
       // Removed again in EndGame, so the handler does not pile up when the pooled player is
       // reused.
-      script.onEnter.Add(OnTriggerEnter2D);
+      m_playerColl.onEnter.Add(OnTriggerEnter2D);
 
       Singleton<Framework>.Inst().camera2d.transform.position = startCamera;
 
@@ -120,29 +120,29 @@ namespace garderel
 
     public void CreateWays(bool horizontal,bool FirstCreate = false) {
       // Width falls in 3..6 and length in 5..17.
-      float getWide = Random.Range(vecWide.x,vecWide.y);
-      float getLength = Random.Range(vecLength.x,vecLength.y);
+      float wide = Random.Range(vecWide.x,vecWide.y);
+      float length = Random.Range(vecLength.x,vecLength.y);
       if(FirstCreate) {
-        getLength = 30;
-        m_getLength = 10;
+        length = 30;
+        m_turnDistance = 10;
       } else {
         // Each non-first piece queues its length + 1 as a later turn distance, so CheckLength
         // consumes one entry per piece.
-        m_queue.Enqueue(getLength + 1);
+        m_queue.Enqueue(length + 1);
       }
       // The widths passed in are those before the shift, so the piece joins its neighbours
       // seamlessly.
-      Way way = new Way(horizontal,getLength,m_lastWayWide,m_nowWayWide,m_nextWayWide,m_vecLastWay);
+      Way way = new Way(horizontal,length,m_lastWayWide,m_nowWayWide,m_nextWayWide,m_vecLastWay);
       if(horizontal) {
         // The anchor advances by the length plus the adjoining width, e.g. 10 + 4 puts the next
         // corner 14 further on.
-        m_vecLastWay.x += getLength + m_nextWayWide;
+        m_vecLastWay.x += length + m_nextWayWide;
       } else {
-        m_vecLastWay.y += getLength + m_lastWayWide;
+        m_vecLastWay.y += length + m_lastWayWide;
       }
       m_lastWayWide = m_nowWayWide;
       m_nowWayWide = m_nextWayWide;
-      m_nextWayWide = getWide;
+      m_nextWayWide = wide;
       m_ways.Add(way);
     }
 
@@ -173,12 +173,12 @@ namespace garderel
     /// threshold, then loads the next threshold and resets the measuring point.
     /// </summary>
     public bool CheckLength() {
-      double getLength = System.Math.Sqrt((
+      double distance = System.Math.Sqrt((
         m_player.position.x - m_playerSwerve.x) * (m_player.position.x - m_playerSwerve.x) +
         (m_player.position.y - m_playerSwerve.y) * (m_player.position.y - m_playerSwerve.y));
-      if(System.Math.Abs(getLength) >= m_getLength) {
+      if(System.Math.Abs(distance) >= m_turnDistance) {
         // Throws if the queue is empty, so pieces must be created ahead of turns.
-        m_getLength = m_queue.Dequeue();
+        m_turnDistance = m_queue.Dequeue();
         m_playerSwerve = m_player.position;
         return true;
       } else {
@@ -186,8 +186,8 @@ namespace garderel
       }
     }
     
-    private void OnTriggerEnter2D(CollisionWrapper arg1, Collider2D arg2) {
-      _PoolMarker marker = arg2.GetComponent<_PoolMarker>();
+    private void OnTriggerEnter2D(CollisionWrapper src, Collider2D tgt) {
+      _PoolMarker marker = tgt.GetComponent<_PoolMarker>();
       if(marker == null) return;
       PassCircleObj pass = marker.__userDefineData as PassCircleObj;
       if(pass == null) return;
@@ -239,7 +239,7 @@ namespace garderel
 
       // Clears the turn queue so a restart does not consume stale distances.
       m_queue.Clear();
-      script.onEnter.Rmv(OnTriggerEnter2D);
+      m_playerColl.onEnter.Rmv(OnTriggerEnter2D);
       Singleton<Framework>.Inst().camera2d.transform.position = new Vector3(0, 0, -27);
       for(int i = m_ways.Count - 1; i >= 0; i--) {
         m_ways[i].Destroy();
@@ -314,9 +314,9 @@ namespace garderel
           for(float i = length + lastWayWide; i >= 0; i -= 2) {
             RemberTreeAndStone.Add(CreateOneRow(vecLastWay + new Vector2(1, i-1)));
           }
-          Vector2 vector2 = vecLastWay + new Vector2(-wide,lastWayWide);
+          Vector2 leftStart = vecLastWay + new Vector2(-wide,lastWayWide);
           for(float i = 0;i < length + nextWide;i += 2) {
-            RemberTreeAndStone.Add(CreateOneRow(vector2 + new Vector2(-29.7f,i+1.2f)));
+            RemberTreeAndStone.Add(CreateOneRow(leftStart + new Vector2(-29.7f,i+1.2f)));
           }
 
         }
@@ -324,11 +324,11 @@ namespace garderel
 
       private GameObject CreateOneRow(Vector2 vec) {
         // Random.Range over ints excludes the upper bound, so this picks index 0..2.
-        GameObject temp = Singleton<GameObjPool>.Inst().CreateObjSync(oneRowPrefab[Random.Range(0, 3)],true);
-        temp.transform.SetParent(m_waysParent);
-        temp.transform.localRotation = Quaternion.Euler(Vector3.zero);
-        temp.transform.localPosition = vec;
-        return temp;
+        GameObject row = Singleton<GameObjPool>.Inst().CreateObjSync(oneRowPrefab[Random.Range(0, 3)],true);
+        row.transform.SetParent(m_waysParent);
+        row.transform.localRotation = Quaternion.Euler(Vector3.zero);
+        row.transform.localPosition = vec;
+        return row;
       }
 
       public void Destroy() {
