@@ -330,9 +330,9 @@ namespace garderel
                 // pooled.
                 if (m_desApples[i].Time > appleAliveTime)
                 {
-                    Apple app = m_desApples[i]; 
+                    Apple apple = m_desApples[i]; 
                     m_desApples.RemoveAt(i);
-                    app.Destory();
+                    apple.Destory();
                 }
                 else
                 {
@@ -346,8 +346,8 @@ namespace garderel
             for (int i = 0;i<num;i++)
             {
                 //随机创建位置控制
-                Apple desApple = new Apple(new Vector2(m_player.chop.position.x - 1.5f, m_player.chop.position.x + 1.5f));
-                m_apples.Add(desApple);
+                Apple apple = new Apple(new Vector2(m_player.chop.position.x - 1.5f, m_player.chop.position.x + 1.5f));
+                m_apples.Add(apple);
             }
         }
 
@@ -440,9 +440,9 @@ namespace garderel
                 chopRb.angularVelocity = chopRbAngularVelocity;
             }
 
-            private void ShowChild(bool isClose)
+            private void ShowChild(bool show)
             {
-                chop_child.ShowHide(isClose);
+                chop_child.ShowHide(show);
             }
 
             public void CreateNewChopPos(bool IsCenter)
@@ -588,20 +588,20 @@ namespace garderel
             }
 
             //Boss的移动
-            public void BossMove(Vector2 vec1,Vector2 vec2)
+            public void BossMove(Vector2 farLeft,Vector2 farRight)
             {
                 // Snaps the boss to the movement row on its first move, since it spawns at the
                 // origin.
-                if (boss.position.y != vec1.y)
+                if (boss.position.y != farLeft.y)
                 {
-                    boss.position = new Vector3(0,vec1.y,0);
+                    boss.position = new Vector3(0,farLeft.y,0);
                 }
                 // Direction only flips once the boss is past a limit, so it overshoots by up to
                 // one frame's step.
-                if (boss.position.x < vec1.x)
+                if (boss.position.x < farLeft.x)
                 {
                     isRight = true;
-                }else if (boss.position.x > vec2.x)
+                }else if (boss.position.x > farRight.x)
                 {
                     isRight = false;
                 }

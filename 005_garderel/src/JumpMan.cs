@@ -28,7 +28,7 @@ namespace garderel {
 
         private DemoJump m_demoJump;
 
-        private Animator an;
+        private Animator m_animator;
 
         private Action<bool> m_endCallBack;
         private Action m_deleAllBrarsCallBack;
@@ -68,7 +68,7 @@ namespace garderel {
 
             GetBearCreateCube();
             m_player = m_scene.transform.Find("@jumpman_player");
-            an = m_player.GetComponentInChildren<Animator>();
+            m_animator = m_player.GetComponentInChildren<Animator>();
             m_playerRb = m_player.GetComponent<Rigidbody2D>();
             force = 180;
             m_endCallBack = callbackEnd;
@@ -124,10 +124,10 @@ namespace garderel {
             if (m_player.position.y > m_sceneHigh.y)
             {
                 m_sceneHigh += new Vector3(0, wallHigh, 0);
-                GameObject temp = Singleton<GameObjPool>.Inst().CreateObjSync(wallPrefab, true);
-                temp.transform.SetParent(m_static);
-                temp.transform.localPosition = m_sceneHigh;
-                m_walls.Add(temp);
+                GameObject wall = Singleton<GameObjPool>.Inst().CreateObjSync(wallPrefab, true);
+                wall.transform.SetParent(m_static);
+                wall.transform.localPosition = m_sceneHigh;
+                m_walls.Add(wall);
 
             }
         }
@@ -194,7 +194,7 @@ namespace garderel {
                             break;
                         }
                 }
-                an.SetTrigger("jump");
+                m_animator.SetTrigger("jump");
                 // Jumps are locked until CheckForce sees the body at rest again.
                 m_openClick = false;
             }
@@ -203,13 +203,13 @@ namespace garderel {
         private void GetBearCreateCube()
         {
             m_createBearCube = m_scene.transform.Find("@bearBirthPos");
-            FollowTarget temp = m_createBearCube.GetComponent<FollowTarget>();
+            FollowTarget follow = m_createBearCube.GetComponent<FollowTarget>();
             // The FollowTarget settings are copied once here; later changes to that component have
             // no effect on UseOffsetUpdate.
-            m_offset = temp.offset;
-            m_enableX = temp.enableX;
-            m_enableY = temp.enableY;
-            m_enableZ = temp.enableZ;
+            m_offset = follow.offset;
+            m_enableX = follow.enableX;
+            m_enableY = follow.enableY;
+            m_enableZ = follow.enableZ;
         }
 
         public void UseOffsetUpdate()

@@ -18,7 +18,7 @@ namespace garderel {
 
         private Player m_player;
         private LinkedList<IRoad> m_roads = new LinkedList<IRoad>();
-        private float x = 0f;
+        private float m_xFurthest = 0f;
 
         public IPlayer player => m_player;
         private Size m_displaySize;
@@ -82,7 +82,7 @@ namespace garderel {
             m_sceneArt.position = new UnityEngine.Vector3(m_player.x, -8.46f, 0);
             // Starting at the lowest float makes the first OnUpdate adopt the player's x, after
             // which the camera never moves back left.
-            x = System.Single.MinValue;
+            m_xFurthest = System.Single.MinValue;
         }
 
         public override void UnInitialize() {
@@ -177,13 +177,13 @@ namespace garderel {
                 m_player.StopRb();
             }
 
-            if (m_player.x > x) {
-                x = m_player.x;
+            if (m_player.x > m_xFurthest) {
+                m_xFurthest = m_player.x;
             }
 
             // The camera sits 3 units ahead of the furthest x reached and keeps its saved y and z;
             // the npc follows only in x.
-            var pos = new UnityEngine.Vector3(x + 3, m_transBackUp.position.y, m_transBackUp.position.z);
+            var pos = new UnityEngine.Vector3(m_xFurthest + 3, m_transBackUp.position.y, m_transBackUp.position.z);
             CameraControl.Inst().SetPosition(pos);
             m_npc.position = new UnityEngine.Vector3(pos.x, m_npc.position.y, m_npc.position.z);
         }
@@ -222,7 +222,7 @@ namespace garderel {
                 m_front_2.localPosition = new UnityEngine.Vector3(-8, 0, 0);
             }
 
-            m_sceneArt.position = new UnityEngine.Vector3(x, -8.46f, 0);
+            m_sceneArt.position = new UnityEngine.Vector3(m_xFurthest, -8.46f, 0);
 
             var pos = new UnityEngine.Vector3(UnityEngine.Time.deltaTime * -backSpeed, 0, 0);
             m_back_1.localPosition += pos;
@@ -472,9 +472,9 @@ namespace garderel {
                 // vertical velocity.
                 Util.UnityHelper.ShowHide(m_running, m_p.y < yGround);
                 Util.UnityHelper.ShowHide(m_floating, m_p.y >= yFloating);
-                var queyaing = m_v.y > 0;
-                Util.UnityHelper.ShowHide(m_jumping, m_p.y >= yGround && m_p.y < yFloating && queyaing);
-                Util.UnityHelper.ShowHide(m_falldown, m_p.y >= yGround && m_p.y < yFloating && !queyaing);
+                var rising = m_v.y > 0;
+                Util.UnityHelper.ShowHide(m_jumping, m_p.y >= yGround && m_p.y < yFloating && rising);
+                Util.UnityHelper.ShowHide(m_falldown, m_p.y >= yGround && m_p.y < yFloating && !rising);
             }
         }
     }
