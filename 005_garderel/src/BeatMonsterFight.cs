@@ -92,11 +92,11 @@ namespace garderel
         {
             for (var i = 0; i < CSingleton<tab.name>.Inst().RecordList.Count; i++)
             {
-                var name1 = CSingleton<tab.name>.Inst().RecordList[i];
+                var record = CSingleton<tab.name>.Inst().RecordList[i];
                 // Empty entries are skipped, so a record may supply only a first or only a last
                 // name part.
-                if (!string.IsNullOrEmpty(name1.first)) m_firsts.Add(name1.first);
-                if (!string.IsNullOrEmpty(name1.last)) m_lasts.Add(name1.last);
+                if (!string.IsNullOrEmpty(record.first)) m_firsts.Add(record.first);
+                if (!string.IsNullOrEmpty(record.last)) m_lasts.Add(record.last);
             }
         }
         /// <summary>
@@ -113,15 +113,15 @@ namespace garderel
         /// <summary>
         /// 获取所有的回调
         /// </summary>
-        /// <param name="action"></param>
-        /// <param name="action2"></param>
+        /// <param name="changeBloodSlider"></param>
+        /// <param name="showHurtBubble"></param>
         /// <param name="endcallback"></param>
         /// <param name="changeshow"></param>
         /// <param name="changeMiniMap"></param>
-        public void GetCallback(Action<float, float> action, Action<Color, string, Vector3> action2, Action<bool> endcallback, Action changeshow, Action<Vector3> changeMiniMap, Action<Vector3,int> miniMapMonster, Action<int> MiniMapDestory)
+        public void GetCallback(Action<float, float> changeBloodSlider, Action<Color, string, Vector3> showHurtBubble, Action<bool> endcallback, Action changeshow, Action<Vector3> changeMiniMap, Action<Vector3,int> miniMapMonster, Action<int> MiniMapDestory)
         {
-            ChangeBloodSlider = action;
-            ShowHurtBubble = action2;
+            ChangeBloodSlider = changeBloodSlider;
+            ShowHurtBubble = showHurtBubble;
             EndCallBack = endcallback;
             KillMonsterShow = changeshow;
             changeMyPlayerMinoMap = changeMiniMap;
@@ -136,14 +136,14 @@ namespace garderel
         {
             // Each bubble is a pooled object handed back after one second; the caller must run
             // this as a coroutine.
-            var byt = Singleton<GameObjPool>.Inst().CreateObjSync(HurtBubblePrefab);
-            byt.transform.position = vector3;
-            var temp = byt.transform.Find(HurtBubblePrefab);
+            var bubble = Singleton<GameObjPool>.Inst().CreateObjSync(HurtBubblePrefab);
+            bubble.transform.position = vector3;
+            var temp = bubble.transform.Find(HurtBubblePrefab);
             var text = temp.GetComponent<TextMesh>();
             text.color = color;
             text.text = hurt;
             yield return WaitSeconds.Delay(1f);
-            Singleton<GameObjPool>.Inst().DestroyObj(byt);
+            Singleton<GameObjPool>.Inst().DestroyObj(bubble);
         }
 
         #region 战斗
@@ -193,20 +193,20 @@ namespace garderel
         {
             // Returns the nearest living monster within 100 units, or null. Dead monsters found on
             // the way are cleared out in the same pass.
-            var num = -1;
+            var nearest = -1;
             if (m_monsters != null)
             {
-                var tempDis = 100f;
+                var nearestDistance = 100f;
                 // The loop runs backwards because dead monsters are removed by RemoveAt inside it;
                 // a forward loop would skip the element after each removal.
                 for (var i = m_monsters.Count - 1; i >= 0; i--)
                 {
                     var distance = CheckDistance(m_monsters[i].ThisGo.transform.position,
                         m_player.ThisGo.transform.position);
-                    if (distance < tempDis && m_monsters[i].State != State.Die)
+                    if (distance < nearestDistance && m_monsters[i].State != State.Die)
                     {
-                        tempDis = distance;
-                        num = i;
+                        nearestDistance = distance;
+                        nearest = i;
                     }
                     else if (m_monsters[i].State == State.Die)
                     {
@@ -217,7 +217,7 @@ namespace garderel
                         MiniMapDestoryOne(monster.m_mapId);
                         CreateMonsterDied(monster.ThisGo.transform.position);
                         m_monsters.RemoveAt(i);
-                        if (num > i) num--;
+                        if (nearest > i) nearest--;
                         monster.DestoryMonster();
                         killMonster++;
                         KillMonsterShow();
@@ -239,11 +239,11 @@ namespace garderel
                 // The index was taken before later removals in the same pass. Because the loop
                 // runs backwards, removals come at lower indexes and move it down with them; the
                 // count is checked again before use.
-                if (num >= 0)
+                if (nearest >= 0)
                 {
-                    if (m_monsters.Count > num)
+                    if (m_monsters.Count > nearest)
                     {
-                        Monster monster = m_monsters[num];
+                        Monster monster = m_monsters[nearest];
                         return monster;
                     }
                 }
@@ -254,12 +254,12 @@ namespace garderel
         /// <summary>
         /// 产生被杀死的怪物
         /// </summary>
-        /// <param name="Vec3"></param>
-        private void CreateMonsterDied(Vector3 Vec3)
+        /// <param name="position"></param>
+        private void CreateMonsterDied(Vector3 position)
         {
-            var geb = Singleton<GameObjPool>.Inst().CreateObjSync(Effect_blood_withoutGravityPrefab);
-            geb.transform.position = Vec3;
-            m_monstersDied.Add(geb);
+            var blood = Singleton<GameObjPool>.Inst().CreateObjSync(Effect_blood_withoutGravityPrefab);
+            blood.transform.position = position;
+            m_monstersDied.Add(blood);
         }
         #endregion
         #region 创建和销毁
@@ -268,7 +268,7 @@ namespace garderel
         /// </summary>
         public void CreateMonster(int num, string area)
         {
-            int player = 0;
+            int placed = 0;
             // The integer division 8100 / num splits the 90 by 90 map into about num square cells;
             // for num = 10 that is 810, so each cell side is about 28.46.
             float squareRoot = (float)Math.Sqrt(8100 / num);
@@ -281,37 +281,37 @@ namespace garderel
                     // Each cell has a 50 percent chance of a monster, and only while fewer than
                     // num exist. A cell is used only if its far edge is below 45; with a 28.46
                     // side only j = 0 and i = 0 pass, since 56.9 is not below 45.
-                    if (UnityEngine.Random.Range(0, 100) < 50 && player < num && squareRoot * (j + 1) < 45f && squareRoot * (i + 1) < 45f)
+                    if (UnityEngine.Random.Range(0, 100) < 50 && placed < num && squareRoot * (j + 1) < 45f && squareRoot * (i + 1) < 45f)
                     {
-                        var vector31 = new Vector3();
+                        var position = new Vector3();
                         // A position is picked at random inside the chosen cell, counted from the
                         // map's lower bound of -45 on both axes.
-                        vector31.x = UnityEngine.Random.Range(mapBig.x + (squareRoot * j), mapBig.x + (squareRoot * (j + 1)));
-                        vector31.y = UnityEngine.Random.Range(mapBig.x + (squareRoot * i), mapBig.x + (squareRoot * (i + 1)));
-                        vector31.z = 0f;
-                        var temp = new Monster(GetAttributeFormula(),
-                            vector31, area + "·" + CreateName(), player);
-                        m_monsters.Add(temp);
-                        getMonstersMiniMap(vector31, player);
-                        player++;
+                        position.x = UnityEngine.Random.Range(mapBig.x + (squareRoot * j), mapBig.x + (squareRoot * (j + 1)));
+                        position.y = UnityEngine.Random.Range(mapBig.x + (squareRoot * i), mapBig.x + (squareRoot * (i + 1)));
+                        position.z = 0f;
+                        var monster = new Monster(GetAttributeFormula(),
+                            position, area + "·" + CreateName(), placed);
+                        m_monsters.Add(monster);
+                        getMonstersMiniMap(position, placed);
+                        placed++;
                     }
                 }
             }
             // Any monsters the grid pass did not place are put at fully random points anywhere in
             // the -45..45 square, so exactly num monsters always exist afterwards.
-            if (player < num)
+            if (placed < num)
             {
-                int temp = num - player;
-                for (var i = 0; i < temp; i++)
+                int missing = num - placed;
+                for (var i = 0; i < missing; i++)
                 {
-                    var vector31 = new Vector3();
-                    vector31.x = UnityEngine.Random.Range(mapBig.x, mapBig.y);
-                    vector31.y = UnityEngine.Random.Range(mapBig.x, mapBig.y);
-                    vector31.z = 0f;
-                    var temp1 = new Monster(GetAttributeFormula(),
-                        vector31, area + "·" + CreateName(), player + 1 + i);
-                    m_monsters.Add(temp1);
-                    getMonstersMiniMap(vector31, player + 1 + i);
+                    var position = new Vector3();
+                    position.x = UnityEngine.Random.Range(mapBig.x, mapBig.y);
+                    position.y = UnityEngine.Random.Range(mapBig.x, mapBig.y);
+                    position.z = 0f;
+                    var monster = new Monster(GetAttributeFormula(),
+                        position, area + "·" + CreateName(), placed + 1 + i);
+                    m_monsters.Add(monster);
+                    getMonstersMiniMap(position, placed + 1 + i);
                 }
             }
         }
@@ -754,35 +754,35 @@ namespace garderel
             public void MovePlayer(float x, float y)
             {
                 // Step per unit of input is 2.5 + 0.1 * speed; with speed 6 that is 3.1 units.
-                float xx = x * (2.5f + 0.1f * m_playerValues.move_speed);
-                float yy = y * (2.5f + 0.1f * m_playerValues.move_speed);
-                Vector3 vector3 = playerObj.transform.position + new Vector3(xx, yy, 0f);
+                float dx = x * (2.5f + 0.1f * m_playerValues.move_speed);
+                float dy = y * (2.5f + 0.1f * m_playerValues.move_speed);
+                Vector3 next = playerObj.transform.position + new Vector3(dx, dy, 0f);
                 // Each axis is clamped on its own to the range -45..45. A step that would leave
                 // the range is still allowed when the player already stands outside it and the
                 // input points back inward, so the player cannot get stuck beyond an edge.
-                if (vector3.x >= mapBig.x && vector3.x <= mapBig.y)
+                if (next.x >= mapBig.x && next.x <= mapBig.y)
                 {
-                    playerObj.transform.position += new Vector3(xx, 0f, 0f);
+                    playerObj.transform.position += new Vector3(dx, 0f, 0f);
                 }
-                else if (vector3.x <= mapBig.x && x > 0)
+                else if (next.x <= mapBig.x && x > 0)
                 {
-                    playerObj.transform.position += new Vector3(xx, 0f, 0f);
+                    playerObj.transform.position += new Vector3(dx, 0f, 0f);
                 }
-                else if (vector3.x >= mapBig.y && x < 0)
+                else if (next.x >= mapBig.y && x < 0)
                 {
-                    playerObj.transform.position += new Vector3(xx, 0f, 0f);
+                    playerObj.transform.position += new Vector3(dx, 0f, 0f);
                 }
-                if (vector3.y >= mapBig.x && vector3.y <= mapBig.y)
+                if (next.y >= mapBig.x && next.y <= mapBig.y)
                 {
-                    playerObj.transform.position += new Vector3(0f, yy, 0f);
+                    playerObj.transform.position += new Vector3(0f, dy, 0f);
                 }
-                else if (vector3.y <= mapBig.x && y > 0)
+                else if (next.y <= mapBig.x && y > 0)
                 {
-                    playerObj.transform.position += new Vector3(0f, yy, 0f);
+                    playerObj.transform.position += new Vector3(0f, dy, 0f);
                 }
-                else if (vector3.y >= mapBig.y && y < 0)
+                else if (next.y >= mapBig.y && y < 0)
                 {
-                    playerObj.transform.position += new Vector3(0f, yy, 0f);
+                    playerObj.transform.position += new Vector3(0f, dy, 0f);
                 }
             }
 
@@ -950,7 +950,7 @@ namespace garderel
             /// <summary>
             /// 创造这个物体
             /// </summary>
-            public Monster(BeatValues basics, Vector3 vec, string name, int num)
+            public Monster(BeatValues basics, Vector3 startPlace, string name, int mapId)
             {
                 //创造物体
                 m_monsterObj = Singleton<GameObjPool>.Inst().CreateObjSync(monsterPrefab);
@@ -971,11 +971,11 @@ namespace garderel
                 GetCheck();
                 m_state = State.Wait;
                 m_hp = m_monsterValues.hp;
-                vec_startPlace = vec;
+                vec_startPlace = startPlace;
                 m_monsterObj.transform.position = vec_startPlace;
                 m_cd = 0;
                 m_dieTime = 0;
-                m_mapId = num;
+                m_mapId = mapId;
                 ChangeShowBlood(true);
                 ShowValueStars();
                 Util.UnityHelper.Hide(m_hurtFlyCut);
@@ -1043,15 +1043,15 @@ namespace garderel
                 ChangeShowStars(m_monsterObj.transform.Find("starBar_hp"), m_monsterValues.hp - values_num[2]);
             }
             //展示状态
-            private void ChangeShowStars(Transform go, int num)
+            private void ChangeShowStars(Transform bar, int num)
             {
                 List<Transform> star = new List<Transform>();
-                var stars = go.transform.Find("@stars");
+                var stars = bar.transform.Find("@stars");
                 for (var i = 0; i < 5; i++)
                 {
-                    var star1 = stars.GetChild(i);
-                    Util.UnityHelper.Hide(star1);
-                    star.Add(star1);
+                    var child = stars.GetChild(i);
+                    Util.UnityHelper.Hide(child);
+                    star.Add(child);
                 }
 
                 // num is assumed to lie within 0 to 5; a larger value would index past the five
@@ -1172,29 +1172,29 @@ namespace garderel
             /// <summary>
             /// 控制怪物移动
             /// </summary>
-            /// <param name="vec3"></param>
-            private void MoveMonster(Vector3 vec3)
+            /// <param name="target"></param>
+            private void MoveMonster(Vector3 target)
             {
-                Vector3 monster_localPosition = m_monsterObj.transform.position;
+                Vector3 monsterPosition = m_monsterObj.transform.position;
                 // Movement is frame-rate independent: move_speed units per second toward the
                 // target.
-                m_monsterObj.transform.Translate(Vector3.Normalize(vec3 - monster_localPosition) * m_monsterValues.move_speed * Time.deltaTime);
+                m_monsterObj.transform.Translate(Vector3.Normalize(target - monsterPosition) * m_monsterValues.move_speed * Time.deltaTime);
             }
             /// <summary>
             /// 怪物被攻击
             /// </summary>
-            /// <param name="v"></param>
-            public void BeAttacked(float v)
+            /// <param name="hurt"></param>
+            public void BeAttacked(float hurt)
             {
                 // hp is clamped at 0, so the blood bar width never goes negative. The monster's
                 // death itself is detected in _Update on the next frame.
-                m_hp -= v;
+                m_hp -= hurt;
                 if (m_hp <= 0f)
                 {
                     m_hp = 0;
                 }
                 ChangeShowBlood(false);
-                if (v == 8)
+                if (hurt == 8)
                 {
                     Util.UnityHelper.Show(vfx_hurt_special);
                 }

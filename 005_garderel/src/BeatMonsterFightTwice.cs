@@ -79,14 +79,14 @@ namespace garderel
                     // map's low corner, so this pass fills only the lower-left quarter of the map.
                     if (Random.Range(0, 100) < 50 && alreadyNum < num && d*(x+1)<(mapBig.y-mapBig.x)/2f && d*(y+1)<(mapBig.y-mapBig.x)/2f)
                     {
-                        Vector3 vec3=new Vector3();
-                        vec3.x = Random.Range(mapBig.x+d*x, mapBig.x + d * (x+1));
-                        vec3.y = Random.Range(mapBig.x + d * y, mapBig.x + d * (y + 1));
-                        vec3.z = 0;
-                        Monster monster=new Monster(MonsterPrefab,GetAttributeFormula(),area+"·"+CreateName(), alreadyNum, vec3);
+                        Vector3 place=new Vector3();
+                        place.x = Random.Range(mapBig.x+d*x, mapBig.x + d * (x+1));
+                        place.y = Random.Range(mapBig.x + d * y, mapBig.x + d * (y + 1));
+                        place.z = 0;
+                        Monster monster=new Monster(MonsterPrefab,GetAttributeFormula(),area+"·"+CreateName(), alreadyNum, place);
                         monster.GetPlayer(m_player);
                         m_monsters.Add(monster);
-                        CreateMiniMapMonster(vec3,alreadyNum);
+                        CreateMiniMapMonster(place,alreadyNum);
                         alreadyNum++;
                     }
                 }
@@ -98,17 +98,17 @@ namespace garderel
                 int max = num - alreadyNum;
                 for (int i = 1; i <= max; i++)
                 {
-                    Vector3 vec3=new Vector3();
-                    vec3.x = Random.Range(mapBig.x, mapBig.y);
-                    vec3.y = Random.Range(mapBig.x, mapBig.y);
-                    vec3.z = 0;
+                    Vector3 place=new Vector3();
+                    place.x = Random.Range(mapBig.x, mapBig.y);
+                    place.y = Random.Range(mapBig.x, mapBig.y);
+                    place.z = 0;
                     // The minimap id here is alreadyNum+i with i starting at 1, so ids in this
                     // pass skip alreadyNum itself; the same id must be passed to
                     // CreateMiniMapMonster so DestoryMiniMapMonster can find it later.
-                    Monster monster=new Monster(MonsterPrefab,GetAttributeFormula(),area+"·"+CreateName(),alreadyNum+i,vec3);
+                    Monster monster=new Monster(MonsterPrefab,GetAttributeFormula(),area+"·"+CreateName(),alreadyNum+i,place);
                     monster.GetPlayer(m_player);
                     m_monsters.Add(monster);
-                    CreateMiniMapMonster(vec3, alreadyNum + i);
+                    CreateMiniMapMonster(place, alreadyNum + i);
                 }
             }
         }
@@ -170,26 +170,26 @@ namespace garderel
         /// </summary>
         private Monster Check()
         {
-            int distance = -1;
+            int closest = -1;
             float minDistance = -1f;
             for(int i=m_monsters.Count-1;i>=0;i--)
             { 
-                float a = m_player.GetDistance(m_monsters[i].go.transform.position);
+                float monsterDistance = m_player.GetDistance(m_monsters[i].go.transform.position);
                 // !(minDistance >= 0) is true only while no live monster has been found yet, since
                 // minDistance starts at -1.
                 if (!(minDistance >= 0) && m_monsters[i].GameState!=State.Die)
                 {
-                    minDistance = a;
-                    distance = i;
+                    minDistance = monsterDistance;
+                    closest = i;
                 }
-                else if (a < minDistance && m_monsters[i].GameState!=State.Die) {
-                    minDistance = a;
-                    distance = i;
+                else if (monsterDistance < minDistance && m_monsters[i].GameState!=State.Die) {
+                    minDistance = monsterDistance;
+                    closest = i;
                 }
                 else if (m_monsters[i].GameState == State.Die) {
                     Monster monsterDie = m_monsters[i];
                     m_monsters.RemoveAt(i);
-                    if (distance > i) distance--;
+                    if (closest > i) closest--;
                     DestoryMiniMapMonster(monsterDie.MiniMapId);
                     CreateMonsterDied(monsterDie.go.transform.position);
                     monsterDie.Destory();
@@ -197,9 +197,9 @@ namespace garderel
             }
             // The recorded index was moved down with each removal below it; the Count check is an
             // extra bound before indexing.
-            if (distance >= 0&&m_monsters.Count>distance)
+            if (closest >= 0&&m_monsters.Count>closest)
             {
-                return m_monsters[distance];
+                return m_monsters[closest];
             }
             else
             {
@@ -212,9 +212,9 @@ namespace garderel
         }
 
         //在怪兽死亡后在其位置处生成一个血迹效果
-        private void CreateMonsterDied(Vector3 Vec3) {
+        private void CreateMonsterDied(Vector3 position) {
             var monsterDiedEffect = GameObjPool.Inst().CreateObjSync(Effect_blood_withoutGravityPrefab);
-            monsterDiedEffect.transform.position = Vec3;
+            monsterDiedEffect.transform.position = position;
             m_monstersDied.Add(monsterDiedEffect);
         }
 
@@ -258,8 +258,8 @@ namespace garderel
         }
 
         #region 玩家所使用的功能
-        public void OpenPlayerVolAtk(bool IsClose) {
-            m_player.OpenVolAtk(IsClose);
+        public void OpenPlayerVolAtk(bool isOpen) {
+            m_player.OpenVolAtk(isOpen);
         }
 
         public void OpenPlayerBeatClick() {
@@ -276,9 +276,9 @@ namespace garderel
         {
             for (int i = 0; i < CSingleton<name>.Inst().RecordList.Count; i++)
             {
-                cfg.name m_name = CSingleton<name>.Inst().RecordList[i];
-                if(!string.IsNullOrEmpty(m_name.first))m_firsts.Add(m_name.first);
-                if (!string.IsNullOrEmpty(m_name.last)) m_lasts.Add(m_name.last);
+                cfg.name record = CSingleton<name>.Inst().RecordList[i];
+                if(!string.IsNullOrEmpty(record.first))m_firsts.Add(record.first);
+                if (!string.IsNullOrEmpty(record.last)) m_lasts.Add(record.last);
             }
         }
 
@@ -305,9 +305,9 @@ namespace garderel
         /// </summary>
         /// <param name="action">战斗状态的提示,目前string的值有进入战斗，脱离战斗2个</param>
         /// <param name="getMaskShow"></param>
-        public void SetPlayerCallback(Action<string> action,Action<ShowLittleTime> getMaskShow,Action Update) {
+        public void SetPlayerCallback(Action<string> action,Action<ShowLittleTime> getMaskShow,Action updateChange) {
             m_player.SetPlayerCallback(action,getMaskShow);
-            UpdateChange = Update;
+            UpdateChange = updateChange;
         }
         #endregion
     }

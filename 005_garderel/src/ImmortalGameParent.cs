@@ -95,8 +95,8 @@ namespace garderel {
             InMeEffect.Add(beAttack);
         }
 
-        public virtual float GetDistance(Vector3 vec1) {
-            return Vector3.Distance(go.transform.position, vec1);
+        public virtual float GetDistance(Vector3 position) {
+            return Vector3.Distance(go.transform.position, position);
         }
 
         protected virtual void ChangeShowBarUI(SpriteRenderer sprite, float progress, Vector2 full) {
@@ -245,11 +245,11 @@ namespace garderel {
             }
         }
 
-        public void UseVolAtk(Action action, Action<float> action2) {
+        public void UseVolAtk(Action action, Action<float> remaining) {
             float NowTime = Time.time;
             // The remaining time is reported every call, open or not, and goes negative once
             // overdue.
-            action2(BeginTime + IntervalTime - NowTime);
+            remaining(BeginTime + IntervalTime - NowTime);
             if (isOpen && NowTime >= BeginTime + IntervalTime) {
                 action();
                 BeginTime += IntervalTime;
@@ -282,20 +282,20 @@ namespace garderel {
             HurtOrRestore = HurtOrRestoreBlood;
         }
 
-        public BeAddEffect(Effect m_effect, float m_ContinueTime) {
-            effect = m_effect;
+        public BeAddEffect(Effect InEffect, float InContinueTime) {
+            effect = InEffect;
             // The end time is absolute; BeginTime 0 lets BuffEffect run its start action on the
             // first update.
-            ContinueTime = m_ContinueTime + Time.time;
+            ContinueTime = InContinueTime + Time.time;
             BeginTime = 0;
         }
 
-        public BeAddEffect(float m_ContinueTime, float m_IntervalTime, float HurtOrRestoreBlood) {
+        public BeAddEffect(float InContinueTime, float InIntervalTime, float HurtOrRestoreBlood) {
             effect = HurtOrRestoreBlood > 0 ? Effect.RestoreBloodTimes : Effect.AttackTimes;
             // The first tick comes one IntervalTime after creation, not at once.
             BeginTime = Time.time;
-            ContinueTime = m_ContinueTime + Time.time;
-            IntervalTime = m_IntervalTime;
+            ContinueTime = InContinueTime + Time.time;
+            IntervalTime = InIntervalTime;
             HurtOrRestore = HurtOrRestoreBlood;
         }
     }

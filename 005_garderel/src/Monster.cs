@@ -16,7 +16,7 @@ namespace garderel
         private static int[] values_num = new int[] { 1, 1, 10 };
 
         /// <summary>
-        /// Index shown on the mini-map for this monster; set from the constructor's num argument.
+        /// Index shown on the mini-map for this monster; set from the constructor's miniMapId argument.
         /// </summary>
         public int MiniMapId;
 
@@ -65,7 +65,7 @@ namespace garderel
         private State monster_state;
 
         private VolAtk volAtk;
-        private bool OpenVolAtk;
+        private bool justStruck;
 
         private const float VolAtkTime = 2f;
 
@@ -98,7 +98,7 @@ namespace garderel
         /// The hp bar is filled by adding the full hp to a zero starting value, so monster_hp must
         /// be set before ChangeMonsterBlood or the bar would read double and then clamp.
         /// </summary>
-        public Monster(string prefabName, BeatValues beat, string name, int num, Vector3 startPlace)
+        public Monster(string prefabName, BeatValues beat, string name, int miniMapId, Vector3 startPlace)
         {
             OnCreate();
             monster_go = GameObjPool.Inst().CreateObjSync(prefabName);
@@ -127,7 +127,7 @@ namespace garderel
             // The charge attack cycle lasts VolAtkTime seconds; the bar is filled with 1 minus the
             // progress value, so it drains as the strike nears.
             volAtk = new VolAtk(1, VolAtkTime);
-            MiniMapId = num;
+            MiniMapId = miniMapId;
             ShowValueStars();
         }
 
@@ -183,7 +183,7 @@ namespace garderel
                             DoTweenMonster();
                             // Marks that a strike just happened so the next progress callback
                             // flashes the charge shield once through ShowEffect.
-                            OpenVolAtk = true;
+                            justStruck = true;
                         }, (volue) =>
                         {
                             cdFull.transform.parent.Show(false);
@@ -222,7 +222,7 @@ namespace garderel
         }
         protected override void OnUpdateAliveHappen()
         {
-            bool isAliveCloseFirst = false;
+            bool isStopMove = false;
             // Iterated backwards because the effect helpers take the index and effects may be
             // removed during the pass.
             for (int i = InMeEffect.Count - 1; i >= 0; i--)
@@ -261,11 +261,11 @@ namespace garderel
                     case Effect.Special_StopMove:
                         // Stun-type effects freeze movement for this frame; the flag is recomputed
                         // every update, so movement resumes once no such effect remains.
-                        isAliveCloseFirst = true;
+                        isStopMove = true;
                         BuffEffect(InMeEffect[i], i);
                         break;
                     case Effect.Special_Benumb:
-                        isAliveCloseFirst = true;
+                        isStopMove = true;
                         // Benumb also cancels any force being stored up.
                         storeUpForce = StoreUpForce.None;
                         BuffEffect(InMeEffect[i], i);
@@ -273,7 +273,7 @@ namespace garderel
 
                 }
             }
-            ClosePlayerMove(isAliveCloseFirst);
+            CloseMonsterMove(isStopMove);
             // Finished effects are removed only after the loop so the indices used above stay
             // valid.
             DestoryEffect();
@@ -313,22 +313,22 @@ namespace garderel
             ChangeShowBarUI(bloodFull, monster_hp / monster_beatValues.hp, new Vector2(2.5f, 0.26f));
         }
 
-        private void ClosePlayerMove(bool isClose)
+        private void CloseMonsterMove(bool isClose)
         {
             isClose_MonsterMove = isClose;
         }
 
-        public void MoveMonster(Vector3 vec3)
+        public void MoveMonster(Vector3 target)
         {
             // While frozen by an effect, all movement requests, chasing or returning, are ignored.
             if (isClose_MonsterMove)
             {
                 return;
             }
-            Vector3 positionChange = monster_go.transform.position;
+            Vector3 monsterPosition = monster_go.transform.position;
             // Moves a fixed speed-per-second step toward the target, independent of distance, so
             // it can slightly overshoot when very close.
-            monster_go.transform.Translate(Vector3.Normalize(vec3 - positionChange) * monster_beatValues.move_speed * Time.deltaTime);
+            monster_go.transform.Translate(Vector3.Normalize(target - monsterPosition) * monster_beatValues.move_speed * Time.deltaTime);
         }
 
         private void DoTweenMonster()
@@ -349,10 +349,10 @@ namespace garderel
             switch (effect)
             {
                 case Effect.None:
-                    if (OpenVolAtk)
+                    if (justStruck)
                     {
                         ShowThings.Inst().ShowLittleTime(monster_charge, 1.5f);
-                        OpenVolAtk = false;
+                        justStruck = false;
                     }
                     break;
                 case Effect.AttackOnce:
@@ -373,10 +373,10 @@ namespace garderel
             ChangeShowStars(monster_go.transform.Find("starBar_hp"), monster_beatValues.hp - values_num[2]);
         }
 
-        private void ChangeShowStars(Transform go, int num)
+        private void ChangeShowStars(Transform bar, int num)
         {
             List<Transform> stars = new List<Transform>();
-            Transform parentCanvas = go.transform.Find("@stars");
+            Transform parentCanvas = bar.transform.Find("@stars");
             // Exactly five star slots are expected under @stars; all are hidden first so a reused
             // pooled object shows no stale stars.
             for (int i = 0; i < 5; i++)
