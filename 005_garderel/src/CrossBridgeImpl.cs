@@ -46,8 +46,8 @@ namespace garderel {
 		}
 
 		static public object Conv(Type type, string method, object src) {
-			Convert i = m_converts.Find (it => it.type == type && it.method == method);
-			return i != null ? i.conv(src) : src;
+			Convert found = m_converts.Find (it => it.type == type && it.method == method);
+			return found != null ? found.conv(src) : src;
 		}
 	}
 }

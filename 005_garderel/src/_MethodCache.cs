@@ -15,12 +15,12 @@ namespace garderel {
         }
 
         public void Add(IType type, MethodInfo sysMethod, IMethod cvmMethod) {
-            Dictionary<string, IMethod> types;
-            if(!m_methods.TryGetValue(type, out types)) {
-                m_methods.Add(type, types = new Dictionary<string, IMethod>());
+            Dictionary<string, IMethod> methods;
+            if(!m_methods.TryGetValue(type, out methods)) {
+                m_methods.Add(type, methods = new Dictionary<string, IMethod>());
             }
             // Dictionary.Add throws if the name is already cached for this type.
-            types.Add(sysMethod.Name, cvmMethod);
+            methods.Add(sysMethod.Name, cvmMethod);
         }
 
         public IMethod Find(IType type, MethodBase sysMethod) {

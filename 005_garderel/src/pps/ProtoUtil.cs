@@ -17,10 +17,10 @@ namespace garderel.pps
         public T proto { get { return m_proto; } }
 
         public long meta { get { return m_value; } }
-        public IProtoTokenIdImpl(object proto, long obj)
+        public IProtoTokenIdImpl(object proto, long meta)
 		{
 			m_proto = (T)proto;
-			m_value = obj;
+			m_value = meta;
 		}
     }
 

@@ -91,9 +91,9 @@ namespace garderel.pps
             // A failed registration is written to the console and not rethrown, so the remaining
             // registrations are skipped.
             try {
-                var impl = ProtoImpls.manager;
-                impl.Register(typeof(UploadScoreResponse), (proto, arg)=>new UploadScoreResponseImpl(proto, arg));
-                impl.Register(typeof(GetRankResponse), (proto, arg)=>new GetRankResponseImpl(proto, arg));
+                var manager = ProtoImpls.manager;
+                manager.Register(typeof(UploadScoreResponse), (proto, arg)=>new UploadScoreResponseImpl(proto, arg));
+                manager.Register(typeof(GetRankResponse), (proto, arg)=>new GetRankResponseImpl(proto, arg));
             } catch (Exception e) {
                 System.Console.Write(e.Message);
             }
