@@ -138,8 +138,7 @@ namespace garderel
             // this as a coroutine.
             var bubble = Singleton<GameObjPool>.Inst().CreateObjSync(HurtBubblePrefab);
             bubble.transform.position = vector3;
-            var temp = bubble.transform.Find(HurtBubblePrefab);
-            var text = temp.GetComponent<TextMesh>();
+            var text = bubble.transform.Find(HurtBubblePrefab).GetComponent<TextMesh>();
             text.color = color;
             text.text = hurt;
             yield return WaitSeconds.Delay(1f);
@@ -243,8 +242,7 @@ namespace garderel
                 {
                     if (m_monsters.Count > nearest)
                     {
-                        Monster monster = m_monsters[nearest];
-                        return monster;
+                        return m_monsters[nearest];
                     }
                 }
             }
@@ -353,8 +351,7 @@ namespace garderel
         /// <returns></returns>
         private int GetGameBest(int num)
         {
-            var questionTag = HSingleton<PlayerModule>.Inst().GetMyBestStars(num);
-            return questionTag;
+            return HSingleton<PlayerModule>.Inst().GetMyBestStars(num);
         }
         /// <summary>
         /// 通过关卡成绩或随机值计算属性
@@ -965,8 +962,7 @@ namespace garderel
                 vfx_hurt.GetComponent<CloseHurtShow>().SetTime(0.2f);
                 vfx_hurt_special.GetComponent<CloseHurtShow>().SetTime(1);
 
-                var name_text = m_monsterObj.transform.Find("@name_text").GetComponent<TextMesh>();
-                name_text.text = name;
+                m_monsterObj.transform.Find("@name_text").GetComponent<TextMesh>().text = name;
                 m_monsterValues = basics;
                 GetCheck();
                 m_state = State.Wait;

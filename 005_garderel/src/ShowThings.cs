@@ -76,8 +76,7 @@ namespace garderel
       GameObject bubbleHurt = Singleton<GameObjPool>.Inst().CreateObjSync(HurtBubblePrefab, true);
       bubbleHurt.transform.position = vector3;
       // The text child is looked up by the same name as the prefab.
-      Transform texttext = bubbleHurt.transform.Find(HurtBubblePrefab);
-      TextMesh text = texttext.GetComponent<TextMesh>();
+      TextMesh text = bubbleHurt.transform.Find(HurtBubblePrefab).GetComponent<TextMesh>();
       text.color = color;
       text.text = hurt;
       // The damage bubble stays for 1 second, then goes back to the pool.
@@ -97,8 +96,7 @@ namespace garderel
     {
       GameObject bubbleHurt = Singleton<GameObjPool>.Inst().CreateObjSync(HurtSpeakPrefab, true);
       bubbleHurt.transform.position = vector3;
-      Transform texttext = bubbleHurt.transform.Find(HurtSpeakPrefab);
-      TextMesh text = texttext.GetComponent<TextMesh>();
+      TextMesh text = bubbleHurt.transform.Find(HurtSpeakPrefab).GetComponent<TextMesh>();
       text.text = hurt;
       // Speech bubbles last half as long as damage bubbles.
       yield return WaitSeconds.Delay(0.5f, default(TimeType));
