@@ -35,8 +35,8 @@ namespace garderel.LSharpScript
             {
                 switch (type)
                 {
-                    case 65536: return new LoginState();
-                    case 262144: return new MainState();
+                    case StateType.Login: return new LoginState();
+                    case StateType.Main: return new MainState();
                 }
                 return null;
             });
@@ -61,7 +61,7 @@ namespace garderel.LSharpScript
 		}
 
         public void Enter() {
-            StateManager.Instance.Change (65536);
+            StateManager.Instance.Change (StateType.Login);
         }
     }
 }
