@@ -324,8 +324,7 @@ namespace garderel.LSharpScript
         {
             // World positions are scaled by 4 into mini-map local space. Monster markers use the
             // same factor.
-            Vector3 tempvec = vec * 4;
-            minimap_player.transform.localPosition = tempvec;
+            minimap_player.transform.localPosition = vec * 4;
         }
 
         /// <summary>
@@ -344,8 +343,7 @@ namespace garderel.LSharpScript
         /// <param name="vec3"></param>
         private void ShowMonsterMiniMap(Vector3 vec3, int num)
         {
-            MyMonster tempMyMonster = new MyMonster(minimap_monster.transform, vec3, num);
-            m_miniMapMonsters.Add(tempMyMonster);
+            m_miniMapMonsters.Add(new MyMonster(minimap_monster.transform, vec3, num));
         }
 
         /// <summary>

@@ -242,8 +242,7 @@ namespace garderel.LSharpScript
             // Needs at least three children under life, each with a child icon at index 0.
             for (int i = 0; i < vec_LifeNum.y; i++)
             {
-                Transform life = this.life.GetChild(i).GetChild(0);
-                m_lifes.Add(life);
+                m_lifes.Add(life.GetChild(i).GetChild(0));
             }
         }
 

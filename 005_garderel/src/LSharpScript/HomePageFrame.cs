@@ -154,7 +154,7 @@ namespace garderel.LSharpScript
             clip_viewport_content_specialPop_enter.onClick.AddListener(()=>
             {
                 Singleton<GuiManager>.Inst().HideFrame(typeof(HomePageFrame).Name);
-                BehaviorWrapper levelUp = Singleton<GuiManager>.Inst().ReplaceAll(typeof(LevelUpFrame).Name, false);
+                Singleton<GuiManager>.Inst().ReplaceAll(typeof(LevelUpFrame).Name, false);
                 UnityHelper.Hide(clip_viewport_content_specialPop, true);
             });
             clip_viewport_content_specialPop_jump.onClick.AddListener(()=>

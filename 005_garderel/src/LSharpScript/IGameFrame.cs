@@ -31,8 +31,7 @@ namespace garderel.LSharpScript
         public override void OnInitialize(BehaviorWrapper api) {
             base.OnInitialize(api);
             settingButton.onClick.AddListener(()=> {
-                SettingFrame sf = T.AsUI<SettingFrame>();
-                sf.SetDelegater(()=> {
+                T.AsUI<SettingFrame>().SetDelegater(()=> {
                     Singleton<GuiManager>.Inst().HideFrame(api);
                     Singleton<GuiManager>.Inst().ShowFrame(typeof(HomePageFrame).Name);
                 });
