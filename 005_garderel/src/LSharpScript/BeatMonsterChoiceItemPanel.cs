@@ -34,14 +34,14 @@ namespace garderel.LSharpScript
 				Debug.Log(Num);
 			});
 		}
-		public void SetValue(BestMonsterNum m_beat)
+		public void SetValue(BestMonsterNum entry)
 		{
 			// Keeps the entry this panel was filled from.
-			m_monsterNum = m_beat;
+			m_monsterNum = entry;
 			// UnityEngine.Random.Range with ints excludes the max, so the count runs from 3 to
 			// Num/2 minus one. If Num/2 is 3 or less, Range returns 3.
-			Num = UnityEngine.Random.Range(3,m_beat.Num/2);
-			Text.text = CodeStr.StrValue(20603,m_beat.AreaStr,Num,m_beat.Num);
+			Num = UnityEngine.Random.Range(3,entry.Num/2);
+			Text.text = CodeStr.StrValue(20603,entry.AreaStr,Num,entry.Num);
 		}
 	}
 }

@@ -181,9 +181,9 @@ namespace garderel.LSharpScript
         /// The step is the knob's offset from the rocker centre, divided by 100 and scaled by frame
         /// time. For example, a 50-unit offset at a deltaTime of 0.02 moves 0.01.
         /// </summary>
-        void JoystickHandle(RectTransform obj)
+        void JoystickHandle(RectTransform knob)
         {
-            beatMonsterFightTwice.PlayerMove((obj.transform.position.x - rockerTransform.position.x) / 100f * Time.deltaTime, (obj.transform.position.y - rockerTransform.position.y) / 100f * Time.deltaTime);
+            beatMonsterFightTwice.PlayerMove((knob.transform.position.x - rockerTransform.position.x) / 100f * Time.deltaTime, (knob.transform.position.y - rockerTransform.position.y) / 100f * Time.deltaTime);
         }
 
         public override void OnShow()
@@ -193,9 +193,9 @@ namespace garderel.LSharpScript
             Singleton<MusicManager>.Inst().ChangeBgm("BGM_JinYong", 1f);
 
             //关键级//显示血量
-            beatMonsterFightTwice.GetCallback(delegate (float now, float old)
+            beatMonsterFightTwice.GetCallback(delegate (float hp, float maxHp)
             {
-                ChangeBloodSlider(now, old);
+                ChangeBloodSlider(hp, maxHp);
             }, delegate (Vector3 vec3)
             {
                 MiniMapPlayerShow(vec3);
@@ -239,26 +239,26 @@ namespace garderel.LSharpScript
         }
 
         /// <summary>
-        /// hpold is the maximum HP. At or above the maximum the bar is full, and otherwise it shows
+        /// maxHp is the maximum HP. At or above the maximum the bar is full, and otherwise it shows
         /// the ratio, e.g. 30/120 gives 0.25. The two comparisons cover every non-NaN value, so the
         /// last branch runs only for NaN.
         /// </summary>
-        public void ChangeBloodSlider(float hpnow, float hpold)
+        public void ChangeBloodSlider(float hp, float maxHp)
         {
-            if (hpnow >= hpold)
+            if (hp >= maxHp)
             {
                 BloodSlider.value = 1;
-                BloodText.text = hpnow.ToString() + "/" + hpold.ToString();
+                BloodText.text = hp.ToString() + "/" + maxHp.ToString();
             }
-            else if (hpnow <= hpold)
+            else if (hp <= maxHp)
             {
-                BloodSlider.value = hpnow / hpold;
-                BloodText.text = hpnow.ToString() + "/" + hpold.ToString();
+                BloodSlider.value = hp / maxHp;
+                BloodText.text = hp.ToString() + "/" + maxHp.ToString();
             }
             else
             {
                 BloodSlider.value = 0;
-                BloodText.text = hpnow.ToString() + "/" + hpold.ToString();
+                BloodText.text = hp.ToString() + "/" + maxHp.ToString();
             }
         }
 
@@ -272,8 +272,8 @@ namespace garderel.LSharpScript
             int num = m_monsterKill * 10;
             // ReplaceAll swaps to the result frame. The returned wrapper is used right away to
             // pass in the outcome.
-            BehaviorWrapper api = Singleton<GuiManager>.Inst().ReplaceAll(typeof(BeatMonsterResultFrame).Name, false);
-            api.As<BeatMonsterResultFrame>().ShowUIChange(isWin, num);
+            BehaviorWrapper resultFrame = Singleton<GuiManager>.Inst().ReplaceAll(typeof(BeatMonsterResultFrame).Name, false);
+            resultFrame.As<BeatMonsterResultFrame>().ShowUIChange(isWin, num);
         }
 
         /// <summary>
@@ -287,8 +287,8 @@ namespace garderel.LSharpScript
             //outBtn_KillNumText
             outBtn_KillNumText.text = "0/" + m_monsterNum.ToString();
             mapName_mapText.text = area.ToString();
-            Name tempname = HSingleton<PlayerModule>.Inst().GetName();
-            Bottom_npc_background_mask_ShowText.text = CodeStr.StrValue(20607, tempname.Area, tempname.FirstName, tempname.LastName);
+            Name playerName = HSingleton<PlayerModule>.Inst().GetName();
+            Bottom_npc_background_mask_ShowText.text = CodeStr.StrValue(20607, playerName.Area, playerName.FirstName, playerName.LastName);
         }
 
         /// <summary>
@@ -402,33 +402,33 @@ namespace garderel.LSharpScript
                 case ShowLittleTime.None:
                     break;
                 case ShowLittleTime.recoverMask:
-                    ShowLittleTimeWillDo ShowUIMask = new ShowLittleTimeWillDo(1f, ShowLittleTime.recoverMask);
+                    ShowLittleTimeWillDo recoverMask = new ShowLittleTimeWillDo(1f, ShowLittleTime.recoverMask);
                     UnityHelper.Show(recover_click_mask, false);
-                    ShowUIMask.ShowThingWillDo = delegate ()
+                    recoverMask.ShowThingWillDo = delegate ()
                     {
                         // Fill is 1 minus the elapsed share of the time. After 0.25 s of 1 s the
                         // fill is 0.75.
-                        ChangeShowMaskUI(recover_click_mask, 1 - ShowUIMask.CdTime / ShowUIMask.ContinueTime);
+                        ChangeShowMaskUI(recover_click_mask, 1 - recoverMask.CdTime / recoverMask.ContinueTime);
                     };
-                    ShowUIMask.EndCallback = delegate ()
+                    recoverMask.EndCallback = delegate ()
                     {
                         UnityHelper.Hide(recover_click_mask);
                     };
-                    m_showMaskCDs.Add(ShowUIMask);
+                    m_showMaskCDs.Add(recoverMask);
                     break;
 
                 case ShowLittleTime.Hurt:
-                    ShowLittleTimeWillDo ShowUIMaskHUrt = new ShowLittleTimeWillDo(1f, ShowLittleTime.Hurt);
+                    ShowLittleTimeWillDo hurtMask = new ShowLittleTimeWillDo(1f, ShowLittleTime.Hurt);
                     UnityHelper.Show(hurt_click_mask, false);
-                    ShowUIMaskHUrt.ShowThingWillDo = delegate ()
+                    hurtMask.ShowThingWillDo = delegate ()
                     {
-                        ChangeShowMaskUI(hurt_click_mask, 1 - ShowUIMaskHUrt.CdTime / ShowUIMaskHUrt.ContinueTime);
+                        ChangeShowMaskUI(hurt_click_mask, 1 - hurtMask.CdTime / hurtMask.ContinueTime);
                     };
-                    ShowUIMaskHUrt.EndCallback = delegate ()
+                    hurtMask.EndCallback = delegate ()
                     {
                         UnityHelper.Hide(hurt_click_mask);
                     };
-                    m_showMaskCDs.Add(ShowUIMaskHUrt);
+                    m_showMaskCDs.Add(hurtMask);
                     break;
                 default:
                     break;
@@ -476,10 +476,10 @@ namespace garderel.LSharpScript
             {
                 get { return this.num; }
             }
-            public MyMonster(Transform tempgo, Vector3 vec3,int inum)
+            public MyMonster(Transform parent, Vector3 vec3,int inum)
             {
                 go = Singleton<GameObjPool>.Inst().CreateObjSync(miniMonster, true);
-                go.transform.SetParent(tempgo);
+                go.transform.SetParent(parent);
                 // Uses the same ×4 world-to-mini-map scale as the player marker.
                 go.transform.localPosition = vec3 * 4;
                 num = inum;

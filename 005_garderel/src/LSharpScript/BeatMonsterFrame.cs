@@ -75,16 +75,16 @@ namespace garderel.LSharpScript
         /// </summary>
         private void PushNameInChoiceList()
         {
-            string[] monstersstr = CodeStr.StrValue(20601).Split(new char[] { '|' });
-            for (int i = 0; i < monstersstr.Length; i++)
+            string[] monsterCounts = CodeStr.StrValue(20601).Split(new char[] { '|' });
+            for (int i = 0; i < monsterCounts.Length; i++)
             {
-                cfg.name temp = CSingleton<tab.name>.Inst().RecordList[i];
-                if (!string.IsNullOrEmpty(temp.area))
+                cfg.name record = CSingleton<tab.name>.Inst().RecordList[i];
+                if (!string.IsNullOrEmpty(record.area))
                 {
-                    BestMonsterNum tempnum = new BestMonsterNum();
-                    tempnum.AreaStr = CodeStr.StrValue(20602, temp.area);
-                    tempnum.Num = int.Parse(monstersstr[i]);
-                    m_bestMonsterNum.Add(tempnum);
+                    BestMonsterNum entry = new BestMonsterNum();
+                    entry.AreaStr = CodeStr.StrValue(20602, record.area);
+                    entry.Num = int.Parse(monsterCounts[i]);
+                    m_bestMonsterNum.Add(entry);
                 }
             }
             choice_beatmonster.SetValues(m_bestMonsterNum.ToArray());

@@ -45,14 +45,14 @@ namespace garderel.LSharpScript
             });
         }
 
-        public void SetValue(BestMonsterNum m_beat)
+        public void SetValue(BestMonsterNum entry)
         {
-            m_monsterNum = m_beat;
+            m_monsterNum = entry;
             // Range(int, int) leaves out the upper bound, so for Num = 20 the result lies in 3..9;
-            // for m_beat.Num below 8 the upper bound is 3 or less.
-            Num = UnityEngine.Random.Range(3, m_beat.Num / 2);
+            // for entry.Num below 8 the upper bound is 3 or less.
+            Num = UnityEngine.Random.Range(3, entry.Num / 2);
             // Text 20603 is filled with the area, the drawn target and the total count.
-            Text.text = CodeStr.StrValue(20603, m_beat.AreaStr, Num, m_beat.Num);
+            Text.text = CodeStr.StrValue(20603, entry.AreaStr, Num, entry.Num);
         }
     }
 
