@@ -164,11 +164,11 @@ UnityHelper.Hide((familyChoice),true);
 UnityHelper.Show((familyChoice),true);
 UnityHelper.Hide((nativePlaceChoice),true);
             });
-            name.onValueChanged.AddListener((string r)=>
+            name.onValueChanged.AddListener((string text)=>
             {
 // Red flags more than two characters, which the confirm check rejects. Turning red does not block
 // typing.
-name_Text.color=r.Length>2?Color.red:Color.white;
+name_Text.color=text.Length>2?Color.red:Color.white;
             });
 ((IGuiList<System.Object>)nativePlaceChoice_clip_list).SetValues(m_areas.ToArray());
 ((IGuiList<System.Object>)familyChoice_clip_list).SetValues(m_firsts.ToArray());
@@ -229,21 +229,21 @@ UnityHelper.Hide((familyChoice),true);
         /// </summary>
         private bool CheckName(System.String name)
         {
-bool b=true;
-char[] c=name.ToCharArray();
-if(c.Length>2&&c.Length==0)
+bool valid=true;
+char[] chars=name.ToCharArray();
+if(chars.Length>2&&chars.Length==0)
 {
 return false;
 }
-for(int index=0;index<c.Length;++index)
+for(int index=0;index<chars.Length;++index)
 {
 // The bounds are inclusive: 19968 and 40891 themselves are accepted, and 19967 or 40892 are not.
-if(c[index]<19968||c[index]>40891)
+if(chars[index]<19968||chars[index]>40891)
 {
-b=false;
+valid=false;
 }
 }
-return b;
+return valid;
         }
     }
 

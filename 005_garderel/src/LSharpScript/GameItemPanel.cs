@@ -13,7 +13,7 @@ namespace garderel.LSharpScript
         /// <summary>
         /// Index 0 colours a reached star, index 1 an unreached one.
         /// </summary>
-        static Color32[] StartColor = { new Color(1,0.717f,0.354f,1), new Color(0.245f, 0.331f, 0.396f, 1)};
+        static Color32[] StarColor = { new Color(1,0.717f,0.354f,1), new Color(0.245f, 0.331f, 0.396f, 1)};
         private map m_map;
 
         public  RectTransform star;
@@ -78,10 +78,10 @@ help = transform.Find("@help").GetComponent<UnityEngine.UI.Button>();
                 {
                     // The star child for drop i must be named by its index ("0", "1", ...), so the
                     // number of drops must not exceed the number of star children.
-                    star.Find(i.ToString()).GetComponent<Image>().color = StartColor[0];
+                    star.Find(i.ToString()).GetComponent<Image>().color = StarColor[0];
                 }else
                 {
-                    star.Find(i.ToString()).GetComponent<Image>().color = StartColor[1];
+                    star.Find(i.ToString()).GetComponent<Image>().color = StarColor[1];
                 }
                 
             }

@@ -243,25 +243,25 @@ namespace garderel.LSharpScript
             garderel.cfg.activity act = CSingleton<garderel.tab.activity>.Inst().RecordList.ToArray()[0];
             welcomeNpc_npcSpeak_bg_activityText.text = garderel.CodeStr.StrValue(20405, CSingleton<garderel.tab.map>.Inst().Find(act.mapId).name);
             PlayerModule.Rank rank = HSingleton<PlayerModule>.Inst().GetTops(garderel.pps.ProtoRankType.LD_PVP, act.mapId);
-            PlayerModule.UResult upItem = HSingleton<PlayerModule>.Inst().ChallengeUpdate(act.mapId);
-            int lvp = HSingleton<PlayerModule>.Inst().lv;
+            PlayerModule.UResult challenge = HSingleton<PlayerModule>.Inst().ChallengeUpdate(act.mapId);
+            int titleLevel = HSingleton<PlayerModule>.Inst().lv;
             // Level is capped at 6 because it indexes the '|'-separated rank titles of string
             // 50001. That string must hold at least 7 entries, or the index throws. A negative
             // level would also throw.
-            if(lvp > 6) lvp = 6;
+            if(titleLevel > 6) titleLevel = 6;
                     
             // No rank record, or a negative myRank, means unranked, so the texts without a rank
             // position are used.
             if(null == rank || rank.myRank < 0)
             {
-                passport_mText.text = garderel.CodeStr.StrValue(20404, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, HSingleton<PlayerModule>.Inst().addr, upItem.now.ToString(), garderel.CodeStr.StrValue(50001).Split('|')[lvp], HSingleton<PlayerModule>.Inst().coin);
+                passport_mText.text = garderel.CodeStr.StrValue(20404, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, HSingleton<PlayerModule>.Inst().addr, challenge.now.ToString(), garderel.CodeStr.StrValue(50001).Split('|')[titleLevel], HSingleton<PlayerModule>.Inst().coin);
                 clip_viewport_content_thePlayer_dynamic_art_PathManager_pather_vistroName.text = garderel.CodeStr.StrValue(20402, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName);
             }
             else
             {
                 // myRank is zero-based; adding 1 gives the shown position, so a myRank of 0
                 // displays as rank 1.
-                passport_mText.text = garderel.CodeStr.StrValue(20403, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, HSingleton<PlayerModule>.Inst().addr, upItem.now.ToString(), rank.myRank + 1, garderel.CodeStr.StrValue(50001).Split('|')[lvp], HSingleton<PlayerModule>.Inst().coin);
+                passport_mText.text = garderel.CodeStr.StrValue(20403, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, HSingleton<PlayerModule>.Inst().addr, challenge.now.ToString(), rank.myRank + 1, garderel.CodeStr.StrValue(50001).Split('|')[titleLevel], HSingleton<PlayerModule>.Inst().coin);
                 clip_viewport_content_thePlayer_dynamic_art_PathManager_pather_vistroName.text = garderel.CodeStr.StrValue(20401, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, rank.myRank + 1);
             }
         }

@@ -136,13 +136,13 @@ namespace garderel.LSharpScript
             api.StartCoroutine(AfterDisplay(win));
         }
 
-        System.Collections.IEnumerator AfterDisplay(bool winFail)
+        System.Collections.IEnumerator AfterDisplay(bool win)
         {
             // The two second wait lets the result play out before a button appears; succeed and
             // failed are never shown together.
             yield return WaitSeconds.Delay(2f);
-            UnityHelper.ShowHide(succeed, winFail, false);
-            UnityHelper.ShowHide(failed, !winFail, false);
+            UnityHelper.ShowHide(succeed, win, false);
+            UnityHelper.ShowHide(failed, !win, false);
         }
 
         protected override void OnPrepared()

@@ -195,20 +195,20 @@ namespace garderel.LSharpScript
                 bool end = curDay != 2;
                 // The string is split on '|': part 0 is the claim-day text and part 1 the
                 // countdown format; both parts must exist.
-                var ts = CodeStr.StrValue(20002).Split('|');
+                var texts = CodeStr.StrValue(20002).Split('|');
                 int endDay = 2;
                 UnityHelper.ShowHide(rewardPanel_doing, end);
                 if (end)
                 {
                     // Days left until Tuesday, wrapping across the week: on Friday (5) with a
                     // WeekDays of 7, (7 + 2 - 5) % 7 = 4.
-                    int dDay = (PlayerModule.WeekDays + endDay - curDay) % PlayerModule.WeekDays;
-                    tickDown.text = string.Format(ts[1], dDay);
+                    int daysLeft = (PlayerModule.WeekDays + endDay - curDay) % PlayerModule.WeekDays;
+                    tickDown.text = string.Format(texts[1], daysLeft);
                 }
                 else
                 {
                     DisplayReward(HSingleton<PlayerModule>.Inst().HasSeasonReward(m_activity, m_rank));
-                    tickDown.text = ts[0];
+                    tickDown.text = texts[0];
                 }
             }
         }

@@ -13,7 +13,7 @@ namespace garderel.LSharpScript
         public UnityEngine.UI.Text name;
         public UnityEngine.UI.Text score;
 
-        ProtoRankPlayer m_pbp;
+        ProtoRankPlayer m_player;
 
         private void __LoadComponet(UnityEngine.Transform transform)
         {
@@ -56,17 +56,17 @@ score = transform.Find("@score").GetComponent<UnityEngine.UI.Text>();
             base.OnHide();
         }
 
-        private void SetValue(ProtoRankPlayer pbp)
+        private void SetValue(ProtoRankPlayer player)
         {
-            m_pbp = pbp;
+            m_player = player;
 
-            name.text = pbp.name;
+            name.text = player.name;
 
             // Rank is the row's zero-based list index plus one, so index 0 is shown as 1; api must
             // be an LSharpItemPanel.
             rank.text = ((this.api as LSharpItemPanel).index+1).ToString();
 
-            score.text = pbp.score.ToString();
+            score.text = player.score.ToString();
         }
 
     }

@@ -124,11 +124,11 @@ namespace garderel.LSharpScript
 
             season.GetComponent<Button>().onClick.AddListener(()=>
             {
-                var _act = tab.activity.Inst().Find(it=>it.mapId == m_map.id);
-                if (_act != null)
+                var activity = tab.activity.Inst().Find(it=>it.mapId == m_map.id);
+                if (activity != null)
                 {
-                    var frame = GuiManager.Inst().ShowFrame(_act.uiFrame);
-                    T.As<IActivityFrame>(frame).Display(_act);
+                    var frame = GuiManager.Inst().ShowFrame(activity.uiFrame);
+                    T.As<IActivityFrame>(frame).Display(activity);
                 }
             });
 
@@ -172,8 +172,8 @@ namespace garderel.LSharpScript
             // Replies for other maps or rank types are ignored, so a late answer cannot overwrite
             // this map's list.
             if (rank == null) return;
-            var map = m_map.id;
-            if (rank.type == ProtoRankType.Pve && rank.mId == map)
+            var mapId = m_map.id;
+            if (rank.type == ProtoRankType.Pve && rank.mId == mapId)
             {
                 HideNoHttpUI();
                 bgart_rank_clip_list.SetValues(rank.players.ToArray());
@@ -190,24 +190,24 @@ namespace garderel.LSharpScript
             ShowNoHttpUI();
 
             var promote = false;
-            var UResult = PlayerModule.Inst().ChallengeUpdate(m_map.id, m_score);
-            result_best.text = UResult.now.ToString();
-            if (UResult.now > UResult.old)
+            var best = PlayerModule.Inst().ChallengeUpdate(m_map.id, m_score);
+            result_best.text = best.now.ToString();
+            if (best.now > best.old)
             {
                 promote = true;
             }
             
             // scoreMax is the larger of the stored and new best.
             TalkingDataGA.OnEvent($"[module] {m_map.name}", new TDGAKV { key = "scoreNow", value = m_score}, 
-                new TDGAKV{key ="scoreMax", value =(UResult.now > UResult.old ?     UResult.now : UResult.old)});
+                new TDGAKV{key ="scoreMax", value =(best.now > best.old ?     best.now : best.old)});
 
             var activity = tab.activity.Inst().Find(it => it.mapId == m_map.id);
             season.ShowHide(activity != null, false);
             if (activity != null)
             {
-                UResult = PlayerModule.Inst().SeasonUpdate(m_map.id, m_score);
-                season_best.text = UResult.now.ToString();
-                if (UResult.now > UResult.old)
+                best = PlayerModule.Inst().SeasonUpdate(m_map.id, m_score);
+                season_best.text = best.now.ToString();
+                if (best.now > best.old)
                 {
                     // A new season best is uploaded only on weekdays listed in RankUploadDay
                     // (DayOfWeek, 0 = Sunday).
@@ -235,19 +235,19 @@ namespace garderel.LSharpScript
             
             // Index of the highest drop tier whose score is reached, or -1 when none is. With
             // thresholds 10/20/30 and a score of 25 it is 1, so 2 stars are shown.
-            var size = Array.FindLastIndex(map.drops, it=>m_score >= it.score);
-            if (size >= 0)
+            var tier = Array.FindLastIndex(map.drops, it=>m_score >= it.score);
+            if (tier >= 0)
             {
                 var oldCoin= PlayerModule.Inst().coin;
-                PlayerModule.Inst().coin += map.drops[size].coin;
+                PlayerModule.Inst().coin += map.drops[tier].coin;
                 api.coroutineHelper.StartCoroutine(ShowCoinAnim(oldCoin,PlayerModule.Inst().coin,10,0.08f));
-                api.coroutineHelper.StartCoroutine(ShowStarsWay(m_stars, size));
+                api.coroutineHelper.StartCoroutine(ShowStarsWay(m_stars, tier));
             }
 
-            // The strings are split on '|' and looked up at size+1, so entry 0 covers the no-tier
+            // The strings are split on '|' and looked up at tier+1, so entry 0 covers the no-tier
             // case and each tier i uses entry i+1.
-            MusicManager.Inst().PlaySound(CodeStr.StrValue(20103).Split('|')[size+1],1.1f);
-            result_title.text = CodeStr.StrValue(20102).Split('|')[size+1];
+            MusicManager.Inst().PlaySound(CodeStr.StrValue(20103).Split('|')[tier+1],1.1f);
+            result_title.text = CodeStr.StrValue(20102).Split('|')[tier+1];
         }
 
         IEnumerator ShowStarsWay(IList<Transform> trans, int number)
