@@ -76,33 +76,33 @@ private System.Collections.Generic.List<string> m_lasts = new System.Collections
         
         private void __DoInit()
         {
-((BehaviorWrapper)nativePlaceChoice_clip_list).OnInitialize();
-((BehaviorWrapper)familyChoice_clip_list).OnInitialize();
+nativePlaceChoice_clip_list.OnInitialize();
+familyChoice_clip_list.OnInitialize();
         }
         
         private void __DoUninit()
         {
-((BehaviorWrapper)nativePlaceChoice_clip_list).OnUnInitialize();
-((BehaviorWrapper)familyChoice_clip_list).OnUnInitialize();
+nativePlaceChoice_clip_list.OnUnInitialize();
+familyChoice_clip_list.OnUnInitialize();
         }
         
         private void __DoShow()
         {
-((BehaviorWrapper)nativePlaceChoice_clip_list).OnShow();
-((BehaviorWrapper)familyChoice_clip_list).OnShow();
+nativePlaceChoice_clip_list.OnShow();
+familyChoice_clip_list.OnShow();
         }
         
         private void __DoHide()
         {
-((BehaviorWrapper)nativePlaceChoice_clip_list).OnHide();
-((BehaviorWrapper)familyChoice_clip_list).OnHide();
+nativePlaceChoice_clip_list.OnHide();
+familyChoice_clip_list.OnHide();
         }
         
         public override void OnInitialize(BehaviorWrapper api)
         {
             __LoadComponet((api).transform);
-((GuiBasicListSuper<LSharpItemPanel, LSharpItemPanel, System.Object>)nativePlaceChoice_clip_list).listItem = ILSharpWrapper.load(typeof(NativePlaceItemPanel).Name);
-((GuiBasicListSuper<LSharpItemPanel, LSharpItemPanel, System.Object>)familyChoice_clip_list).listItem = ILSharpWrapper.load(typeof(FamilyItemPanel).Name);
+nativePlaceChoice_clip_list.listItem = ILSharpWrapper.load(typeof(NativePlaceItemPanel).Name);
+familyChoice_clip_list.listItem = ILSharpWrapper.load(typeof(FamilyItemPanel).Name);
             __DoInit();
             base.OnInitialize(api);
             confirm.onClick.AddListener(()=>
