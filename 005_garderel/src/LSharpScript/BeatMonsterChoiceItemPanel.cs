@@ -41,7 +41,7 @@ namespace garderel.LSharpScript
 			// UnityEngine.Random.Range with ints excludes the max, so the count runs from 3 to
 			// Num/2 minus one. If Num/2 is 3 or less, Range returns 3.
 			Num = UnityEngine.Random.Range(3,entry.Num/2);
-			Text.text = CodeStr.StrValue(20603,entry.AreaStr,Num,entry.Num);
+			Text.text = CodeStr.StrValue(ClientErrorCode.BeatMonsterPlayerShow,entry.AreaStr,Num,entry.Num);
 		}
 	}
 }

@@ -212,7 +212,7 @@ namespace garderel.LSharpScript
             //击杀数
             m_monsterKill = 0;
             ShowVolAtk(!openPlayerVolAtk);
-            beatMonsterFightTwice.Initialize(CodeStr.StrValue(20604), (bool isWin)=> 
+            beatMonsterFightTwice.Initialize(CodeStr.StrValue(ClientErrorCode.BeatMonsterGameName), (bool isWin)=> 
             {
                 JumpRequst(isWin);
             });
@@ -288,7 +288,7 @@ namespace garderel.LSharpScript
             outBtn_KillNumText.text = "0/" + m_monsterNum.ToString();
             mapName_mapText.text = area.ToString();
             Name playerName = HSingleton<PlayerModule>.Inst().GetName();
-            Bottom_npc_background_mask_ShowText.text = CodeStr.StrValue(20607, playerName.Area, playerName.FirstName, playerName.LastName);
+            Bottom_npc_background_mask_ShowText.text = CodeStr.StrValue(ClientErrorCode.BeatMonster_PlayerName, playerName.Area, playerName.FirstName, playerName.LastName);
         }
 
         /// <summary>

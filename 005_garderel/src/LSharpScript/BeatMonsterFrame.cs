@@ -75,14 +75,14 @@ namespace garderel.LSharpScript
         /// </summary>
         private void PushNameInChoiceList()
         {
-            string[] monsterCounts = CodeStr.StrValue(20601).Split(new char[] { '|' });
+            string[] monsterCounts = CodeStr.StrValue(ClientErrorCode.BeatMonsterNum).Split(new char[] { '|' });
             for (int i = 0; i < monsterCounts.Length; i++)
             {
                 cfg.name record = CSingleton<tab.name>.Inst().RecordList[i];
                 if (!string.IsNullOrEmpty(record.area))
                 {
                     BestMonsterNum entry = new BestMonsterNum();
-                    entry.AreaStr = CodeStr.StrValue(20602, record.area);
+                    entry.AreaStr = CodeStr.StrValue(ClientErrorCode.BeatMonsterAreaShow, record.area);
                     entry.Num = int.Parse(monsterCounts[i]);
                     m_bestMonsterNum.Add(entry);
                 }

@@ -52,7 +52,7 @@ namespace garderel.LSharpScript
             // for entry.Num below 8 the upper bound is 3 or less.
             Num = UnityEngine.Random.Range(3, entry.Num / 2);
             // Text 20603 is filled with the area, the drawn target and the total count.
-            Text.text = CodeStr.StrValue(20603, entry.AreaStr, Num, entry.Num);
+            Text.text = CodeStr.StrValue(ClientErrorCode.BeatMonsterPlayerShow, entry.AreaStr, Num, entry.Num);
         }
     }
 

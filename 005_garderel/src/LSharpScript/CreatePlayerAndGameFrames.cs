@@ -186,7 +186,7 @@ if(string.IsNullOrEmpty(HSingleton<PlayerModule>.Inst().FullName())==true)
 {
 // The region is shown through string code 20201 with the region as its argument. ChangeAddr
 // formats the same way, so a picked region and a suggested one look alike.
-addr_sureText.text=CodeStr.StrValue(20201,m_areas[UnityEngine.Random.Range(0,m_areas.Count)]);
+addr_sureText.text=CodeStr.StrValue(ClientErrorCode.CreateNativePlace,m_areas[UnityEngine.Random.Range(0,m_areas.Count)]);
 addr_sureText.color=Color.white;
 family_sureText.text=m_firsts[UnityEngine.Random.Range(0,m_firsts.Count)];
 family_sureText.color=Color.white;
@@ -206,7 +206,7 @@ name.text=HSingleton<PlayerModule>.Inst().lastName;
         /// </summary>
         public void ChangeAddr(System.String str)
         {
-addr_sureText.text=CodeStr.StrValue(20201,str);
+addr_sureText.text=CodeStr.StrValue(ClientErrorCode.CreateNativePlace,str);
 addr_sureText.color=Color.white;
 UnityHelper.Hide((nativePlaceChoice),true);
         }

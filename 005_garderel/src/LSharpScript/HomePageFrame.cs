@@ -241,7 +241,7 @@ namespace garderel.LSharpScript
         {
             UnityHelper.Hide(passport, true);
             garderel.cfg.activity act = CSingleton<garderel.tab.activity>.Inst().RecordList.ToArray()[0];
-            welcomeNpc_npcSpeak_bg_activityText.text = garderel.CodeStr.StrValue(20405, CSingleton<garderel.tab.map>.Inst().Find(act.mapId).name);
+            welcomeNpc_npcSpeak_bg_activityText.text = garderel.CodeStr.StrValue(ClientErrorCode.HomePackageNpcSpeak, CSingleton<garderel.tab.map>.Inst().Find(act.mapId).name);
             PlayerModule.Rank rank = HSingleton<PlayerModule>.Inst().GetTops(garderel.pps.ProtoRankType.LD_PVP, act.mapId);
             PlayerModule.UResult challenge = HSingleton<PlayerModule>.Inst().ChallengeUpdate(act.mapId);
             int titleLevel = HSingleton<PlayerModule>.Inst().lv;
@@ -254,22 +254,22 @@ namespace garderel.LSharpScript
             // position are used.
             if(null == rank || rank.myRank < 0)
             {
-                passport_mText.text = garderel.CodeStr.StrValue(20404, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, HSingleton<PlayerModule>.Inst().addr, challenge.now.ToString(), garderel.CodeStr.StrValue(50001).Split('|')[titleLevel], HSingleton<PlayerModule>.Inst().coin);
-                clip_viewport_content_thePlayer_dynamic_art_PathManager_pather_vistroName.text = garderel.CodeStr.StrValue(20402, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName);
+                passport_mText.text = garderel.CodeStr.StrValue(ClientErrorCode.HomePackagePlayerOutMessage, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, HSingleton<PlayerModule>.Inst().addr, challenge.now.ToString(), garderel.CodeStr.StrValue(ClientErrorCode.LvRealm).Split('|')[titleLevel], HSingleton<PlayerModule>.Inst().coin);
+                clip_viewport_content_thePlayer_dynamic_art_PathManager_pather_vistroName.text = garderel.CodeStr.StrValue(ClientErrorCode.HomePackageOutPlayer, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName);
             }
             else
             {
                 // myRank is zero-based; adding 1 gives the shown position, so a myRank of 0
                 // displays as rank 1.
-                passport_mText.text = garderel.CodeStr.StrValue(20403, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, HSingleton<PlayerModule>.Inst().addr, challenge.now.ToString(), rank.myRank + 1, garderel.CodeStr.StrValue(50001).Split('|')[titleLevel], HSingleton<PlayerModule>.Inst().coin);
-                clip_viewport_content_thePlayer_dynamic_art_PathManager_pather_vistroName.text = garderel.CodeStr.StrValue(20401, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, rank.myRank + 1);
+                passport_mText.text = garderel.CodeStr.StrValue(ClientErrorCode.HomePackagePlayerMessage, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, HSingleton<PlayerModule>.Inst().addr, challenge.now.ToString(), rank.myRank + 1, garderel.CodeStr.StrValue(ClientErrorCode.LvRealm).Split('|')[titleLevel], HSingleton<PlayerModule>.Inst().coin);
+                clip_viewport_content_thePlayer_dynamic_art_PathManager_pather_vistroName.text = garderel.CodeStr.StrValue(ClientErrorCode.HomePackagePlayer, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName, rank.myRank + 1);
             }
         }
         
 
         public void ChangePlayerName()
         {
-            clip_viewport_content_thePlayer_dynamic_art_PathManager_pather_vistroName.text = garderel.CodeStr.StrValue(20402, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName);
+            clip_viewport_content_thePlayer_dynamic_art_PathManager_pather_vistroName.text = garderel.CodeStr.StrValue(ClientErrorCode.HomePackageOutPlayer, HSingleton<PlayerModule>.Inst().firstName, HSingleton<PlayerModule>.Inst().lastName);
         }
         
         /// <summary>
@@ -284,12 +284,12 @@ namespace garderel.LSharpScript
             UnityHelper.Show(clip_viewport_content_specialPop, true);
             if(HSingleton<PlayerModule>.Inst().coin >= NumOfCoinCanEnter)
             {
-                clip_viewport_content_specialPop_Text.text = garderel.CodeStr.StrValue(20406);
+                clip_viewport_content_specialPop_Text.text = garderel.CodeStr.StrValue(ClientErrorCode.HomePackageCanEnterGame);
                 UnityHelper.Show(clip_viewport_content_specialPop_enter, true);
             }
             else
             {
-                clip_viewport_content_specialPop_Text.text = garderel.CodeStr.StrValue(20407);
+                clip_viewport_content_specialPop_Text.text = garderel.CodeStr.StrValue(ClientErrorCode.HomePackageCannotEnterGame);
                 UnityHelper.Hide(clip_viewport_content_specialPop_enter, true);
             }
         }

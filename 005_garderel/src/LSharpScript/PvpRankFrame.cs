@@ -144,8 +144,8 @@ namespace garderel.LSharpScript
             // With a WeekDays of 7 and today Sunday (0), this gives (8 - 0) % 7 = 1; with Monday
             // (1) it gives 0.
             m_today = (PlayerModule.WeekDays + 1 - (int)System.DateTime.Now.DayOfWeek) % PlayerModule.WeekDays;
-            rewardPanel_artroot_peopleplace.text = CodeStr.StrValue(20006, HSingleton<PlayerModule>.Inst().addr);
-            rewardPanel_artroot_peoplefamily.text = CodeStr.StrValue(20005, HSingleton<PlayerModule>.Inst().firstName);
+            rewardPanel_artroot_peopleplace.text = CodeStr.StrValue(ClientErrorCode.PvpLookAddr, HSingleton<PlayerModule>.Inst().addr);
+            rewardPanel_artroot_peoplefamily.text = CodeStr.StrValue(ClientErrorCode.PvpLookFirstName, HSingleton<PlayerModule>.Inst().firstName);
         }
 	
         public override void OnHide()
@@ -195,7 +195,7 @@ namespace garderel.LSharpScript
                 bool end = curDay != 2;
                 // The string is split on '|': part 0 is the claim-day text and part 1 the
                 // countdown format; both parts must exist.
-                var texts = CodeStr.StrValue(20002).Split('|');
+                var texts = CodeStr.StrValue(ClientErrorCode.HowAwayToTuesday).Split('|');
                 int endDay = 2;
                 UnityHelper.ShowHide(rewardPanel_doing, end);
                 if (end)
@@ -235,7 +235,7 @@ namespace garderel.LSharpScript
         {
             m_activity = activity;
             var map = CSingleton<tab.map>.Inst().Find(m_activity.mapId);
-            rankTitle.text = string.Format(CodeStr.StrValue(20001), CSingleton<tab.map>.Inst().Find(activity.mapId).name);
+            rankTitle.text = string.Format(CodeStr.StrValue(ClientErrorCode.PvpTitleName), CSingleton<tab.map>.Inst().Find(activity.mapId).name);
             // The request fetches fresh data, while any cached rank is shown right away; the reply
             // arrives later through onTops.
             pps.GetRankRequest request = new pps.GetRankRequest() { type = pps.ProtoRankType.Pvp, mId = m_activity.mapId, playerId = HSingleton<PlayerModule>.Inst().playerId };
@@ -263,7 +263,7 @@ namespace garderel.LSharpScript
             int hour = 23 - System.DateTime.Now.Hour;
             int minute = 59 - System.DateTime.Now.Minute;
             int second = 59 - System.DateTime.Now.Second;
-            rewardPanel_doing_Text.text = CodeStr.StrValue(20004, m_today, TimeToBeautiful(hour), TimeToBeautiful(minute), TimeToBeautiful(second));
+            rewardPanel_doing_Text.text = CodeStr.StrValue(ClientErrorCode.PvpLookTime, m_today, TimeToBeautiful(hour), TimeToBeautiful(minute), TimeToBeautiful(second));
         }
 
         string TimeToBeautiful(int time)

@@ -231,7 +231,7 @@ namespace garderel.LSharpScript
                 http.Communicate(request);
             }
 
-            bgart_gamename.text = CodeStr.StrValue(20101, map.name);
+            bgart_gamename.text = CodeStr.StrValue(ClientErrorCode.ResultTitleName, map.name);
             
             // Index of the highest drop tier whose score is reached, or -1 when none is. With
             // thresholds 10/20/30 and a score of 25 it is 1, so 2 stars are shown.
@@ -246,8 +246,8 @@ namespace garderel.LSharpScript
 
             // The strings are split on '|' and looked up at tier+1, so entry 0 covers the no-tier
             // case and each tier i uses entry i+1.
-            MusicManager.Inst().PlaySound(CodeStr.StrValue(20103).Split('|')[tier+1],1.1f);
-            result_title.text = CodeStr.StrValue(20102).Split('|')[tier+1];
+            MusicManager.Inst().PlaySound(CodeStr.StrValue(ClientErrorCode.ResultAppraiseMusic).Split('|')[tier+1],1.1f);
+            result_title.text = CodeStr.StrValue(ClientErrorCode.ResultAppraise).Split('|')[tier+1];
         }
 
         IEnumerator ShowStarsWay(IList<Transform> trans, int number)
