@@ -355,7 +355,6 @@ namespace garderel
 
                 m_animator.Play(idle);
 
-                m_talkHp.Hide();
                 m_talkHp.ShowHide(m_coinTotal.max > ShouldTalkCoin);
                 m_succeed.Hide();
                 m_holy.Show();
